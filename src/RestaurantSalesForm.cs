@@ -93,7 +93,6 @@ namespace CASHIR_C
         private readonly Dictionary<int, Image> _thumbCache = new Dictionary<int, Image>();
 
         // ── Controls ──────────────────────────────────────────
-        private IContainerHolder _unused;
         private System.ComponentModel.IContainer components;
         private TextBox         txtSearch;
         private Panel           pnlTop;
