@@ -174,18 +174,11 @@ namespace CASHIR_C
             TryExec("ALTER TABLE settings ADD COLUMN pay_credit_enabled   INTEGER NOT NULL DEFAULT 1;");
             TryExec("ALTER TABLE settings ADD COLUMN default_pay_method   TEXT NOT NULL DEFAULT 'نقدي';");
 
-            // Returns ‒ link a return sale back to its original + its own flag
-            TryExec("ALTER TABLE sales ADD COLUMN is_return        INTEGER NOT NULL DEFAULT 0;");
-            TryExec("ALTER TABLE sales ADD COLUMN original_sale_id INTEGER NULL REFERENCES sales(id) ON DELETE SET NULL;");
-
             // Invoice printing (Settings → الفواتير)
             TryExec("ALTER TABLE settings ADD COLUMN invoice_footer_message TEXT NOT NULL DEFAULT 'شكراً لزيارتكم';");
             TryExec("ALTER TABLE settings ADD COLUMN invoice_terms          TEXT NOT NULL DEFAULT '';");
             TryExec("ALTER TABLE settings ADD COLUMN print_twice            INTEGER NOT NULL DEFAULT 0;");
             TryExec("ALTER TABLE settings ADD COLUMN restaurant_mode        INTEGER NOT NULL DEFAULT 0;");
-
-            // Held / pending sales (is_held = 1 → invisible to all reports)
-            TryExec("ALTER TABLE sales ADD COLUMN is_held INTEGER NOT NULL DEFAULT 0;");
 
             // Product Categories
             Exec(@"
@@ -217,6 +210,13 @@ namespace CASHIR_C
                     pay_method TEXT NOT NULL DEFAULT 'نقدي',
                     cashier_id INTEGER NULL
                 );");
+
+            // Returns ‒ link a return sale back to its original + its own flag
+            TryExec("ALTER TABLE sales ADD COLUMN is_return        INTEGER NOT NULL DEFAULT 0;");
+            TryExec("ALTER TABLE sales ADD COLUMN original_sale_id INTEGER NULL REFERENCES sales(id) ON DELETE SET NULL;");
+
+            // Held / pending sales (is_held = 1 → invisible to all reports)
+            TryExec("ALTER TABLE sales ADD COLUMN is_held INTEGER NOT NULL DEFAULT 0;");
 
             Exec(@"
                 CREATE TABLE IF NOT EXISTS sale_items (

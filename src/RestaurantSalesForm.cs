@@ -1366,7 +1366,7 @@ namespace CASHIR_C
             double disc = Math.Min(_discountAmt, sub);
             double afterDisc = Math.Max(0, sub - disc);
             double tax  = _taxEnabled ? Math.Round(afterDisc * _taxRate / 100.0, 2) : 0;
-            double tot  = afterDisc + tax;
+            double tot  = Math.Round(afterDisc + tax, 2);
 
             // The dialog receives the computed total and the business settings; TotalPaid and
             // PrimaryMethod are read from it after OK.
@@ -1384,7 +1384,7 @@ namespace CASHIR_C
                     TaxAmount  = tax,
                     Discount   = disc,
                     Total      = tot,
-                    Paid       = dlg.TotalPaid,
+                    Paid       = dlg.TotalPaid - dlg.PaidCredit,
                     Change     = Math.Max(0, dlg.TotalPaid - tot),
                     PayMethod  = dlg.PrimaryMethod,
                     CashierId  = Session.UserId

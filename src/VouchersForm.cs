@@ -107,12 +107,12 @@ namespace CASHIR_C
             int x = 10;
             Button Btn(string t, int w) => new Button { Text = t, Bounds = new Rectangle(x, 10, w, 40), Font = Theme.FontButton };
 
-            var btnAdd = Btn("", 170);
-            var btnDelete = Btn("", 130);
-            var btnPrintThermal = Btn("", 130);
-            var btnPrintA4 = Btn("", 100);
-            var btnRefresh = Btn("", 120);
-            var btnClose = Btn("", 120);
+            var btnAdd = Btn("➕ سند جديد", 170);
+            var btnDelete = Btn("🗑 حذف", 130);
+            var btnPrintThermal = Btn("🖨 طباعة حراري", 130);
+            var btnPrintA4 = Btn("🖨 طباعة A4", 100);
+            var btnRefresh = Btn("🔄 تحديث", 120);
+            var btnClose = Btn("✖ إغلاق", 120);
 
             Theme.StyleNewButton(btnAdd, null);
             Theme.StyleCancelButton(btnDelete, null);
