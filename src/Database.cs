@@ -990,7 +990,7 @@ namespace CASHIR_C
                 using var cmd = new SQLiteCommand(@"
                     SELECT id, name, phone, password, group_name, notes FROM employees
                     UNION ALL
-                    SELECT id, COALESCE(NULLIF(full_name,''),username), '', password, 'الإدارة', ''
+                    SELECT -id, COALESCE(NULLIF(full_name,''),username), '', password, 'الإدارة', ''
                     FROM users WHERE role=1
                     ORDER BY group_name, name;", _conn);
                 using var r = cmd.ExecuteReader();

@@ -1,0 +1,68 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CASHIR_C.Tests
+{
+    public class EmployeesTests : TestDb
+    {
+        private static T Field<T>(object o, string name) =>
+            (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+
+        private static void Call(object o, string name, params object[] args) =>
+            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+
+        [Fact]
+        public void AddingAnEmployeeThroughTheForm_ShowsInGridAndGroupTile_AndHeCanLogIn()
+        {
+            using var f = new EmployeesForm();
+            Call(f, "BtnNew_Click", null, EventArgs.Empty);
+            Field<TextBox>(f, "txtName").Text = "سالم";
+            Field<TextBox>(f, "txtPassword").Text = "1234";
+            Field<ComboBox>(f, "cboGroup").SelectedItem = "الكاشير";
+            Call(f, "BtnSave_Click", null, EventArgs.Empty);
+
+            var grid = Field<DataGridView>(f, "grid");
+            Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => ((Employee)r.DataBoundItem).Name == "سالم");
+            Assert.Equal("1", Field<Label[]>(f, "statGroup")[Array.IndexOf(Employee.Groups, "الكاشير")].Text);
+
+            Assert.True(Database.AuthenticateEmployee("سالم", "1234", out var e));
+            Assert.Equal("الكاشير", e.GroupName);
+        }
+
+        [Fact]
+        public void PermissionsFormSaves_ReachSessionCanAtNextLogin()
+        {
+            var emp = new Employee { Name = "سالم", Password = "1234", GroupName = "الكاشير" };
+            Database.SaveEmployee(emp);
+            int Row(string key) => Array.FindIndex(Perm.All, p => p.Item1 == key);
+
+            using (var f = new PermissionsForm(emp.Id))
+            {
+                Call(f, "OnLoad", EventArgs.Empty);
+                Field<CheckBox[,]>(f, "_groupChecks")[Row("reports"), Array.IndexOf(Employee.Groups, "الكاشير")].Checked = true;
+                Call(f, "BtnSaveGroups_Click", null, EventArgs.Empty);
+                Field<ComboBox[]>(f, "_empCombos")[Row("sales")].SelectedIndex = 2;   // سحب الصلاحية
+                Call(f, "BtnSaveEmployee_Click", null, EventArgs.Empty);
+            }
+
+            Assert.True(Database.AuthenticateEmployee("سالم", "1234", out var e));
+            Session.SignIn(e);
+            Assert.True(Session.Can("reports"));
+            Assert.False(Session.Can("sales"));
+            Assert.True(Session.Can("invoices"));
+        }
+
+        [Fact]
+        public void AdminRowFromListEmployees_HasNonPositiveId()
+        {
+            var emp = new Employee { Name = "سالم" };
+            Database.SaveEmployee(emp);
+            var list = Database.ListEmployees();
+            Assert.True(list.Single(e => e.Name == "Administrator").Id <= 0);
+            Assert.Single(list, e => e.Id == emp.Id);
+        }
+    }
+}
