@@ -23,6 +23,7 @@ namespace CASHIR_C
                 if (_conn != null) return true;
                 _conn = new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = path, ForeignKeys = true }.ConnectionString);
                 _conn.Open();
+                Exec("PRAGMA foreign_keys = ON;"); // this System.Data.SQLite ignores the builder's ForeignKeys
                 RunMigrations();
                 SeedDefaults();
                 return true;
