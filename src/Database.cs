@@ -23,6 +23,7 @@ namespace CASHIR_C
                 if (_conn != null) return true;
                 _conn = new SQLiteConnection(new SQLiteConnectionStringBuilder { DataSource = path, ForeignKeys = true }.ConnectionString);
                 _conn.Open();
+                Exec("PRAGMA foreign_keys = ON;"); // this System.Data.SQLite ignores the builder's ForeignKeys
                 RunMigrations();
                 SeedDefaults();
                 return true;
@@ -990,7 +991,7 @@ namespace CASHIR_C
                 using var cmd = new SQLiteCommand(@"
                     SELECT id, name, phone, password, group_name, notes FROM employees
                     UNION ALL
-                    SELECT id, COALESCE(NULLIF(full_name,''),username), '', password, 'الإدارة', ''
+                    SELECT -id, COALESCE(NULLIF(full_name,''),username), '', password, 'الإدارة', ''
                     FROM users WHERE role=1
                     ORDER BY group_name, name;", _conn);
                 using var r = cmd.ExecuteReader();
