@@ -9,16 +9,32 @@ namespace CASHIR_C.Tests
     public class ProductsTests : TestDb
     {
         [Fact]
-        public void Save_InsertsThenUpdatesTheSameRow()
+        public void Save_ThroughTheForm_AddsThenEditsTheSameProduct_AndKeepsItsUnit()
         {
-            var cat = Database.ListCategories()[0];
-            var p = new Product { Name = "شاحن", Barcode = "111", CategoryId = cat.Id, SellPrice = 30, Quantity = 4, Unit = "قطعة" };
-            Database.SaveProduct(p);
-            p.SellPrice = 35;
-            Database.SaveProduct(p);
+            using var f = new ProductsForm();
+            f.Show();
+            var grid = Make.Get<DataGridView>(f, "grid");
+            var category = Make.Get<ComboBox>(f, "cboCategory");
+            var sell = Make.Get<NumericUpDown>(f, "numSell");
 
-            var saved = Assert.Single(Database.ListProducts());
-            Assert.Equal((p.Id, cat.Name, 35.0, 4.0), (saved.Id, saved.CategoryName, saved.SellPrice, saved.Quantity));
+            Make.Click(f, "BtnNew_Click");
+            Make.Get<TextBox>(f, "txtName").Text = " شاحن ";
+            Make.Get<TextBox>(f, "txtBarcode").Text = "111";
+            category.SelectedIndex = 1;
+            sell.Value = 30;
+            Make.Get<NumericUpDown>(f, "numQty").Value = 4;
+            Make.Get<ComboBox>(f, "cboUnit").Text = "درزن";
+            Make.Click(f, "BtnSave_Click");
+
+            grid.CurrentCell = grid.Rows[0].Cells["Name"];
+            Make.Click(f, "BtnEdit_Click");
+            sell.Value = 35;
+            Make.Click(f, "BtnSave_Click");
+
+            var p = Assert.Single(Database.ListProducts());
+            Assert.Equal(("شاحن", "111", ((Category)category.Items[1]).Name, 35.0, 4.0, "درزن"),
+                         (p.Name, p.Barcode, p.CategoryName, p.SellPrice, p.Quantity, p.Unit));
+            Assert.Contains(Database.ListUnits(), u => u.Name == "درزن");
         }
 
         [Fact]
@@ -45,7 +61,7 @@ namespace CASHIR_C.Tests
         }
 
         [Fact]
-        public void Categories_AddAndRenameThroughTheForm_DeleteKeepsTheProducts()
+        public void Categories_AddRenameThroughTheForm_DeleteLeavesProductsWithoutOne()
         {
             using var f = new CategoriesForm();
             var txt = Make.Get<TextBox>(f, "txtName");
@@ -63,12 +79,10 @@ namespace CASHIR_C.Tests
             Assert.Equal(before + 1, Database.ListCategories().Count);
             Assert.Contains(Database.ListCategories(), c => c.Id == cat.Id && c.Name == "عصائر");
 
-            // Delete asks first; below that question the category goes and its product stays.
-            // (Its category_id should turn null, but foreign keys are off here: reported to the lead.)
+            // Delete asks first; below that question the product stays, without its category.
             Database.SaveProduct(new Product { Name = "برتقال", CategoryId = cat.Id });
             Assert.True(Database.DeleteCategory(cat.Id));
-            Assert.DoesNotContain(Database.ListCategories(), c => c.Id == cat.Id);
-            Assert.Single(Database.ListProducts());
+            Assert.Null(Database.ListProducts().Single().CategoryId);
         }
     }
 }
