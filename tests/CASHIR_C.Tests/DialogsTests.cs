@@ -19,6 +19,39 @@ namespace CASHIR_C.Tests
             Database.SaveProduct(new Product { Name = "قهوة", SellPrice = price, Quantity = qty, Unit = "قطعة" });
 
         [Fact]
+        public void Vouchers_ThroughDialog_TakeCreditInvoiceFromUnpaidToPartlyToFullyPaid()
+        {
+            var biz = Database.LoadSettings();
+            biz.PayCashEnabled = false; biz.PayTransferEnabled = true; biz.DefaultPayMethod = "تحويل";
+            Database.SaveSettings(biz);
+            var sale = new Sale { Subtotal = 100, Total = 100, Paid = 0, PayMethod = "آجل", CustomerId = 1 };
+            Database.SaveSale(sale);
+            Assert.Equal("غير مسدد", Database.GetSaleById(sale.Id).Status);
+
+            int Pay(decimal? amount, decimal expectedDefault)
+            {
+                using (var dlg = new ReceiptVoucherDialog(Database.GetSaleById(sale.Id)))
+                {
+                    var num = Get<NumericUpDown>(dlg, "_numAmount");
+                    Assert.Equal((expectedDefault, expectedDefault), (num.Value, num.Maximum));
+                    // Enabled methods only, the default first.
+                    Assert.Equal(new object[] { "تحويل", "شبكة" }, Get<ComboBox>(dlg, "_cboMethod").Items.Cast<object>());
+                    if (amount.HasValue) num.Value = amount.Value;
+                    Call(dlg, "BtnSave_Click", dlg, EventArgs.Empty);
+                    Assert.Equal(DialogResult.OK, dlg.DialogResult);
+                    return dlg.VoucherId;
+                }
+            }
+
+            int v1 = Pay(30, 100);
+            Assert.Equal("مسدد جزئي", Database.GetSaleById(sale.Id).Status);
+            int v2 = Pay(null, 70);
+            Assert.Equal("مسدد", Database.GetSaleById(sale.Id).Status);
+            var vouchers = Database.ListVouchersBySale(sale.Id);
+            Assert.Equal(new[] { (v1, 30.0, "تحويل"), (v2, 70.0, "تحويل") }, vouchers.Select(v => (v.Id, v.Amount, v.PayMethod)));
+        }
+
+        [Fact]
         public void HeldSale_ResumedThroughDialog_HandsBackSaleAndItems_AndLeavesHeldList()
         {
             int pid = NewProduct(10, 12.5);
