@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -30,20 +32,49 @@ namespace CASHIR_C.Tests
         }
 
         [Fact]
-        public void Vouchers_RaisePaidAndList_DeleteTakesTheAmountBack()
+        public void InvoiceList_StatusFilterPicksPaidPartPaidUnpaidAndReturns()
+        {
+            var p = Make.Product(qty: 10, sell: 100);
+            int paid = Database.SaveSale(Make.Sale(p, 1, paid: 100));
+            int part = Database.SaveSale(Make.Sale(p, 1, paid: 40, pay: "آجل"));
+            int unpaid = Database.SaveSale(Make.Sale(p, 1, paid: 0, pay: "آجل"));
+            int ret = Database.SaveReturn(paid, new List<SaleItem> { new SaleItem { ProductId = p.Id, Quantity = 1, UnitPrice = 100 } }, "نقدي");
+            Database.SaveHeldSale(Make.Sale(p, 1, paid: 0));
+            using var f = new InvoicesForm();
+            var filter = Make.Get<ComboBox>(f, "cmbFilter");
+            int[] Shown(string status)
+            {
+                filter.SelectedItem = status;
+                return ((BindingList<Sale>)Make.Get<DataGridView>(f, "grid").DataSource).Select(s => s.Id).ToArray();
+            }
+
+            Assert.Equal(new[] { ret, unpaid, part, paid }, Shown("الكل"));
+            Assert.Equal(new[] { paid }, Shown("مسدد"));
+            Assert.Equal(new[] { part }, Shown("مسدد جزئي"));
+            Assert.Equal(new[] { unpaid }, Shown("غير مسدد"));
+            Assert.Equal(new[] { ret }, Shown("مرتجعات"));
+            Assert.Equal(new[] { "4", "1", "1", "1", "1" }, new[] { "statTotalNum", "statPaidNum", "statPartialNum", "statUnpaidNum", "statReturnNum" }
+                .Select(n => Make.Get<Label>(f, n).Text));
+        }
+
+        [Fact]
+        public void Vouchers_RaisePaidAndShowInTheList_DeleteTakesTheAmountBack()
         {
             var p = Make.Product(qty: 1, sell: 100);
             int id = Database.SaveSale(Make.Sale(p, 1, paid: 0, pay: "آجل"));
             int first = Database.AddPaymentVoucher(id, 30, "نقدي", "");
             Database.AddPaymentVoucher(id, 20, "شبكة", "");
+            using var f = new VouchersForm();
+            BindingList<PaymentVoucher> Shown() => (BindingList<PaymentVoucher>)Make.Get<DataGridView>(f, "_grid").DataSource;
 
-            var list = Database.ListAllVouchers();
-            Assert.Equal(new[] { "VCH-2", "VCH-1" }, list.Select(v => v.VoucherNo));
-            Assert.All(list, v => Assert.Equal(50, v.Remaining));
+            Assert.Equal(new[] { "VCH-2", "VCH-1" }, Shown().Select(v => v.VoucherNo));
+            Assert.All(Shown(), v => Assert.Equal(50, v.Remaining));
+            Assert.Equal(("2", "50"), (Make.Get<Label>(f, "_statCount").Text, Make.Get<Label>(f, "_statTotal").Text));
 
             // Delete asks first; below that question:
             Assert.True(Database.DeleteVoucher(first));
-            Assert.Equal(20.0, Assert.Single(Database.ListAllVouchers()).Amount);
+            Make.Call(f, "Reload");
+            Assert.Equal(20.0, Assert.Single(Shown()).Amount);
             Assert.Equal(20.0, Database.GetSaleById(id).Paid);
         }
     }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -5,6 +6,29 @@ namespace CASHIR_C.Tests
 {
     public class PeopleTests : TestDb
     {
+        [Fact]
+        public void Customer_AddThenEditThroughTheForm_KeepsOneNewRow()
+        {
+            using var f = new CustomersForm();
+            f.Show();
+            var grid = Make.Get<DataGridView>(f, "grid");
+            var phone = Make.Get<TextBox>(f, "txtPhone");
+
+            Make.Click(f, "BtnNew_Click");
+            Make.Get<TextBox>(f, "txtName").Text = " سعيد ";
+            phone.Text = "0555";
+            Make.Click(f, "BtnSave_Click");
+
+            var row = grid.Rows.Cast<DataGridViewRow>().Single(r => ((Customer)r.DataBoundItem).Name == "سعيد");
+            grid.CurrentCell = row.Cells["Name"];
+            Make.Click(f, "BtnEdit_Click");
+            phone.Text = "0566";
+            Make.Click(f, "BtnSave_Click");
+
+            Assert.Equal(2, Database.ListCustomers().Count);   // with the seeded walk-in customer
+            Assert.Equal("0566", Database.ListCustomers().Single(c => c.Name == "سعيد").Phone);
+        }
+
         [Fact]
         public void Supplier_AddWithTaxNumber_ThenEditWithoutIt_KeepsOneRow()
         {
