@@ -1764,7 +1764,7 @@ namespace CASHIR_C
                         COALESCE(SUM(CASE WHEN COALESCE(is_return,0)=1
                                          THEN ABS(tax_amount) ELSE 0 END), 0)
                     FROM sales
-                    WHERE date(date,'localtime') BETWEEN @f AND @t;", _conn);
+                    WHERE COALESCE(is_held,0)=0 AND date(date,'localtime') BETWEEN @f AND @t;", _conn);
                 cmdS.Parameters.AddWithValue("@f", df);
                 cmdS.Parameters.AddWithValue("@t", dt);
                 using var rS = cmdS.ExecuteReader();

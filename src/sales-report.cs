@@ -233,9 +233,9 @@ namespace CASHIR_C
             }
 
             lblCount.Text    = src.Count.ToString();
-            lblSubtotal.Text = totTotal.ToString("0.00");              // إجمالي المبيعات
+            lblSubtotal.Text = totSub.ToString("0.00");                // إجمالي المبيعات
             lblDiscount.Text = totDisc.ToString("0.00");               // إجمالي الخصم
-            lblNet.Text      = (totTotal - totDisc).ToString("0.00");  // الصافي = الإجمالي − الخصم
+            lblNet.Text      = (totSub - totDisc).ToString("0.00");    // الصافي = الإجمالي − الخصم
         }
 
         // تلوين خلايا الحالة

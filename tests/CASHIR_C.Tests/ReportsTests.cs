@@ -14,7 +14,7 @@ namespace CASHIR_C.Tests
         private Product _a, _b;
         private int _cash, _credit, _return, _customer;
 
-        private void Seed(bool held = true)
+        private void Seed()
         {
             var c = new Customer { Name = "خالد", Phone = "0500" };
             _customer = Database.SaveCustomer(c);
@@ -25,7 +25,7 @@ namespace CASHIR_C.Tests
             _cash = Database.SaveSale(Make.Sale(_a, 2, paid: 207, taxRate: 15, discount: 20));      // 180 + 27 tax
             _credit = Database.SaveSale(Make.Sale(_b, 3, paid: 50, pay: "آجل", customerId: _customer));  // 120, 70 owed
             _return = Database.SaveReturn(_cash, new List<SaleItem> { new SaleItem { ProductId = _a.Id, Quantity = 1, UnitPrice = 100 } }, "نقدي");
-            if (held) Database.SaveHeldSale(Make.Sale(_b, 1, paid: 0, taxRate: 15));
+            Database.SaveHeldSale(Make.Sale(_b, 1, paid: 0, taxRate: 15));
             Database.CreateShipment(new Shipment { SupplierId = sup.Id, TaxRate = 15,
                 Items = { new ShipmentItem { ProductId = _a.Id, Quantity = 5, CostPrice = 60 } } });   // 300 + 45 tax
         }
@@ -54,6 +54,9 @@ namespace CASHIR_C.Tests
             var ret = Assert.Single(Database.GetReturnsReport(_today, _today));
             Assert.Equal((_return, -100.0), (ret.Id, ret.Total));
             Assert.Empty(Database.GetSalesReport(_today.AddDays(1), _today.AddDays(1)));
+            using (var f = new SalesReportForm())   // cards: 320 gross, 20 discount, 300 net
+                Assert.Equal(("320.00", "20.00", "300.00"), (Make.Get<System.Windows.Forms.Label>(f, "lblSubtotal").Text,
+                    Make.Get<System.Windows.Forms.Label>(f, "lblDiscount").Text, Make.Get<System.Windows.Forms.Label>(f, "lblNet").Text));
         }
 
         [Fact]
@@ -79,7 +82,7 @@ namespace CASHIR_C.Tests
         [Fact]
         public void TaxDeclaration_SplitsSalesReturnsAndPurchases_AndNetsThem()
         {
-            Seed(held: false);   // GetTaxDeclaration also counts held sales (reported to the lead)
+            Seed();
             var d = Database.GetTaxDeclaration(_today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), _today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             Assert.Equal((180.0, 27.0, 120.0), (d.TaxableSalesBase, d.OutputTaxSales, d.ExemptSalesBase));
             Assert.Equal((100.0, 0.0), (d.ReturnsBase, d.OutputTaxReturns));
