@@ -1,0 +1,76 @@
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CASHIR_C.Tests
+{
+    public class SalesFormTests : TestDb
+    {
+        private static T Field<T>(object o, string name) =>
+            (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+
+        private static object Call(object o, string name, params object[] args) =>
+            o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
+
+        [Fact]
+        public void RetailSale_ScanAddByNameEditQty_TotalsWithTax_CreditPartStaysOwed()
+        {
+            Assert.True(Database.AuthenticateUser("admin", "admin", out var admin));
+            Session.SignIn(admin);
+            Database.SaveProduct(new Product { Barcode = "111", Name = "حليب", SellPrice = 10.10, AllowNoQty = true });
+            Database.SaveProduct(new Product { Barcode = "222", Name = "خبز", SellPrice = 3.30, AllowNoQty = true });
+            Database.SaveProduct(new Product { Barcode = "333", Name = "كيس", SellPrice = 0.35, AllowNoQty = true });
+
+            using (var f = new SalesForm())
+            {
+                f.Show();   // OnLoad: settings (tax 15% by default), customers, products
+                var barcode = Field<TextBox>(f, "_txtBarcode");
+                void Scan(string code)
+                {
+                    barcode.Text = code;
+                    Call(f, "TxtBarcode_KeyDown", barcode, new KeyEventArgs(Keys.Return));
+                }
+                Scan("111"); Scan("111"); Scan("222");
+                Assert.Equal("", barcode.Text);
+                Field<ComboBox>(f, "_cboSearch").Text = "كيس";
+                Call(f, "BtnAdd_Click", null, System.EventArgs.Empty);
+
+                var grid = Field<DataGridView>(f, "_grid");
+                Assert.Equal(3, grid.Rows.Count);
+                Assert.Equal("2", grid.Rows[0].Cells["ColQty"].Value);
+                grid.Rows[1].Cells["ColQty"].Value = "3";
+                Call(f, "Grid_CellEndEdit", grid, new DataGridViewCellEventArgs(grid.Columns["ColQty"].Index, 1));
+                Assert.Equal("9.90", grid.Rows[1].Cells["ColTotal"].Value);
+                // 2 × 10.10 + 3 × 3.30 + 0.35 = 30.45; tax 4.57; total 35.02 (unrounded 35.019999…)
+                Assert.Equal("35.02", Field<Label>(f, "_lblTotal").Text);
+
+                var dlg = new PaymentDialog(35.02, Database.LoadSettings());
+                dlg.PaidCash = 17.51; dlg.PaidCredit = 17.51; dlg.PrimaryMethod = "نقدي";
+                var s = (Sale)Call(f, "BuildPaidSale", dlg);
+                dlg.Dispose();
+                Assert.Equal("1", s.InvoiceNo);
+                Assert.Null(s.CustomerId);
+                Assert.Equal(30.45, s.Subtotal, 2);
+                Assert.Equal(15, s.TaxRate);
+                Assert.Equal(4.57, s.TaxAmount);
+                Assert.Equal(35.02, s.Total);
+                Assert.Equal(17.51, s.Paid, 2);
+                Assert.Equal(0, s.Change, 2);
+                Assert.Equal(admin.Id, s.CashierId);
+                Assert.Equal(new[] { 2.0, 3.0, 1.0 }, s.Items.Select(i => i.Quantity));
+
+                // A split payment whose doubles fall short by a hair is still paid in full.
+                var split = new PaymentDialog(35.02, Database.LoadSettings());
+                split.PaidCash = 17.52; split.PaidCard = 17.50; split.PaidCredit = 35.02 - (17.52 + 17.50);
+                Assert.Equal("مسدد", ((Sale)Call(f, "BuildPaidSale", split)).Status);
+                split.Dispose();
+
+                Assert.True(Database.SaveSale(s) > 0, Database.LastError);
+                var owed = Database.GetReceivables().Single();
+                Assert.Equal(17.51, owed.Total - owed.Paid, 2);
+                f.Close();
+            }
+        }
+    }
+}
