@@ -1384,7 +1384,7 @@ namespace CASHIR_C
                     TaxAmount  = tax,
                     Discount   = disc,
                     Total      = tot,
-                    Paid       = dlg.TotalPaid - dlg.PaidCredit,
+                    Paid       = Math.Round(dlg.TotalPaid - dlg.PaidCredit, 2),
                     Change     = Math.Max(0, dlg.TotalPaid - tot),
                     PayMethod  = dlg.PrimaryMethod,
                     CashierId  = Session.UserId
