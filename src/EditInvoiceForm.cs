@@ -214,6 +214,9 @@ namespace CASHIR_C
                 ForeColor = Theme.TextFg, BorderStyle = BorderStyle.FixedSingle,
                 Bounds = new Rectangle(80, 11, 110, 28)
             };
+            // Enter is the barcode box's own key: without this the form's AcceptButton takes it
+            // first and the KeyDown handler never runs.
+            _txtBarcode.PreviewKeyDown += (s, e) => { if (e.KeyCode == Keys.Return) e.IsInputKey = true; };
             _txtBarcode.KeyDown += TxtBarcode_KeyDown;
             pnlAdd.Controls.Add(_txtBarcode);
 

@@ -21,7 +21,8 @@ namespace CASHIR_C
         public double Change { get; set; }
         public string PayMethod { get; set; } = "";
         public int CashierId { get; set; }
-        public string CashierName { get; set; } = "";
+        // No Save writes it; null lets InvoicePrinter fall back to its own name for a sale read without it.
+        public string CashierName { get; set; }
         public List<SaleItem> Items { get; set; } = new List<SaleItem>();
 
         public string Status => Paid >= Total ? "مسدد" : (Paid > 0 ? "مسدد جزئي" : "غير مسدد");
