@@ -84,5 +84,17 @@ namespace CASHIR_C.Tests
             Assert.True(Database.DeleteCategory(cat.Id));
             Assert.Null(Database.ListProducts().Single().CategoryId);
         }
+
+        [Fact]
+        public void Csv_CellsWithCommasQuotesAndArabicSurviveExportThenImportParsing()
+        {
+            // The file dialogs keep the handlers out of reach; these are the two rules they run on.
+            var t = typeof(ProductsForm);
+            Func<string, string> q = c => (string)t.GetMethod("Q", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { c });
+            var cells = new[] { "12", "قلم \"أزرق\", كبير", "", "a,b", "1.5" };
+            var line = string.Join(",", cells.Select(q));
+            var parsed = (System.Collections.Generic.List<string>)t.GetMethod("ParseCsvLine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { line });
+            Assert.Equal(cells, parsed);
+        }
     }
 }
