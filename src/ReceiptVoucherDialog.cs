@@ -25,7 +25,7 @@ namespace CASHIR_C
 
         public ReceiptVoucherDialog(Sale sale)
         {
-            _sale = sale ?? throw new ArgumentNullException(nameof(sale));
+            _sale = sale;
             double remaining = Math.Round(sale.Total - sale.Paid, 2);
             var biz = Database.LoadSettings();
 
