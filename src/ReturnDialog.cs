@@ -174,7 +174,6 @@ namespace CASHIR_C
             {
                 var it = (SaleItem)row.Tag;
                 double.TryParse(row.Cells["ColReturn"].Value?.ToString(), NumberStyles.Any, CultureInfo.InvariantCulture, out double q);
-                q = Math.Min(q, it.Quantity);
                 if (q > 0) list.Add(new SaleItem { ProductId = it.ProductId, ProductName = it.ProductName, Quantity = q, UnitPrice = it.UnitPrice });
             }
             return list;
