@@ -1,9 +1,9 @@
 /*
  * Takes a payment against one invoice as a receipt voucher. The header shows the invoice number,
  * customer, total, paid and remaining (Total - Paid). The amount box starts at the remaining amount
- * and is held between 0.01 and it; the method list offers cash, card and transfer as enabled in
- * the settings, the default method first; notes are free text. Saving calls
- * Database.AddPaymentVoucher, puts the new voucher's id in VoucherId and closes with OK; a failed
+ * and is held between 0 and it; the method list offers cash, card and transfer as enabled in
+ * the settings, the default method first; notes are free text. Saving refuses an amount of 0 with
+ * a message, else calls Database.AddPaymentVoucher, puts the new voucher's id in VoucherId and closes with OK; a failed
  * save shows Database.LastError and keeps the dialog open. Printing and confirmation are left to
  * the callers (InvoicesForm, VouchersForm), which look the voucher up by VoucherId.
  */
@@ -73,7 +73,7 @@ namespace CASHIR_C
             _numAmount = new NumericUpDown
             {
                 Font = new Font("Tahoma", 13, FontStyle.Bold), BackColor = Theme.FieldFill, ForeColor = Theme.TextFg,
-                DecimalPlaces = 2, Maximum = (decimal)remaining, Minimum = 0.01m, Value = (decimal)remaining,
+                DecimalPlaces = 2, Maximum = (decimal)remaining, Minimum = 0, Value = (decimal)remaining,
                 TextAlign = HorizontalAlignment.Center,
                 Bounds = new Rectangle(176, y, 328, 32)
             };
@@ -124,6 +124,12 @@ namespace CASHIR_C
 
         private void BtnSave_Click(object sender, EventArgs e)
         {
+            if (_numAmount.Value <= 0)
+            {
+                MessageBox.Show(this, "أدخل مبلغاً أكبر من صفر.", "تنبيه", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
+                _numAmount.Focus();
+                return;
+            }
             int id = Database.AddPaymentVoucher(_sale.Id, (double)_numAmount.Value,
                 _cboMethod.SelectedItem?.ToString() ?? "نقدي", _txtNotes.Text.Trim());
             if (id == 0)

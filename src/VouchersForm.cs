@@ -109,8 +109,8 @@ namespace CASHIR_C
 
             var btnAdd = Btn("➕ سند جديد", 170);
             var btnDelete = Btn("🗑 حذف", 130);
-            var btnPrintThermal = Btn("🖨 طباعة حراري", 130);
-            var btnPrintA4 = Btn("🖨 طباعة A4", 100);
+            var btnPrintThermal = Btn("🖨 حراري", 130);
+            var btnPrintA4 = Btn("🖨 A4", 100);
             var btnRefresh = Btn("🔄 تحديث", 120);
             var btnClose = Btn("✖ إغلاق", 120);
 
