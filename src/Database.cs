@@ -28,7 +28,7 @@ namespace CASHIR_C
                 SeedDefaults();
                 return true;
             }
-            catch (Exception ex) { LastError = ex.Message; _conn = null; return false; }
+            catch (Exception ex) { LastError = ex.Message; _conn?.Dispose(); _conn = null; return false; }
         }
 
         public static void Close()
@@ -276,7 +276,7 @@ namespace CASHIR_C
             try
             {
                 if (string.IsNullOrEmpty(sale.InvoiceNo))
-                    sale.InvoiceNo = (Count("sales") + 1).ToString();
+                    sale.InvoiceNo = (SalesCount() + 1).ToString();
                 var id = ExecInsert(@"INSERT INTO sales (invoice_no, customer_id, date, subtotal, tax_rate,
                                        tax_amount, discount, total, paid, change_amount, pay_method, cashier_id,
                                        is_held) VALUES (@inv, @cust, datetime('now'), @sub, @tr, @ta, @disc, @tot, 0, 0, @pm, @cid, 1);",
@@ -356,7 +356,7 @@ namespace CASHIR_C
                            s.customer_id, COALESCE(c.name, '')
                     FROM sales s
                     LEFT JOIN customers c ON c.id = s.customer_id
-                    WHERE s.invoice_no = @inv AND COALESCE(s.is_return, 0) = 0
+                    WHERE s.invoice_no = @inv AND COALESCE(s.is_return, 0) = 0 AND COALESCE(s.is_held, 0) = 0
                     LIMIT 1;", _conn);
                 cmd.Parameters.AddWithValue("@inv", invoiceNo ?? "");
                 using var r = cmd.ExecuteReader();
@@ -408,7 +408,7 @@ namespace CASHIR_C
                 double returnTotal = 0;
                 foreach (var it in returnedItems) returnTotal += it.Quantity * it.UnitPrice;
 
-                long count = Count("sales") + 1;
+                long count = SalesCount() + 1;
                 var inv = count.ToString();
                 var id = ExecInsert(@"INSERT INTO sales (invoice_no, customer_id, date, subtotal, tax_rate,
                                        tax_amount, discount, total, paid, change_amount, pay_method, cashier_id,
@@ -441,10 +441,10 @@ namespace CASHIR_C
                 using var cmd = new SQLiteCommand(@"
                     SELECT s.id, s.invoice_no, s.date, s.subtotal, s.tax_amount,
                            s.discount, s.total, s.paid, s.change_amount, s.pay_method,
-                           s.customer_id, COALESCE(c.name, '')
+                           s.customer_id, COALESCE(c.name, ''), s.tax_rate
                     FROM sales s
                     LEFT JOIN customers c ON c.id = s.customer_id
-                    WHERE s.customer_id = @cid
+                    WHERE s.customer_id = @cid AND COALESCE(s.is_held, 0) = 0
                     ORDER BY s.id DESC
                     LIMIT @lim;", _conn);
                 cmd.Parameters.AddWithValue("@cid", customerId);
@@ -457,7 +457,7 @@ namespace CASHIR_C
                     Total = r.GetDouble(6), Paid = r.GetDouble(7), Change = r.GetDouble(8),
                     PayMethod = r.GetString(9),
                     CustomerId = r.IsDBNull(10) ? (int?)null : r.GetInt32(10),
-                    CustomerName = r.GetString(11)
+                    CustomerName = r.GetString(11), TaxRate = r.GetDouble(12)
                 });
             }
             catch (Exception ex) { LastError = ex.Message; }
@@ -485,7 +485,7 @@ namespace CASHIR_C
                 using var cmd = new SQLiteCommand(@"
                     SELECT s.id, s.invoice_no, s.date, s.subtotal, s.tax_amount,
                            s.discount, s.total, s.paid, s.change_amount, s.pay_method,
-                           s.customer_id, COALESCE(c.name, '')
+                           s.customer_id, COALESCE(c.name, ''), s.tax_rate
                     FROM sales s
                     LEFT JOIN customers c ON c.id = s.customer_id
                     WHERE COALESCE(s.is_held, 0) = 0
@@ -502,7 +502,7 @@ namespace CASHIR_C
                         Total = r.GetDouble(6), Paid = r.GetDouble(7), Change = r.GetDouble(8),
                         PayMethod = r.GetString(9),
                         CustomerId = r.IsDBNull(10) ? (int?)null : r.GetInt32(10),
-                        CustomerName = r.GetString(11)
+                        CustomerName = r.GetString(11), TaxRate = r.GetDouble(12)
                     });
                 }
             }
@@ -510,9 +510,16 @@ namespace CASHIR_C
             return list;
         }
 
+        // The highest sale id, not the row count: every invoice number is this plus one, and a
+        // count shrinks when a held sale is dropped, which would give an existing number again.
         public static long SalesCount()
         {
-            try { return Count("sales"); } catch { return 0; }
+            try
+            {
+                using var cmd = new SQLiteCommand("SELECT COALESCE(MAX(id), 0) FROM sales;", _conn);
+                return (long)cmd.ExecuteScalar();
+            }
+            catch { return 0; }
         }
 
         public static long CountCategoriesTotal()
@@ -572,7 +579,7 @@ namespace CASHIR_C
             {
                 if (string.IsNullOrEmpty(sale.InvoiceNo))
                 {
-                    long next = Count("sales") + 1;
+                    long next = SalesCount() + 1;
                     sale.InvoiceNo = next.ToString();
                 }
                 var id = ExecInsert(@"INSERT INTO sales (invoice_no, customer_id, date, subtotal, tax_rate,
@@ -590,7 +597,7 @@ namespace CASHIR_C
                 {
                     Exec("INSERT INTO sale_items (sale_id, product_id, quantity, unit_price) VALUES (@s, @p, @q, @u);",
                         ("@s", id), ("@p", it.ProductId), ("@q", it.Quantity), ("@u", it.UnitPrice));
-                    Exec("UPDATE products SET quantity = quantity - @q WHERE id = @p AND (allow_no_qty = 1 OR quantity >= @q);",
+                    Exec("UPDATE products SET quantity = quantity - @q WHERE id = @p;",
                         ("@q", it.Quantity), ("@p", it.ProductId));
                 }
                 tx.Commit();
@@ -615,7 +622,7 @@ namespace CASHIR_C
                 {
                     Exec("INSERT INTO sale_items (sale_id, product_id, quantity, unit_price) VALUES (@s,@p,@q,@u);",
                         ("@s", sale.Id), ("@p", it.ProductId), ("@q", it.Quantity), ("@u", it.UnitPrice));
-                    Exec("UPDATE products SET quantity = quantity - @q WHERE id = @p AND (allow_no_qty = 1 OR quantity >= @q);",
+                    Exec("UPDATE products SET quantity = quantity - @q WHERE id = @p;",
                         ("@q", it.Quantity), ("@p", it.ProductId));
                 }
 
@@ -859,7 +866,6 @@ namespace CASHIR_C
                     FROM sales
                     WHERE COALESCE(is_held,0)=0
                       AND COALESCE(is_return,0)=0
-                      AND pay_method = 'آجل'
                       AND total > paid;", _conn);
                 using var recRd = recCmd.ExecuteReader();
                 if (recRd.Read())
@@ -1650,7 +1656,7 @@ namespace CASHIR_C
             try
             {
                 using var cmdNo = new SQLiteCommand(
-                    "SELECT COUNT(*)+1 FROM payment_vouchers;", _conn);
+                    "SELECT COALESCE(MAX(id), 0)+1 FROM payment_vouchers;", _conn);
                 long count  = (long)cmdNo.ExecuteScalar();
                 var voucherNo = "VCH-" + count;
                 var id = ExecInsert(@"INSERT INTO payment_vouchers
@@ -1806,7 +1812,8 @@ namespace CASHIR_C
                 string dt = string.IsNullOrEmpty(dateTo)   ? "2099-12-31" : dateTo;
                 using var cmd = new SQLiteCommand(@"
                     SELECT COUNT(*), COALESCE(SUM(pv.amount),0),
-                           COALESCE(SUM(CASE WHEN s.total > s.paid THEN s.total - s.paid ELSE 0 END),0)
+                           COALESCE((SELECT SUM(total - paid) FROM sales WHERE total > paid AND id IN
+                               (SELECT sale_id FROM payment_vouchers WHERE payment_date BETWEEN @f AND @t)),0)
                     FROM payment_vouchers pv
                     JOIN sales s ON s.id = pv.sale_id
                     WHERE pv.payment_date BETWEEN @f AND @t;", _conn);

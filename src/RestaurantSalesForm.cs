@@ -1195,8 +1195,8 @@ namespace CASHIR_C
         // ══════════════════════════════════════════════════════
         private void NewOrder()
         {
-            // Clears the cart and the order discount, then numbers the order as the sales count
-            // plus one (41 saved sales give 42); if the count fails, a fixed word is shown
+            // Clears the cart and the order discount, then numbers the order as the highest sale
+            // id plus one (41 saved sales give 42); if the count fails, a fixed word is shown
             // instead.
             _cart.Clear(); _discountAmt = 0;
             try { txtInvNo.Text = (Database.SalesCount() + 1).ToString(); }

@@ -220,7 +220,8 @@ namespace CASHIR_C
         private void RefreshStats()
         {
             double total = 0, remaining = 0;
-            foreach (var v in _all) { total += v.Amount; remaining += v.Remaining; }
+            var sales = new HashSet<int>();   // a sale's remainder counts once, however many vouchers it has
+            foreach (var v in _all) { total += v.Amount; if (sales.Add(v.SaleId)) remaining += v.Remaining; }
             _statCount.Text = _all.Count.ToString();
             _statTotal.Text = total.ToString("N0");
             _statRemaining.Text = remaining.ToString("N0");

@@ -41,6 +41,10 @@ namespace CASHIR_C.Tests
             Assert.Equal((50.0, 2), (t.SalesToday, t.InvoicesToday));
             Assert.Equal(1, t.OutOfStock);
             Assert.Equal((15.0, 1), (t.ReceivablesTotal, t.ReceivablesCount));
+
+            Database.SaveSale(Make.Sale(p, 1, paid: 8));   // cash 8 of 10: the 2 left is owed too
+            t = Database.GetTodayStats();
+            Assert.Equal((17.0, 2), (t.ReceivablesTotal, t.ReceivablesCount));
         }
     }
 }

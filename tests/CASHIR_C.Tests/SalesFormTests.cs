@@ -72,5 +72,20 @@ namespace CASHIR_C.Tests
                 f.Close();
             }
         }
+
+        [Fact]
+        public void NextInvoiceNumber_IsNewAfterAHeldSaleIsDropped()
+        {
+            var p = Make.Product(qty: 5);
+            int held = Database.SaveHeldSale(Make.Sale(p, 1, paid: 0));   // "1"
+            Database.SaveSale(Make.Sale(p, 1, paid: 10));                  // "2"
+            Database.DeleteHeldSale(held);
+            using (var f = new SalesForm())
+            {
+                f.Show();
+                Assert.Equal("3", Field<TextBox>(f, "_txtInvNo").Text);
+                f.Close();
+            }
+        }
     }
 }
