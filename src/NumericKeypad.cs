@@ -20,6 +20,11 @@ namespace CASHIR_C
         /// digit replaces it instead of being appended.
         /// </summary>
         private string        _raw  = "0";
+        /// <summary>
+        /// Set when a shown field's text changes other than by a key here: typing in the field,
+        /// its spin arrows or a transfer button.
+        /// </summary>
+        private bool          _edited;
 
         public static readonly int PanelWidth  = 206;
         public static readonly int PanelHeight = 280;
@@ -50,7 +55,10 @@ namespace CASHIR_C
                 foreach (Control c in f.Controls)
                 {
                     if (c is TextBox tb)
+                    {
                         tb.GotFocus += (s, e) => SwitchTarget(f);
+                        tb.TextChanged += (s, e) => { if (f.Visible && tb.Text != _raw) _edited = true; };
+                    }
                 }
             }
             // The first non-null field becomes the target straight away, so the keys work before
@@ -122,6 +130,15 @@ namespace CASHIR_C
             if (_target == null) return;
             var tb = GetInnerTb(_target);
             if (tb == null) return;
+            if (_edited)
+            {
+                // The buffer goes on from the field's value, unless only its shown form changed
+                // ("12." shown as "12.00").
+                double v = (double)_target.Value;
+                _edited = false;
+                if (v != double.Parse(_raw, CultureInfo.InvariantCulture))
+                    _raw = v == 0 ? "0" : v.ToString(CultureInfo.InvariantCulture);
+            }
 
             switch (key)
             {
@@ -144,7 +161,8 @@ namespace CASHIR_C
             }
 
             // The caret is moved to the end so that typing on a physical keyboard keeps appending.
-            tb.Text = _raw;
+            // The box reads its text in the current culture, so '.' goes in as its decimal sign.
+            tb.Text = _raw.Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
             tb.SelectionStart  = tb.Text.Length;
             tb.SelectionLength = 0;
         }

@@ -310,14 +310,15 @@ namespace CASHIR_C
         /// الـ NumericUpDown (DecimalPlaces=2 يقرّب Value لعدد منازل محدد).</summary>
         private static double ReadNum(NumericUpDown num)
         {
-            // Parsing the inner TextBox text reflects typing before Value commits. Commas are
-            // stripped and the invariant culture is used, so "1,250.5" reads as 1250.5.
+            // Parsing the inner TextBox text reflects typing before Value commits. It is read in the
+            // current culture, as the box writes it, so "1,250.5" reads as 1250.5 and, where the
+            // comma is the decimal sign, "1.250,5" does too.
             // NumberStyles.Any allows forms such as "(5)", which reads as -5 and is then clamped
             // to 0. Text that does not parse, such as an empty box, falls back to Value.
             if (num == null) return 0;
             foreach (Control c in num.Controls)
-                if (c is TextBox tb && double.TryParse(tb.Text.Replace(",", "").Trim(),
-                        NumberStyles.Any, CultureInfo.InvariantCulture, out double d))
+                if (c is TextBox tb && double.TryParse(tb.Text.Trim(),
+                        NumberStyles.Any, CultureInfo.CurrentCulture, out double d))
                     return Math.Max(0, d);
             return Math.Max(0, (double)num.Value);
         }
@@ -325,22 +326,25 @@ namespace CASHIR_C
         private void RefreshTotals()
         {
             // Each refresh replaces all four Paid fields from the boxes, so nothing earlier
-            // survives. A credit added on confirm happens after the last refresh.
+            // survives. A credit added on confirm happens after the last refresh. Credit is held to
+            // what the settled methods leave unpaid, so it never books debt on a paid total.
             PaidCash     = ReadNum(numCash);
             PaidCard     = ReadNum(numCard);
             PaidTransfer = ReadNum(numTransfer);
             PaidCredit   = ReadNum(numCredit);
 
             // "مجموع المدفوع" يشمل فقط الوسائل المسدَّدة (نقدي/شبكة/تحويل) — بدون الآجل.
-            double paidNow  = PaidCash + PaidCard + PaidTransfer;
+            // Sums are rounded to cents: 11.62 + 11.61 would otherwise fall short of 23.23.
+            double paidNow  = Math.Round(PaidCash + PaidCard + PaidTransfer, 2);
+            PaidCredit      = Math.Min(PaidCredit, Math.Max(0, Math.Round(_totalDue - paidNow, 2)));
             // The shortfall test uses totalSum, which includes credit, while the change test below
             // uses only paidNow.
-            double totalSum = paidNow + PaidCredit;
+            double totalSum = Math.Round(paidNow + PaidCredit, 2);
             lblSum.Text = paidNow.ToString("0.00");
 
             // Worked cases for a total of 100. Cash 60 shows 40 still owed. Cash 120 shows change
             // of 20. Cash 70 plus credit 30 reaches the third branch and shows 30 on account. Cash
-            // 60 plus credit 60 also lands in the third branch and shows 60.
+            // 60 plus credit 60 also lands in the third branch and shows the 40 held as credit.
             if (totalSum < _totalDue)
             {
                 // المدفوع أقل من المطلوب: الفرق سيُسجَّل كآجل.
@@ -379,8 +383,8 @@ namespace CASHIR_C
         /// </summary>
         private void BtnConfirm_Click(object sender, EventArgs e)
         {
-            double paidNow = PaidCash + PaidCard + PaidTransfer;
-            double total   = paidNow + PaidCredit;
+            double paidNow = Math.Round(PaidCash + PaidCard + PaidTransfer, 2);
+            double total   = Math.Round(paidNow + PaidCredit, 2);
             // With nothing entered in any box, the question defaults to No (Button2). Yes books
             // the whole total as credit and closes immediately, skipping the largest-method choice
             // below.

@@ -87,5 +87,38 @@ namespace CASHIR_C.Tests
                 f.Close();
             }
         }
+
+        [Fact]
+        public void PaymentDialog_CreditOnlyWhatIsUnpaid_CommaCultureCents_KeypadGoesOnFromTypedValue()
+        {
+            using (var dlg = new PaymentDialog(100, Database.LoadSettings()))
+            {
+                Make.Get<NumericUpDown>(dlg, "numCredit").Value = 50;   // cash already holds the 100
+                Make.Click(dlg, "BtnConfirm_Click");
+                Assert.Equal((100.0, 0.0, "نقدي"), (dlg.TotalPaid, dlg.PaidCredit, dlg.PrimaryMethod));
+            }
+
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using (var dlg = new PaymentDialog(35.02, Database.LoadSettings()))
+                {
+                    Assert.Equal(35.02, dlg.PaidCash);
+                    foreach (var key in new[] { "C", "1", ".", "5" }) Make.Call(dlg.Controls.OfType<NumericKeypad>().Single(), "PressKey", key);
+                    Assert.Equal(1.5, dlg.PaidCash);
+                }
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+
+            using (var dlg = new PaymentDialog(35.02, Database.LoadSettings()))
+            {
+                dlg.Show();
+                var box = Make.Get<NumericUpDown>(dlg, "numCash").Controls.OfType<TextBox>().Single();
+                box.Text = "20";   // typed in the box itself
+                Make.Call(dlg.Controls.OfType<NumericKeypad>().Single(), "PressKey", "5");
+                Assert.Equal("205", box.Text);
+            }
+        }
     }
 }
