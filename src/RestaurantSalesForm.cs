@@ -45,7 +45,7 @@ namespace CASHIR_C
             public string ImagePath = "";
             /// <summary>
             /// Line-level discount as a money amount, not a percent; the discount button caps it at
-            /// Qty × UnitPrice when it is entered.
+            /// Qty × UnitPrice when it is entered, and the minus button again when Qty drops.
             /// </summary>
             public double Discount;
             /// <summary>
@@ -467,9 +467,9 @@ namespace CASHIR_C
         // ── Cart header column positions ──
         private void LayoutCartHdr()
         {
-            // Places the headers from the left edge in the order total, discount, price, quantity
-            // and name, using fixed widths; the name column takes the remainder but never less
-            // than 60.
+            // Places the headers from the left edge in the order total, price, discount, quantity
+            // and name, as BuildCartRow places its columns, using fixed widths; the name column
+            // takes the remainder but never less than 60.
             int W = pnlCartHdr.ClientSize.Width;
             int H = pnlCartHdr.ClientSize.Height;
 
@@ -486,11 +486,11 @@ namespace CASHIR_C
             // x accumulates each column's width, so the next label starts where the previous one
             // ended.
             lblHdrTotal.SetBounds(x, 0, uW, H); x += uW;
+            lblHdrPrice.SetBounds(x, 0, pW, H); x += pW;
             // discount header has no field — find it by its text
             pnlCartHdr.Controls.OfType<Label>()
                 .FirstOrDefault(l => l.Text == "خصم")
                 ?.SetBounds(x, 0, dW, H); x += dW;
-            lblHdrPrice.SetBounds(x, 0, pW, H); x += pW;
             lblHdrQty.SetBounds(x, 0, qW, H);   x += qW;
             lblHdrName.SetBounds(x, 0, nameW, H);
         }
@@ -659,7 +659,9 @@ namespace CASHIR_C
                     // the all button.
                     bool a = b.Tag as int? == _selCatId;
                     b.BackColor = a ? Color.FromArgb(37,99,235) : Color.FromArgb(22,36,72);
+                    var old = b.Font;
                     b.Font = new Font("Tahoma", 9.5f, a ? FontStyle.Bold : FontStyle.Regular);
+                    old.Dispose();
                 }
                 RefreshTiles();
             };
@@ -673,7 +675,8 @@ namespace CASHIR_C
             if (flpTiles == null) return;
             flpTiles.SuspendLayout();
             // Tiles are rebuilt from scratch on every call, so their click and hover closures
-            // always refer to the current Product objects.
+            // always refer to the current Product objects; the old ones are disposed first.
+            DisposeChildren(flpTiles);
             flpTiles.Controls.Clear();
             var prods = _selCatId == null ? _allProducts
                 : _allProducts.Where(p => p.CategoryId == _selCatId).ToList();
@@ -879,8 +882,9 @@ namespace CASHIR_C
             // The clear and resize paths can call this before the cart panel is built.
             if (pnlCartScroll == null) return;
             pnlCartScroll.SuspendLayout();
-            // All rows are rebuilt on each change; the Controls.Clear also removes the empty
-            // label, which is added back below only when the cart is empty.
+            // All rows are rebuilt on each change and the old ones disposed; the Controls.Clear
+            // also removes the empty label, which is added back below only when the cart is empty.
+            DisposeChildren(pnlCartScroll, lblCartEmpty);
             pnlCartScroll.Controls.Clear();
 
             if (_cart.Count == 0)
@@ -1071,8 +1075,10 @@ namespace CASHIR_C
             { c.MouseEnter += rEnter; c.MouseLeave += rLeave; }
 
             // At quantity 1 the minus button removes the line instead of going to zero; above 1 it
-            // subtracts one. A quantity between 0 and 1 also takes the remove branch.
-            btnM.Click  += (s,e) => { if (item.Qty > 1) { item.Qty--; RenderCart(); } else RemoveItem(item); };
+            // subtracts one and caps the discount at the smaller gross amount. A quantity between 0
+            // and 1 also takes the remove branch.
+            btnM.Click  += (s,e) => { if (item.Qty > 1) { item.Qty--;
+                item.Discount = Math.Min(item.Discount, item.Qty * item.UnitPrice); RenderCart(); } else RemoveItem(item); };
             // Each quantity change rebuilds every row, so this row and its closures are discarded
             // and the new row captures the same CartItem.
             btnP.Click  += (s,e) => { item.Qty++; RenderCart(); };
@@ -1105,7 +1111,10 @@ namespace CASHIR_C
                 {
                     using (var fs = new FileStream(item.ImagePath, FileMode.Open, FileAccess.Read))
                     {
-                        Image img = Image.FromStream(fs);
+                        // A copy, as an image read from a stream needs that stream for as long
+                        // as it lives.
+                        Image img;
+                        using (var src = Image.FromStream(fs)) img = new Bitmap(src);
                         _thumbCache[item.ProductId] = img;
                         _tileImages.Add(img);   // dispose when form closes
                         pic.Image = img;
@@ -1237,7 +1246,9 @@ namespace CASHIR_C
                 Subtotal    = sub,
                 TaxRate     = _taxEnabled ? _taxRate : 0,
                 TaxAmount   = tax,
-                Discount    = disc,
+                // Held lines keep no discount, so the item discounts ride on the order discount
+                // that ResumeOrder restores.
+                Discount    = Math.Round(disc + _cart.Sum(c => c.Qty * c.UnitPrice) - sub, 2),
                 Total       = subN + tax,
                 PayMethod   = "نقدي",
                 CashierId   = Session.UserId,
@@ -1302,11 +1313,13 @@ namespace CASHIR_C
                     });
                 }
 
-                // Restore customer
+                // Restore customer: the cash customer at index 0 unless the held one is found, so
+                // the customer chosen for the discarded cart does not carry over.
+                cmbCustomer.SelectedIndex = 0;
                 if (held.CustomerId.HasValue)
                 {
                     // Searches the bound items for the held customer id; if none matches, the
-                    // combo keeps its current selection.
+                    // cash customer stays selected.
                     for (int i = 0; i < cmbCustomer.Items.Count; i++)
                     {
                         var c = cmbCustomer.Items[i] as Customer;
@@ -1495,6 +1508,22 @@ namespace CASHIR_C
             BackColor = Color.FromArgb(32,55,100), Cursor = Cursors.Hand,
             Bounds = new Rectangle(x, y, 30, 28)
         };
+
+        /// <summary>
+        /// Disposes every child of parent except keep, with the fonts given to that child's own
+        /// children; a control without its own font shows its parent's (the rows and tiles do),
+        /// which is left alone. Disposing a PictureBox leaves its image, which _thumbCache shares.
+        /// </summary>
+        private static void DisposeChildren(Control parent, Control keep = null)
+        {
+            foreach (var c in parent.Controls.Cast<Control>().Where(c => c != keep).ToList())
+            {
+                var fonts = c.Controls.Cast<Control>().Select(ch => ch.Font)
+                    .Where(f => !ReferenceEquals(f, c.Font)).ToList();
+                c.Dispose();
+                fonts.ForEach(f => f.Dispose());
+            }
+        }
 
         /// <summary>
         /// Releases the loaded thumbnail images along with the form's components; _thumbCache holds

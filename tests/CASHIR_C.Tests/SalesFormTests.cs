@@ -1,3 +1,8 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -71,6 +76,69 @@ namespace CASHIR_C.Tests
                 Assert.Equal(17.51, owed.Total - owed.Paid, 2);
                 f.Close();
             }
+        }
+
+        /// Runs act on the next modal window (a message box or a dialog) once it is shown.
+        private static void OnModal(Action<Form> act)
+        {
+            var t = new Timer { Interval = 50 };
+            t.Tick += (o, e) =>
+            {
+                var m = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal);
+                if (m != null) { t.Dispose(); act(m); }
+            };
+            t.Start();
+        }
+
+        [Fact]
+        public void RestaurantCart_MinusKeepsLineDiscountToLine_RebuildsDisposeOldRows_HoldResumeKeepsTotal()
+        {
+            Assert.True(Database.AuthenticateUser("admin", "admin", out var admin));
+            Session.SignIn(admin);
+            string img = Path.GetTempFileName();
+            using (var bmp = new Bitmap(8, 8)) bmp.Save(img, System.Drawing.Imaging.ImageFormat.Png);
+            var burger = Make.Product(0, 12.5, noQty: true);
+            burger.ImagePath = img; Database.SaveProduct(burger);
+            var tea = Make.Product(0, 10, noQty: true);
+            Database.SaveCustomer(new Customer { Name = "سالم" });
+
+            using (var f = new RestaurantSalesForm())
+            {
+                f.Show();   // tax 15% by default
+                Call(f, "AddToCart", burger); Call(f, "AddToCart", burger); Call(f, "AddToCart", tea);
+                var line = ((IList)Field<object>(f, "_cart"))[0];
+                line.GetType().GetField("Discount").SetValue(line, 25.0);   // the whole line
+                var scroll = Field<Panel>(f, "pnlCartScroll");
+                Call(f, "RenderCart");
+                var rows = scroll.Controls.Cast<Control>().ToList();
+                var tiles = Field<FlowLayoutPanel>(f, "flpTiles").Controls.Cast<Control>().ToList();
+                rows[0].Controls.OfType<Button>().First(b => b.Text == "−").PerformClick();
+                // 12.50 − 12.50 + 10.00, plus 1.50 tax: the discount no longer takes from the tea.
+                var total = Field<Label>(f, "lblTotal");
+                Assert.Equal("11.50", total.Text);
+                Call(f, "RefreshTiles");
+                Assert.True(rows.Concat(tiles).All(c => c.IsDisposed));
+                // The cached thumbnail, shared by the rows, outlives the rows that showed it.
+                var thumb = Field<Dictionary<int, Image>>(f, "_thumbCache")[burger.Id];
+                using (var g = f.CreateGraphics()) g.DrawImage(thumb, 0, 0);
+
+                OnModal(m => m.Close());
+                Call(f, "HoldOrder");
+                Assert.Equal(11.50, Database.ListHeldSales().Single().Total, 2);
+                var cust = Field<ComboBox>(f, "cmbCustomer");
+                cust.SelectedIndex = 1;
+                OnModal(m =>
+                {
+                    var grid = Field<DataGridView>(m, "_grid");
+                    grid.CurrentCell = grid.Rows[0].Cells[0];
+                    Call(m, "BtnResume_Click", m, EventArgs.Empty);
+                });
+                Call(f, "ResumeOrder");
+                Assert.Equal("11.50", total.Text);
+                Assert.Equal(0, cust.SelectedIndex);   // a held cash order
+                f.Close();
+            }
+            File.Delete(img);
         }
     }
 }
