@@ -83,7 +83,9 @@ namespace CASHIR_C
                                 MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
                 return;
             }
-            // Keeps the _editing copy filled on selection, so Save writes back this customer's Id.
+            // Fills the _editing copy from the current row, which a reload leaves highlighted but
+            // not filled in, so Save writes back this customer's Id.
+            FillFormFrom((Customer)grid.CurrentRow.DataBoundItem);
             SetEditMode(true);
             txtName.Focus();
         }
@@ -129,9 +131,9 @@ namespace CASHIR_C
         private void Grid_SelectionChanged(object sender, EventArgs e)
         {
             var c = grid.CurrentRow?.DataBoundItem as Customer;
-            // Runs on every change of current row, including while in edit mode, replacing
-            // whatever was typed.
-            if (c != null) FillFormFrom(c);
+            // Runs on every change of current row outside edit mode, so a row clicked while adding
+            // or editing leaves what was typed and the customer being saved.
+            if (c != null && !_isEditMode) FillFormFrom(c);
             RefreshButtonStates();
         }
 

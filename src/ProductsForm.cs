@@ -139,6 +139,9 @@ namespace CASHIR_C
                 MessageBox.Show(this, "اختر منتجاً من القائمة أولاً.", "تعديل", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
                 return;
             }
+            // A reload leaves the first row highlighted but the form cleared, so the row is filled
+            // in here.
+            FillFormFrom((Product)grid.CurrentRow.DataBoundItem);
             SetEditMode(true);
             txtName.Focus();
         }
@@ -244,6 +247,9 @@ namespace CASHIR_C
             statExpiredNum.Text = Database.CountExpired().ToString();
         }
 
+        /// <summary>One font for the row numbers, however often the grid is rebound.</summary>
+        private static readonly Font RowNumberFont = new Font("Tahoma", 10f, FontStyle.Bold);
+
         /// <summary>Narrows <c>_allProducts</c> by the selected view filter, then searches it by Code (or Name)
         /// and rebinds the grid to whatever matches.</summary>
         private void ApplyProductFilter()
@@ -314,7 +320,7 @@ namespace CASHIR_C
                 grid.RowHeadersVisible = true;
                 grid.RowHeadersWidth = 56;
                 grid.RowHeadersDefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleCenter;
-                grid.RowHeadersDefaultCellStyle.Font = new Font("Tahoma", 10f, FontStyle.Bold);
+                grid.RowHeadersDefaultCellStyle.Font = RowNumberFont;
                 grid.RowHeadersDefaultCellStyle.BackColor = Theme.SidebarBg; // different visual style from column headers
                 grid.TopLeftHeaderCell.Value = "م.";
                 // Unsubscribing before subscribing keeps exactly one RowPostPaint handler, even
@@ -341,10 +347,11 @@ namespace CASHIR_C
 
         private void Grid_SelectionChanged(object sender, EventArgs e)
         {
-            // A change with no bound row, such as after clearing, leaves the form as it is and
-            // only updates the buttons.
+            // A change with no bound row, such as after clearing, or any change in edit mode (a row
+            // click, or a search that rebinds the grid) leaves the form as it is and only updates
+            // the buttons.
             Product p = grid.CurrentRow?.DataBoundItem as Product;
-            if (p != null) FillFormFrom(p);
+            if (p != null && !_isEditMode) FillFormFrom(p);
             RefreshButtonStates();
         }
 
@@ -791,14 +798,17 @@ namespace CASHIR_C
                     for (int i = 1; i < lines.Length; i++)
                     {
                         string line = lines[i];
+                        // A quoted cell may hold line breaks (notes): while a quote is left open, the
+                        // record goes on in the next line.
+                        while (line.Split('"').Length % 2 == 0 && i + 1 < lines.Length) line += Environment.NewLine + lines[++i];
                         if (string.IsNullOrWhiteSpace(line)) continue;
                         var f = ParseCsvLine(line);
                         // Rows with fewer than 13 cells are counted as skipped. Extra cells past
                         // the 13th are ignored.
                         if (f.Count < CsvHeaders.Length) { skipped++; continue; }
 
-                        // A missing or non-numeric ID becomes 0, so that row is counted as added,
-                        // not updated.
+                        // A missing or non-numeric ID, or one no saved product has, becomes 0, so that
+                        // row is counted as added, not updated.
                         int.TryParse(f[0], out int id);
                         string catName = (f[3] ?? "").Trim();
                         string supName = (f[4] ?? "").Trim();
@@ -825,9 +835,11 @@ namespace CASHIR_C
                             existingCats = Database.ListCategories();
                         }
 
+                        // The file has no image or discount columns, so a saved product keeps its own.
+                        var old = _allProducts.Find(x => x.Id == id);
                         var p = new Product
                         {
-                            Id = id,
+                            Id = old?.Id ?? 0,
                             Barcode = f[1] ?? "",
                             Name = f[2] ?? "",
                             CategoryId = catId,
@@ -839,19 +851,27 @@ namespace CASHIR_C
                             IsTaxable = (f[9] ?? "1") != "0",
                             AllowNoQty = (f[10] ?? "0") == "1",
                             ExpiryDate = f[11] ?? "",
-                            Notes = f[12] ?? ""
+                            Notes = f[12] ?? "",
+                            ImagePath = old?.ImagePath ?? "",
+                            DiscountValue = old?.DiscountValue ?? 0,
+                            DiscountType = old?.DiscountType ?? "%",
+                            DiscountFrom = old?.DiscountFrom ?? "",
+                            DiscountTo = old?.DiscountTo ?? ""
                         };
                         // A blank name skips the row. The check runs after the category lookup, so
                         // a category named on such a row may already have been created.
                         if (string.IsNullOrWhiteSpace(p.Name)) { skipped++; continue; }
-                        // A row counts as updated when its ID cell was non-zero, and as added
+                        // A row counts as updated when its ID is a saved product's, and as added
                         // otherwise.
                         bool existed = p.Id != 0;
-                        Database.SaveProduct(p);
+                        // A barcode another product has is refused, and that row counts as skipped.
+                        if (Database.SaveProduct(p) == 0) { skipped++; continue; }
                         if (existed) updated++; else added++;
                     }
-                    // The grid reloads once after all rows. An exception inside the loop skips
-                    // this and shows the error message, not the summary.
+                    // The categories and the grid reload once after all rows, so new categories can
+                    // be chosen. An exception inside the loop skips this and shows the error
+                    // message, not the summary.
+                    LoadCategories();
                     ReloadGrid();
                     MessageBox.Show(this, $"تم استيراد {added + updated} منتج\n"
                                         + $"   • جديد:   {added}\n"

@@ -74,8 +74,9 @@ namespace CASHIR_C
                 MessageBox.Show(this, "اختر مورداً من القائمة أولاً.", "تعديل", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
                 return;
             }
-            // The fields already hold the selected row from Grid_SelectionChanged, so Edit only
-            // unlocks them.
+            // The fields are filled from the current row here, since a reload leaves it highlighted
+            // but not filled in, and then unlocked.
+            FillFormFrom((Supplier)grid.CurrentRow.DataBoundItem);
             SetEditMode(true);
             txtName.Focus();
         }
@@ -127,8 +128,8 @@ namespace CASHIR_C
         {
             var s = grid.CurrentRow?.DataBoundItem as Supplier;
             // When the selection is cleared there is no bound item, and the fields keep their last
-            // values.
-            if (s != null) FillFormFrom(s);
+            // values. In edit mode they keep what was typed and the supplier being saved.
+            if (s != null && !_isEditMode) FillFormFrom(s);
             RefreshButtonStates();
         }
 

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 
 namespace CASHIR_C.Tests
 {
@@ -34,5 +37,26 @@ namespace CASHIR_C.Tests
 
         public static T Get<T>(object form, string field) =>
             (T)form.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+
+        /// Runs a handler that asks for a file: Mono's file dialog gets `path` and its OK button,
+        /// and each message box after it is closed.
+        public static void WithFile(string path, Action run)
+        {
+            using var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                foreach (var d in Application.OpenForms.Cast<Form>().Where(d => d.GetType().Namespace == "System.Windows.Forms").ToArray())
+                {
+                    var name = All(d).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                    if (name == null) { d.Close(); continue; }
+                    name.Text = path;
+                    ((Button)d.AcceptButton).PerformClick();
+                }
+            };
+            t.Start();
+            run();
+        }
+
+        static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(k => All(k).Prepend(k));
     }
 }

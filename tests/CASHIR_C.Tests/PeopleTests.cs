@@ -13,10 +13,17 @@ namespace CASHIR_C.Tests
             f.Show();
             var grid = Make.Get<DataGridView>(f, "grid");
             var phone = Make.Get<TextBox>(f, "txtPhone");
+            var name = Make.Get<TextBox>(f, "txtName");
 
             Make.Click(f, "BtnNew_Click");
-            Make.Get<TextBox>(f, "txtName").Text = " سعيد ";
+            name.Text = " سعيد ";
             phone.Text = "0555";
+            Make.Click(f, "BtnSave_Click");
+
+            // A row clicked while adding leaves the new customer as typed.
+            Make.Click(f, "BtnNew_Click");
+            name.Text = "ناصر";
+            grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((Customer)r.DataBoundItem).Id == 1).Cells["Name"];
             Make.Click(f, "BtnSave_Click");
 
             var row = grid.Rows.Cast<DataGridViewRow>().Single(r => ((Customer)r.DataBoundItem).Name == "سعيد");
@@ -25,8 +32,13 @@ namespace CASHIR_C.Tests
             phone.Text = "0566";
             Make.Click(f, "BtnSave_Click");
 
-            Assert.Equal(2, Database.ListCustomers().Count);   // with the seeded walk-in customer
+            Assert.Equal(3, Database.ListCustomers().Count);   // with the seeded walk-in customer
             Assert.Equal("0566", Database.ListCustomers().Single(c => c.Name == "سعيد").Phone);
+            Assert.Contains(Database.ListCustomers(), c => c.Name == "ناصر");
+
+            // After the reload, Edit takes the highlighted first row into the fields.
+            Make.Click(f, "BtnEdit_Click");
+            Assert.Equal(((Customer)grid.CurrentRow.DataBoundItem).Name, name.Text);
         }
 
         [Fact]
@@ -53,6 +65,10 @@ namespace CASHIR_C.Tests
             s = Assert.Single(Database.ListSuppliers());
             Assert.Equal("", s.TaxNumber);
             Assert.Equal("1", Make.Get<Label>(f, "statNoTax").Text);
+
+            // After the reload, Edit takes the highlighted first row into the fields.
+            Make.Click(f, "BtnEdit_Click");
+            Assert.Equal("مورد الشرق", Make.Get<TextBox>(f, "txtName").Text);
         }
     }
 }

@@ -35,6 +35,17 @@ namespace CASHIR_C.Tests
             Assert.Equal(("شاحن", "111", ((Category)category.Items[1]).Name, 35.0, 4.0, "درزن"),
                          (p.Name, p.Barcode, p.CategoryName, p.SellPrice, p.Quantity, p.Unit));
             Assert.Contains(Database.ListUnits(), u => u.Name == "درزن");
+
+            // A row clicked while adding leaves the new product as typed; Edit after the reload
+            // takes the highlighted first row into the form.
+            Make.Click(f, "BtnNew_Click");
+            Make.Get<TextBox>(f, "txtName").Text = "كابل";
+            category.SelectedIndex = 1;
+            grid.CurrentCell = grid.Rows[0].Cells["Name"];
+            Make.Click(f, "BtnSave_Click");
+            Assert.Equal(2, Database.ListProducts().Count);
+            Make.Click(f, "BtnEdit_Click");
+            Assert.Equal(((Product)grid.CurrentRow.DataBoundItem).Name, Make.Get<TextBox>(f, "txtName").Text);
         }
 
         [Fact]
@@ -88,13 +99,35 @@ namespace CASHIR_C.Tests
         [Fact]
         public void Csv_CellsWithCommasQuotesAndArabicSurviveExportThenImportParsing()
         {
-            // The file dialogs keep the handlers out of reach; these are the two rules they run on.
+            // The two rules that the export and import handlers run on.
             var t = typeof(ProductsForm);
             Func<string, string> q = c => (string)t.GetMethod("Q", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { c });
             var cells = new[] { "12", "قلم \"أزرق\", كبير", "", "a,b", "1.5" };
             var line = string.Join(",", cells.Select(q));
             var parsed = (System.Collections.Generic.List<string>)t.GetMethod("ParseCsvLine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { line });
             Assert.Equal(cells, parsed);
+        }
+
+        [Fact]
+        public void Csv_ExportThenImport_KeepsImageDiscountAndMultiLineNotes_AndOffersNewCategories()
+        {
+            var p = new Product { Name = "شاحن", Barcode = "1001", SellPrice = 35, ImagePath = "/img/p.png", DiscountValue = 10,
+                                  DiscountFrom = "2026-01-01", DiscountTo = "2026-12-31", Notes = "سطر أول" + Environment.NewLine + "سطر ثان" };
+            Database.SaveProduct(p);
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            using var f = new ProductsForm();
+            f.Show();
+            Make.WithFile(path, () => Make.Click(f, "BtnExportCsv_Click"));
+            System.IO.File.AppendAllText(path, ",2001,حامل,إكسسوارات سيارة,,12,25,8,حبة,1,0,,\n");
+            Make.WithFile(path, () => Make.Click(f, "BtnImportCsv_Click"));
+            System.IO.File.Delete(path);
+
+            var saved = Database.ListProducts().Single(x => x.Id == p.Id);
+            Assert.Equal((p.ImagePath, 10.0, p.DiscountFrom, p.DiscountTo, p.Notes),
+                         (saved.ImagePath, saved.DiscountValue, saved.DiscountFrom, saved.DiscountTo, saved.Notes));
+            var grid = Make.Get<DataGridView>(f, "grid");
+            grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((Product)r.DataBoundItem).Name == "حامل").Cells["Name"];
+            Assert.Equal("إكسسوارات سيارة", Make.Get<ComboBox>(f, "cboCategory").Text);
         }
     }
 }
