@@ -138,14 +138,15 @@ namespace CASHIR_C
             // straight back to them elsewhere.
             foreach (var s in _suppliers) cboSupplier.Items.Add(s);
             foreach (var p in _products)  cboProduct.Items.Add(p);
+            // The product handler is attached before the first product is selected, so the cost
+            // and sell boxes start with its prices.
+            cboProduct.SelectedIndexChanged += CboProduct_SelectedIndexChanged;
             if (_suppliers.Count > 0) cboSupplier.SelectedIndex = 0;
             if (_products.Count > 0)  cboProduct.SelectedIndex  = 0;
 
-            // These handlers are attached only after the index-0 selections above, so those first
-            // selections do not run them. The cost and sell boxes keep their initial values, and
-            // chkTax keeps the checked state from BuildNewPanel, until the user changes a
-            // selection.
-            cboProduct.SelectedIndexChanged += CboProduct_SelectedIndexChanged;
+            // The supplier handler is attached only after the index-0 selection above, so that
+            // first selection does not run it: chkTax keeps the checked state from
+            // BuildNewPanel until the user changes the supplier.
             // Each supplier change recomputes the checkbox: it is checked only when the supplier
             // has a non-blank tax number and tax is enabled. A manual change to the checkbox is
             // therefore overwritten on the next supplier change.

@@ -58,11 +58,13 @@ namespace CASHIR_C
             _products = Database.ListProducts();
             foreach (var s in _suppliers) cboSupplier.Items.Add(s);
             foreach (var p in _products) cboProduct.Items.Add(p);
+            // The product handler is attached before the first product is selected, so its
+            // prices are filled in.
+            cboProduct.SelectedIndexChanged += CboProduct_SelectedIndexChanged;
             if (_suppliers.Count > 0) cboSupplier.SelectedIndex = 0;
             if (_products.Count > 0) cboProduct.SelectedIndex = 0;
-            // These handlers are attached after the initial SelectedIndex assignments above, so
-            // selecting index 0 there neither fills in the prices nor recalculates the totals.
-            cboProduct.SelectedIndexChanged += CboProduct_SelectedIndexChanged;
+            // The supplier handler is attached after the initial selection above, so selecting
+            // index 0 there does not recalculate the totals: UpdateTotal runs below.
             cboSupplier.SelectedIndexChanged += (s, e) => UpdateTotal();
 
             _items = new BindingList<ShipmentItem>();

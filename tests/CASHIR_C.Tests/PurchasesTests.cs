@@ -12,6 +12,7 @@ namespace CASHIR_C.Tests
             var p = Make.Product(qty: 2, sell: 10);
             using var f = new PurchasesForm();
             f.Show();
+            Assert.Equal((5m, 10m), (Make.Get<NumericUpDown>(f, "numCost").Value, Make.Get<NumericUpDown>(f, "numSell").Value));
 
             Make.Get<NumericUpDown>(f, "numQty").Value = 10;
             Make.Get<NumericUpDown>(f, "numCost").Value = 7;
