@@ -109,6 +109,10 @@ namespace CASHIR_C
             grid.Columns["colQty"  ].FillWeight = 100f;
             grid.Columns["colRev"  ].FillWeight = 100f;
             grid.Columns["colStock"].FillWeight = 100f;
+            // The three number columns hold numbers, so a header click sorts them as numbers.
+            grid.Columns["colQty"  ].DefaultCellStyle.Format = "0.##";
+            grid.Columns["colRev"  ].DefaultCellStyle.Format = "0.00";
+            grid.Columns["colStock"].DefaultCellStyle.Format = "0.##";
 
             // Footer
             var footer   = FTR();
@@ -167,9 +171,9 @@ namespace CASHIR_C
                 // Quantities show up to two decimals with no trailing zeros (2 → "2", 3.5 →
                 // "3.5"), while revenue always shows two (12 → "12.00").
                 grid.Rows.Add(r.ProductName, r.CategoryName,
-                    r.QtySold.ToString("0.##"),
-                    r.Revenue.ToString("0.00"),
-                    r.CurrentStock.ToString("0.##"));
+                    r.QtySold,
+                    r.Revenue,
+                    r.CurrentStock);
                 totQty += r.QtySold;
                 totRev += r.Revenue;
             }

@@ -202,14 +202,22 @@ namespace CASHIR_C
             _settingsForm.Show(this);
         }
 
+        /// <summary>
+        /// The last drop-down menu shown, disposed when the next one is built; the menus share one
+        /// font.
+        /// </summary>
+        private ContextMenuStrip _menu;
+        private static readonly Font MenuFont = new Font("Tahoma", 14F, FontStyle.Regular);
+
         private void BtnProducts_Click(object sender, EventArgs e)
         {
             // A new drop-down menu is built on each click and shown just under the button, at (0,
             // button height) in the button's coordinates.
-            var menu = new ContextMenuStrip
+            _menu?.Dispose();
+            var menu = _menu = new ContextMenuStrip
             {
                 RightToLeft = RightToLeft.Yes,
-                Font = new Font("Tahoma", 14F, FontStyle.Regular)
+                Font = MenuFont
             };
             var mStore = menu.Items.Add("المخزن");
             var mCats = menu.Items.Add("أقسام الأصناف");
@@ -236,10 +244,11 @@ namespace CASHIR_C
 
         private void BtnAccounting_Click(object sender, EventArgs e)
         {
-            var menu = new ContextMenuStrip
+            _menu?.Dispose();
+            var menu = _menu = new ContextMenuStrip
             {
                 RightToLeft = RightToLeft.Yes,
-                Font = new Font("Tahoma", 14F, FontStyle.Regular)
+                Font = MenuFont
             };
             var mSup = menu.Items.Add("الموردين");
             var mPur = menu.Items.Add("المشتريات");

@@ -57,8 +57,7 @@ namespace CASHIR_C
         // Layout constants
         private const int ROW_H   = 38;
         /// <summary>
-        /// Heights and widths in pixels; FindRowPanel relies on ROW_H, HDR_H and EMP_SEL_H matching
-        /// the positions BuildEmployeePanel used, so changing one changes row lookup too.
+        /// Heights and widths in pixels.
         /// </summary>
         private const int HDR_H   = 38;
         private const int PAD     = 16;
@@ -235,20 +234,16 @@ namespace CASHIR_C
         }
 
         /// <summary>
-        /// Locates a row by its vertical position instead of by name. Row 2 with no scrolling: 50 +
-        /// 38 + 2 × 38 = 164, which is the Top BuildEmployeePanel gave it. AutoScrollPosition.Y is
-        /// zero or negative, shifting the target by the scrolled amount just as scrolling moves the
-        /// child panels.
+        /// Locates a row by the status label BuildEmployeePanel named after its index, not by its
+        /// position, which scrolling and DPI auto-scaling move.
         /// </summary>
         private Panel FindRowPanel(Panel parent, int rowIndex)
         {
-            // Selector row is 50px, header below it, rows start after the header
-            int targetTop = EMP_SEL_H + HDR_H + rowIndex * ROW_H + parent.AutoScrollPosition.Y;
             foreach (Control c in parent.Controls)
             {
-                // The height check excludes the 50-pixel selector row, and header labels are not
-                // panels, so only permission rows can match.
-                if (c is Panel p && p.Top == targetTop && p.Height == ROW_H)
+                // Only the permission row holding "eff_" + rowIndex matches; the selector row and
+                // the header labels hold no such label.
+                if (c is Panel p && p.Controls.ContainsKey("eff_" + rowIndex))
                     return p;
             }
             return null;
