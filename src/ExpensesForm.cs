@@ -337,10 +337,11 @@ namespace CASHIR_C
         }
         private void BtnEdit_Click(object sender, EventArgs e)
         {
-            // Edit only unlocks the form; _editing already holds the selected row from
-            // FillFormFrom.
-            if (grid.CurrentRow?.DataBoundItem is not Expense)
+            // Edit fills the form from the highlighted row again, since a reload may have
+            // cleared it after highlighting that row, and then unlocks the form.
+            if (grid.CurrentRow?.DataBoundItem is not Expense ex)
                 return;
+            FillFormFrom(ex);
             SetEditMode(true);
             numAmount.Focus();
         }

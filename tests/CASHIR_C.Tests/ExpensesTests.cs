@@ -30,6 +30,12 @@ namespace CASHIR_C.Tests
             Assert.Equal(("كهرباء", "فاتورة الكهرباء", 150.0), (e.Category, e.Description, e.Amount));
             Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), e.Date);
             Assert.Equal("150.00", Make.Get<Label>(f, "lblMonthTotal").Text);
+
+            // The save's reload leaves the row highlighted and the form blank; Edit takes that row up.
+            Make.Click(f, "BtnEdit_Click");
+            amount.Value = 90;
+            Make.Click(f, "BtnSave_Click");
+            Assert.Equal(90.0, Assert.Single(Database.ListExpenses()).Amount);
         }
     }
 }
