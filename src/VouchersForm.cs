@@ -154,7 +154,7 @@ namespace CASHIR_C
             var to = _txtTo?.Text ?? "";
             _all = _filterSaleId > 0
                 ? Database.ListVouchersBySale(_filterSaleId)
-                : Database.ListAllVouchers(from, to, _txtSearch?.Text ?? "");
+                : Database.ListAllVouchers(from, to);
 
             ApplyFilter();
             RefreshStats();
@@ -220,7 +220,9 @@ namespace CASHIR_C
         private void RefreshStats()
         {
             double total = 0, remaining = 0;
-            foreach (var v in _all) { total += v.Amount; remaining += v.Remaining; }
+            // Every voucher of an invoice carries that invoice's one remaining balance, so each invoice counts once.
+            var counted = new HashSet<int>();
+            foreach (var v in _all) { total += v.Amount; if (counted.Add(v.SaleId)) remaining += v.Remaining; }
             _statCount.Text = _all.Count.ToString();
             _statTotal.Text = total.ToString("N0");
             _statRemaining.Text = remaining.ToString("N0");

@@ -69,7 +69,9 @@ namespace CASHIR_C.Tests
 
             Assert.Equal(new[] { "VCH-2", "VCH-1" }, Shown().Select(v => v.VoucherNo));
             Assert.All(Shown(), v => Assert.Equal(50, v.Remaining));
-            Assert.Equal(("2", "50"), (Make.Get<Label>(f, "_statCount").Text, Make.Get<Label>(f, "_statTotal").Text));
+            // Both vouchers are of one invoice, so its 50 still owed counts once.
+            Assert.Equal(("2", "50", "50"), (Make.Get<Label>(f, "_statCount").Text, Make.Get<Label>(f, "_statTotal").Text, Make.Get<Label>(f, "_statRemaining").Text));
+            Assert.Equal(6, f.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<Button>()).Count(b => b.Text != ""));
 
             // Delete asks first; below that question:
             Assert.True(Database.DeleteVoucher(first));
