@@ -44,6 +44,10 @@ namespace CASHIR_C
         /// </summary>
         private TaxDeclaration _data;
         /// <summary>
+        /// The period _data was calculated for, which PrintPage prints with its figures.
+        /// </summary>
+        private string _dataFrom, _dataTo;
+        /// <summary>
         /// Loaded once in the constructor; the name and tax number are not reloaded while the
         /// dialog stays open.
         /// </summary>
@@ -245,6 +249,7 @@ namespace CASHIR_C
             string toDate   = _dtTo.Value.Date.ToString("yyyy-MM-dd", _inv);
             // The returned object replaces _data, so a later print shows these figures.
             _data = Database.GetTaxDeclaration(fromDate, toDate);
+            _dataFrom = fromDate; _dataTo = toDate;
             _lblPeriodVal.Text = "الفترة:  " + fromDate + "  →  " + toDate;
 
             // ── Section A values ──────────────────────────────────
@@ -285,12 +290,13 @@ namespace CASHIR_C
 
         private void BtnPrint_Click(object sender, EventArgs e)
         {
-            var pd = new PrintDocument();
+            using var pd = new PrintDocument();
             pd.DefaultPageSettings.Landscape = false;
             pd.PrintPage += PrintPage;
             // The preview opens modally, owned by this form, and it raises PrintPage for both the
             // preview and any print started from it.
-            new PrintPreviewDialog { Document = pd, WindowState = FormWindowState.Maximized }.ShowDialog(this);
+            using var dlg = new PrintPreviewDialog { Document = pd, WindowState = FormWindowState.Maximized };
+            dlg.ShowDialog(this);
         }
         /// <summary>
         /// Draws one page top-down from the margin bounds and never sets HasMorePages, so the whole
@@ -300,15 +306,15 @@ namespace CASHIR_C
         {
             var g = e.Graphics;
             Rectangle m = e.MarginBounds;
-            string fromDate = _dtFrom.Value.Date.ToString("yyyy-MM-dd", _inv);
-            string toDate   = _dtTo.Value.Date.ToString("yyyy-MM-dd", _inv);
-            var fTitle  = new Font("Tahoma", 14, FontStyle.Bold);
-            var fHead   = new Font("Tahoma", 10, FontStyle.Bold);
-            var fBody   = new Font("Tahoma", 9);
-            var fBig    = new Font("Tahoma", 12, FontStyle.Bold);
-            var sf_r = new StringFormat { Alignment = StringAlignment.Far,    LineAlignment = StringAlignment.Center };
-            var sf_c = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
-            var sf_l = new StringFormat { Alignment = StringAlignment.Near,   LineAlignment = StringAlignment.Center };
+            string fromDate = _dataFrom;
+            string toDate   = _dataTo;
+            using var fTitle  = new Font("Tahoma", 14, FontStyle.Bold);
+            using var fHead   = new Font("Tahoma", 10, FontStyle.Bold);
+            using var fBody   = new Font("Tahoma", 9);
+            using var fBig    = new Font("Tahoma", 12, FontStyle.Bold);
+            using var sf_r = new StringFormat { Alignment = StringAlignment.Far,    LineAlignment = StringAlignment.Center };
+            using var sf_c = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+            using var sf_l = new StringFormat { Alignment = StringAlignment.Near,   LineAlignment = StringAlignment.Center };
 
             // y is shared with the local functions below, and each of them advances it, so the
             // order of calls fixes the vertical order on the page.
@@ -455,7 +461,7 @@ namespace CASHIR_C
         private Label SingleRow(int y, string desc, Color color)
         {
             Controls.Add(MakeL(desc, C_DESC_X, y, C_DESC_W, 34, Theme.FontInput, color, ContentAlignment.MiddleLeft));
-            var lbl = MakeL("—", C_BASE_X, y, C_BASE_W+C_TAX_W+4, 34, Theme.FontInput, color, ContentAlignment.MiddleCenter);
+            var lbl = MakeL("—", C_TAX_X, y, C_BASE_W+C_TAX_W+4, 34, Theme.FontInput, color, ContentAlignment.MiddleCenter);
             Controls.Add(lbl);
             return lbl;
         }

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Drawing.Printing;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -88,6 +92,21 @@ namespace CASHIR_C.Tests
             Assert.Equal((100.0, 0.0), (d.ReturnsBase, d.OutputTaxReturns));
             Assert.Equal((300.0, 45.0), (d.TaxablePurchasesBase, d.InputTax));
             Assert.Equal((80.0, 27.0, -18.0), (d.NetTaxableBase, d.NetOutputTax, d.NetVatDue));
+
+            // A date changed after calculating does not reach the page, which prints the calculated period.
+            using var f = new TaxDeclarationForm();
+            byte[] Page()
+            {
+                using var bmp = new Bitmap(850, 1100);
+                using (var g = Graphics.FromImage(bmp))
+                    Make.Call(f, "PrintPage", null, new PrintPageEventArgs(g, new Rectangle(50, 50, 750, 1000), new Rectangle(0, 0, 850, 1100), null));
+                using var ms = new MemoryStream();
+                bmp.Save(ms, ImageFormat.Png);
+                return ms.ToArray();
+            }
+            byte[] before = Page();
+            Make.Get<System.Windows.Forms.DateTimePicker>(f, "_dtFrom").Value = _today.AddYears(-1);
+            Assert.Equal(before, Page());
         }
     }
 }
