@@ -51,7 +51,8 @@ namespace CASHIR_C
             // 827 x 1169 hundredths of an inch is A4; with 60 on each side MarginBounds is 707 wide.
             pd.DefaultPageSettings.PaperSize = new PaperSize("A4", 827, 1169);
             pd.DefaultPageSettings.Margins   = new Margins(60, 60, 60, 60);
-            pd.OriginAtMargins = true;
+            // The drawing starts at MarginBounds, so the origin stays at the page corner.
+            pd.OriginAtMargins = false;
             pd.PrintPage += (s, e) => Draw(e.Graphics, e.MarginBounds, date, rows, payMethods, biz);
             return pd;
         }

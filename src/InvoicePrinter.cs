@@ -39,13 +39,17 @@ namespace CASHIR_C
                 // With 8 on the left and right, MarginBounds is 315 - 16 = 299 units wide, and
                 // that is the w every thermal column below is computed from.
                 pd.DefaultPageSettings.Margins   = new Margins(8, 8, 6, 6);
-                pd.OriginAtMargins = true;
+                // The drawing starts at MarginBounds, so the origin stays at the page corner.
+                pd.OriginAtMargins = false;
                 // Copies is set on the document's PrinterSettings, so it applies when the user
-                // prints from the preview. The preview itself still shows one page.
+                // prints from the preview. The preview itself still shows one copy.
                 if (biz.PrintTwice) pd.PrinterSettings.Copies = 2;
                 // This runs once for each page render, both for the preview and again for the
                 // actual print, so DrawThermal must draw the whole receipt from scratch each time.
-                pd.PrintPage += (s, e) => DrawThermal(e.Graphics, e.MarginBounds, sale, items, biz);
+                // Items that do not fit run on to further pages, and each pass starts at item 0.
+                int next = 0;
+                pd.BeginPrint += (s, e) => next = 0;
+                pd.PrintPage += (s, e) => e.HasMorePages = DrawThermal(e.Graphics, e.MarginBounds, sale, items, biz, ref next);
 
                 using (PrintPreviewDialog preview = new PrintPreviewDialog())
                 {
@@ -79,9 +83,11 @@ namespace CASHIR_C
         /// <summary>
         /// Draws the whole receipt in ten blocks, from logo down to QR and invoice number. y is the
         /// single running cursor, and each block adds its own height to it. Reordering the blocks
-        /// only works if the y increments move with them.
+        /// only works if the y increments move with them. Items that do not fit run on to further
+        /// pages under the same header, and the blocks after them follow the last item. Returns
+        /// true while a further page is needed.
         /// </summary>
-        private static void DrawThermal(Graphics g, Rectangle area, Sale sale, List<SaleItem> items, BusinessSettings biz)
+        private static bool DrawThermal(Graphics g, Rectangle area, Sale sale, List<SaleItem> items, BusinessSettings biz, ref int next)
         {
             g.SmoothingMode      = SmoothingMode.AntiAlias;
             g.TextRenderingHint  = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
@@ -230,8 +236,16 @@ namespace CASHIR_C
                 // The tax rate comes from the sale if it is positive, otherwise from the settings,
                 // otherwise 0. It is stored as a fraction: a rate of 15 gives 0.15.
                 double rateFrac = sale.TaxRate > 0 ? sale.TaxRate / 100 : (biz.TaxRate > 0 ? biz.TaxRate / 100 : 0);
-                foreach (var it in items)
+                // What follows the last row: at most six body and two large rows with their gaps,
+                // the footer, the QR and the invoice number (280 of fixed gaps), and the terms.
+                int totalsH = 6 * fBody.Height + 2 * fTotals.Height + 2 * fStoreInfo.Height + 280
+                    + (string.IsNullOrWhiteSpace(biz.InvoiceTerms) ? 0 : fStoreInfo.Height + 6 + (fSmall.Height + 4) * biz.InvoiceTerms.Split('\n').Length);
+                for (int first = next; next < items.Count; next++)
                 {
+                    var it = items[next];
+                    // A row that would pass the bottom margin, or the last row when the totals would
+                    // not fit under it, goes to the next page; every page holds at least one row.
+                    if (next > first && y + fBody.Height + 4 + (next == items.Count - 1 ? totalsH : 0) > area.Bottom) return true;
                     // Math.Abs keeps return lines positive on paper. For example, quantity -2 at
                     // 10.00 prints 20.00 with tax 3.00 at 0.15. The per-line tax is worked out
                     // here for display only, and the totals further down use sale.TaxAmount
@@ -337,6 +351,7 @@ namespace CASHIR_C
                 using (Font mono = new Font("Consolas", 7.5f, FontStyle.Regular))
                     g.DrawString(sale.InvoiceNo, mono, Brushes.Black, new RectangleF(x, y, w, mono.Height + 2), new StringFormat() { Alignment = StringAlignment.Center });
             }
+            return false;
         }
 
         /// <summary>
@@ -419,11 +434,15 @@ namespace CASHIR_C
                 // each side, MarginBounds is 707 wide.
                 pd.DefaultPageSettings.PaperSize = new PaperSize("A4", 827, 1169);
                 pd.DefaultPageSettings.Margins   = new Margins(60, 60, 60, 60);
-                pd.OriginAtMargins = true;
+                // The drawing starts at MarginBounds, so the origin stays at the page corner.
+                pd.OriginAtMargins = false;
                 if (biz.PrintTwice) pd.PrinterSettings.Copies = 2;
                 // As with the thermal receipt, the captured items and settings are drawn on every
-                // preview and print pass. DrawA4 draws a single page only.
-                pd.PrintPage += (s, e) => DrawA4(e.Graphics, e.MarginBounds, sale, items, biz);
+                // preview and print pass. DrawA4 draws one page from item next on and asks for
+                // another page while items or the totals are left; each pass starts at item 0.
+                int next = 0;
+                pd.BeginPrint += (s, e) => next = 0;
+                pd.PrintPage += (s, e) => e.HasMorePages = DrawA4(e.Graphics, e.MarginBounds, sale, items, biz, ref next);
 
                 using (PrintPreviewDialog preview = new PrintPreviewDialog())
                 {
@@ -442,9 +461,10 @@ namespace CASHIR_C
         /// <summary>
         /// Lays out the A4 page as a centred store header, a two-column invoice info block, an item
         /// grid, totals on the right half, numbered terms, and a footer pinned to the bottom of the
-        /// page.
+        /// page. Rows that do not fit run on to further pages under the same header, and the totals
+        /// follow the last row. Returns true while a further page is needed.
         /// </summary>
-        private static void DrawA4(Graphics g, Rectangle area, Sale sale, List<SaleItem> items, BusinessSettings biz)
+        private static bool DrawA4(Graphics g, Rectangle area, Sale sale, List<SaleItem> items, BusinessSettings biz, ref int next)
         {
             g.SmoothingMode     = SmoothingMode.AntiAlias;
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
@@ -554,8 +574,15 @@ namespace CASHIR_C
                 g.DrawString("الإجمالي",fBold, Brushes.Black, new RectangleF(xAll,   y, wTotal, rowHdr), fmtCenter);
                 y += rowHdr;
 
-                foreach (var it in items)
+                // The totals, terms and footer under the last row: at most six rows of 26 and the
+                // gaps, and the terms' title and lines.
+                int totalsH = 180 + (string.IsNullOrWhiteSpace(biz.InvoiceTerms) ? 0 : 52 + 18 * biz.InvoiceTerms.Split('\n').Length);
+                for (int first = next; next < items.Count; next++)
                 {
+                    var it = items[next];
+                    // A row that would reach the footer line, or the last row when the totals would
+                    // not fit under it, goes to the next page; every page holds at least one row.
+                    if (next > first && y + rowHdr + (next == items.Count - 1 ? totalsH : 0) > area.Bottom - 30) return true;
                     // The line total keeps its sign here, and only the printed value is made
                     // absolute. Return lines therefore appear as positive amounts, as on the
                     // thermal receipt.
@@ -619,6 +646,7 @@ namespace CASHIR_C
                 using (Pen pen = new Pen(Color.Gray, 0.5f)) g.DrawLine(pen, x, fy, x + w, fy);
                 g.DrawString(footer, fBold, Brushes.Black, new RectangleF(x, fy + 6, w, 22), fmtCenter);
             }
+            return false;
         }
 
         // ---------- أدوات مساعدة ----------
@@ -658,10 +686,14 @@ namespace CASHIR_C
             {
                 pd.DefaultPageSettings.PaperSize = new PaperSize("A4", 827, 1169);
                 pd.DefaultPageSettings.Margins   = new Margins(60, 60, 60, 60);
-                pd.OriginAtMargins = true;
+                // The drawing starts at MarginBounds, so the origin stays at the page corner.
+                pd.OriginAtMargins = false;
                 // Only the settings are loaded here, and the item lines come from ship.Items.
-                // There is no PrintTwice check, so one copy is printed.
-                pd.PrintPage += (s, e) => DrawPurchaseA4(e.Graphics, e.MarginBounds, ship, biz);
+                // There is no PrintTwice check, so one copy is printed. As with the A4 invoice, a
+                // long item list runs on over further pages, and each pass starts at item 0.
+                int next = 0;
+                pd.BeginPrint += (s, e) => next = 0;
+                pd.PrintPage += (s, e) => e.HasMorePages = DrawPurchaseA4(e.Graphics, e.MarginBounds, ship, biz, ref next);
 
                 using (PrintPreviewDialog preview = new PrintPreviewDialog())
                 {
@@ -680,9 +712,10 @@ namespace CASHIR_C
         /// <summary>
         /// Lays out the receiving document as store name, title, shipment details, a five-column
         /// item grid, and then totals. The grand total is summed from cost price times quantity
-        /// while the rows are drawn.
+        /// while the rows are drawn. Rows that do not fit run on to further pages under the same
+        /// header, and the totals follow the last row. Returns true while a further page is needed.
         /// </summary>
-        private static void DrawPurchaseA4(Graphics g, Rectangle area, Shipment ship, BusinessSettings biz)
+        private static bool DrawPurchaseA4(Graphics g, Rectangle area, Shipment ship, BusinessSettings biz, ref int next)
         {
             g.SmoothingMode = SmoothingMode.AntiAlias;
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
@@ -754,8 +787,15 @@ namespace CASHIR_C
                 double grandTotal = 0;
                 // A null Items list is treated as empty. The table then has only its header, and
                 // grandTotal stays 0.
-                foreach (var it in ship.Items ?? new List<ShipmentItem>())
+                var items = ship.Items ?? new List<ShipmentItem>();
+                // The rows drawn on earlier pages count in grandTotal too.
+                for (int i = 0; i < next; i++) grandTotal += items[i].Quantity * items[i].CostPrice;
+                for (int first = next; next < items.Count; next++)
                 {
+                    var it = items[next];
+                    // A row that would pass the bottom margin, or the last row when the three
+                    // total lines would not fit under it, goes to the next page.
+                    if (next > first && y + 20 + (next == items.Count - 1 ? 100 : 0) > area.Bottom) return true;
                     // The line total and grandTotal come from the cost price. The sell price is
                     // shown for reference only and does not affect any sum.
                     double lineTotal = it.Quantity * it.CostPrice;
@@ -795,10 +835,12 @@ namespace CASHIR_C
                 void TotalLine(string label, double value, Font fontLbl, Color valColor)
                 {
                     g.DrawString(label, fontLbl, Brushes.Black, new RectangleF(valX + colW / 2, y, colW / 2 - 6, 26), fmtRight);
-                    g.DrawString(value.ToString("0.00"), fontLbl, new SolidBrush(valColor), new RectangleF(valX, y, colW / 2, 26), fmtCenter);
+                    using (var valBrush = new SolidBrush(valColor))
+                        g.DrawString(value.ToString("0.00"), fontLbl, valBrush, new RectangleF(valX, y, colW / 2, 26), fmtCenter);
                     y += 28;
                 }
             }
+            return false;
         }
     }
 }

@@ -55,7 +55,8 @@ namespace CASHIR_C
             // MarginBounds is 224 x 145.
             pd.DefaultPageSettings.PaperSize = new PaperSize("Label 60x40mm", 236, 157);
             pd.DefaultPageSettings.Margins   = new Margins(6, 6, 6, 6);
-            pd.OriginAtMargins = true;
+            // The drawing starts at MarginBounds, so the origin stays at the page corner.
+            pd.OriginAtMargins = false;
             int page = 0;
             // Both the preview and the actual print run the document from its first page, so the
             // counter starts again at every run.

@@ -52,7 +52,8 @@ namespace CASHIR_C
                 // gives a nine-inch page, which limits how long the receipt can grow.
                 pd.DefaultPageSettings.PaperSize = new PaperSize("Thermal 80mm", 315, 900);
                 pd.DefaultPageSettings.Margins   = new Margins(8, 8, 6, 6);
-                pd.OriginAtMargins = true;
+                // The drawing starts at MarginBounds, so the origin stays at the page corner.
+                pd.OriginAtMargins = false;
                 // The handler never sets HasMorePages, so every preview or print run produces
                 // exactly one page.
                 pd.PrintPage += (s, e) => DrawThermal(e.Graphics, e.MarginBounds, v, biz);
@@ -145,9 +146,9 @@ namespace CASHIR_C
                 g.DrawString("المبلغ المستلم", fMed, Brushes.Black,
                     new RectangleF(x, y, w, fMed.Height + 2), FmtRtlCenter);
                 y += fMed.Height + 4;
-                g.DrawString(v.Amount.ToString("N2") + "  ريال", fBig,
-                    new SolidBrush(Color.FromArgb(15, 118, 56)),
-                    new RectangleF(x, y, w, fBig.Height + 6), FmtRtlCenter);
+                using (var green = new SolidBrush(Color.FromArgb(15, 118, 56)))
+                    g.DrawString(v.Amount.ToString("N2") + "  ريال", fBig, green,
+                        new RectangleF(x, y, w, fBig.Height + 6), FmtRtlCenter);
                 y += fBig.Height + 8;
 
                 // Only a null method falls back to the default label; an empty string prints as
@@ -163,9 +164,10 @@ namespace CASHIR_C
                     new RectangleF(x, y, w, fBody.Height + 2), FmtRtlRight);
                 // Because of the clamp, remaining is never negative, so <= 0 means fully paid
                 // (shown in green) and anything above zero is shown in red.
-                g.DrawString(remaining.ToString("N2") + " ريال",
-                    fBody, new SolidBrush(remaining <= 0 ? Color.FromArgb(15, 118, 56) : Color.FromArgb(180, 30, 30)),
-                    new RectangleF(x, y, w, fBody.Height + 2), FmtRtlLeft);
+                using (var remBrush = new SolidBrush(remaining <= 0 ? Color.FromArgb(15, 118, 56) : Color.FromArgb(180, 30, 30)))
+                    g.DrawString(remaining.ToString("N2") + " ريال",
+                        fBody, remBrush,
+                        new RectangleF(x, y, w, fBody.Height + 2), FmtRtlLeft);
                 y += fBody.Height + 4;
 
                 // Notes are optional and take one small line only when present.
@@ -211,7 +213,8 @@ namespace CASHIR_C
                 // its footer.
                 pd.DefaultPageSettings.PaperSize = new PaperSize("A4", 827, 1169);
                 pd.DefaultPageSettings.Margins   = new Margins(60, 60, 60, 60);
-                pd.OriginAtMargins = true;
+                // The drawing starts at MarginBounds, so the origin stays at the page corner.
+                pd.OriginAtMargins = false;
                 pd.PrintPage += (s, e) => DrawA4(e.Graphics, e.MarginBounds, v, biz);
 
                 var dlg = new PrintPreviewDialog
@@ -305,12 +308,13 @@ namespace CASHIR_C
                 {
                     using (var fLabel = new Font("Tahoma", 10, FontStyle.Bold))
                     using (var fValue = new Font("Tahoma", 10, FontStyle.Regular))
+                    using (var blue = new SolidBrush(Color.FromArgb(29, 78, 216)))
                     {
                         g.DrawString(labelR, fLabel, Brushes.Black, new RectangleF(x + col + 4, y, col / 2 - 4, rowH), FmtRtlRight);
-                        g.DrawString(valueR, fValue, new SolidBrush(Color.FromArgb(29, 78, 216)), new RectangleF(x + col, y, col / 2, rowH), FmtRtlLeft);
+                        g.DrawString(valueR, fValue, blue, new RectangleF(x + col, y, col / 2, rowH), FmtRtlLeft);
 
                         g.DrawString(labelL, fLabel, Brushes.Black, new RectangleF(x + 4, y, col / 2 - 4, rowH), FmtRtlRight);
-                        g.DrawString(valueL, fValue, new SolidBrush(Color.FromArgb(29, 78, 216)), new RectangleF(x, y, col / 2, rowH), FmtRtlLeft);
+                        g.DrawString(valueL, fValue, blue, new RectangleF(x, y, col / 2, rowH), FmtRtlLeft);
                         y += rowH;
                     }
                 }
@@ -340,11 +344,13 @@ namespace CASHIR_C
                     using (var border = new Pen(Color.FromArgb(134, 239, 172), 1.5f))
                         g.DrawRectangle(border, x, y, w, 64);
                 }
-                g.DrawString("المبلغ المستلم", fMed, new SolidBrush(Color.FromArgb(15, 118, 56)),
-                    new RectangleF(x, y + 4, w, 26), FmtRtlCenter);
-                g.DrawString(v.Amount.ToString("N2") + "  ريال", fBig,
-                    new SolidBrush(Color.FromArgb(15, 118, 56)),
-                    new RectangleF(x, y + 30, w, 32), FmtRtlCenter);
+                using (var green = new SolidBrush(Color.FromArgb(15, 118, 56)))
+                {
+                    g.DrawString("المبلغ المستلم", fMed, green,
+                        new RectangleF(x, y + 4, w, 26), FmtRtlCenter);
+                    g.DrawString(v.Amount.ToString("N2") + "  ريال", fBig, green,
+                        new RectangleF(x, y + 30, w, 32), FmtRtlCenter);
+                }
                 y += 64 + 12;
 
                 y += 10; // spacing before table
@@ -382,9 +388,9 @@ namespace CASHIR_C
                     using (var lp = new Pen(Color.FromArgb(200, 200, 200), 0.5f))
                         g.DrawRectangle(lp, tableX, y, tableW, tRowH);
 
-                    g.DrawString(value.ToString("N2") + " ريال", fBody,
-                        new SolidBrush(valColor),
-                        new RectangleF(tableX, y, valCW, tRowH), FmtRtlCenter);
+                    using (var valBrush = new SolidBrush(valColor))
+                        g.DrawString(value.ToString("N2") + " ريال", fBody, valBrush,
+                            new RectangleF(tableX, y, valCW, tRowH), FmtRtlCenter);
 
                     g.DrawString(label, fBody, Brushes.Black,
                         new RectangleF(tableX + valCW, y, lblCW, tRowH), FmtRtlCenter);

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using Xunit;
 
 namespace CASHIR_C.Tests
@@ -32,6 +35,9 @@ namespace CASHIR_C.Tests
                 using (Graphics g = Graphics.FromImage(bmp))
                 {
                     g.Clear(Color.White);
+                    // .NET Framework's print controllers move the origin to the margins when asked;
+                    // Mono's ignore OriginAtMargins.
+                    if (pd.OriginAtMargins) g.TranslateTransform(m.Left, m.Top);
                     e = new PrintPageEventArgs(g, margin, page, ps);
                     typeof(PrintDocument).GetMethod("OnPrintPage", flags).Invoke(pd, new object[] { e });
                 }
@@ -39,6 +45,47 @@ namespace CASHIR_C.Tests
             } while (e.HasMorePages && pages.Count <= 1000);
             return pages;
         }
+
+        /// Runs a Print call, which shows its document in a modal preview, draws that document's
+        /// pages while the preview is open, then closes the preview.
+        private static List<Bitmap> RenderShown(Action print)
+        {
+            List<Bitmap> pages = null;
+            using (var t = new Timer { Interval = 100 })
+            {
+                t.Tick += (s, e) =>
+                {
+                    var dlg = Application.OpenForms.OfType<PrintPreviewDialog>().FirstOrDefault();
+                    if (dlg == null) return;
+                    t.Stop();
+                    pages = Render(dlg.Document);
+                    dlg.Close();
+                };
+                t.Start();
+                print();
+            }
+            return pages;
+        }
+
+        /// Counts the pixels of r on the page that are not white.
+        private static int Ink(Bitmap page, Rectangle r)
+        {
+            BitmapData d = page.LockBits(r, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            var row = new int[r.Width];
+            int n = 0;
+            for (int y = 0; y < r.Height; y++)
+            {
+                Marshal.Copy(d.Scan0 + y * d.Stride, row, 0, r.Width);
+                n += row.Count(c => c != -1);
+            }
+            page.UnlockBits(d);
+            return n;
+        }
+
+        /// True when nothing is drawn outside the page's margins (with two pixels of slack).
+        private static bool InsideMargins(Bitmap page, int left, int top, int right, int bottom) =>
+            Ink(page, new Rectangle(0, 0, page.Width, page.Height)) ==
+            Ink(page, Rectangle.FromLTRB(left - 2, top - 2, page.Width - right + 2, page.Height - bottom + 2));
 
         /// Reads Code 128 bars only, so bars of another symbology do not count.
         private static string Decode(Bitmap page) =>
@@ -81,6 +128,36 @@ namespace CASHIR_C.Tests
 
             using (PrintDocument pd = DailyClosingPrinter.CreateDocument(DateTime.Today, rows, Database.GetPayMethodSums(DateTime.Today)))
                 Assert.Single(Render(pd));
+        }
+
+        [Fact]
+        public void InvoiceAndPurchase_OfFiftyLines_RunOnToAnotherPage_AndVouchersStayInsideTheMargins()
+        {
+            Product p = Make.Product(qty: 100, sell: 10);
+            Sale sale = Make.Sale(p, 1, paid: 500);
+            for (int i = 1; i < 50; i++) sale.Items.Add(new SaleItem { ProductId = p.Id, Quantity = 1, UnitPrice = 10 });
+            sale.Subtotal = sale.Total = 500;
+            sale = Database.GetSaleById(Database.SaveSale(sale));
+
+            List<Bitmap> pages = RenderShown(() => InvoicePrinter.PrintA4(null, sale));
+            Assert.True(pages.Count > 1);
+            Assert.All(pages, pg => Assert.True(InsideMargins(pg, 60, 60, 60, 60)));
+            // The totals and the footer under them (1079 to 1109) are on the last page only.
+            var footer = Rectangle.FromLTRB(60, 1082, 767, 1109);
+            Assert.Equal(new[] { false, true }, new[] { pages[0], pages.Last() }.Select(pg => Ink(pg, footer) > 0));
+            pages = RenderShown(() => InvoicePrinter.PrintThermal(null, sale));
+            Assert.True(pages.Count > 1);
+            Assert.All(pages, pg => Assert.True(InsideMargins(pg, 8, 6, 8, 6)));
+            var ship = new Shipment { SupplierName = "مورد" };
+            for (int i = 0; i < 50; i++) ship.Items.Add(new ShipmentItem { ProductName = p.Name, Quantity = 1, CostPrice = 5 });
+            pages = RenderShown(() => InvoicePrinter.PrintPurchaseA4(null, ship));
+            Assert.True(pages.Count > 1);
+            Assert.All(pages, pg => Assert.True(InsideMargins(pg, 60, 60, 60, 60)));
+
+            Assert.True(Database.AddPaymentVoucher(sale.Id, 100, "نقدي", "") > 0, Database.LastError);
+            PaymentVoucher v = Database.ListVouchersBySale(sale.Id).Single();
+            Assert.True(InsideMargins(RenderShown(() => VoucherPrinter.PrintThermal(null, v)).Single(), 8, 6, 8, 6));
+            Assert.True(InsideMargins(RenderShown(() => VoucherPrinter.PrintA4(null, v)).Single(), 60, 60, 60, 60));
         }
     }
 }
