@@ -154,7 +154,7 @@ namespace CASHIR_C
             var to = _txtTo?.Text ?? "";
             _all = _filterSaleId > 0
                 ? Database.ListVouchersBySale(_filterSaleId)
-                : Database.ListAllVouchers(from, to, _txtSearch?.Text ?? "");
+                : Database.ListAllVouchers(from, to);
 
             ApplyFilter();
             RefreshStats();
