@@ -258,9 +258,10 @@ namespace CASHIR_C
 
         private void Grid_SelectionChanged(object sender, EventArgs e)
         {
-            // FillFormFrom runs only when the current row is bound to an Expense; the buttons are
+            // FillFormFrom runs only when the current row is bound to an Expense and no entry is
+            // being added or edited, so a row clicked then leaves what was typed; the buttons are
             // refreshed either way.
-            if (grid.CurrentRow?.DataBoundItem is Expense ex)
+            if (grid.CurrentRow?.DataBoundItem is Expense ex && !_isEditMode)
                 FillFormFrom(ex);
             RefreshButtons();
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -36,6 +37,13 @@ namespace CASHIR_C.Tests
             amount.Value = 90;
             Make.Click(f, "BtnSave_Click");
             Assert.Equal(90.0, Assert.Single(Database.ListExpenses()).Amount);
+
+            // A row clicked while adding leaves the new expense as typed.
+            Make.Click(f, "BtnNew_Click");
+            amount.Value = 500;
+            grid.CurrentCell = grid.Rows[0].Cells["Description"];
+            Make.Click(f, "BtnSave_Click");
+            Assert.Equal(new[] { 90.0, 500.0 }, Database.ListExpenses().Select(x => x.Amount).OrderBy(a => a));
         }
     }
 }
