@@ -132,7 +132,9 @@ namespace CASHIR_C
         private void Grid_SelectionChanged(object sender, EventArgs e)
         {
             var em = grid.CurrentRow?.DataBoundItem as Employee;
-            if (em != null) FillFormFrom(em);
+            // Outside edit mode only, so a row clicked while adding or editing leaves what was
+            // typed and the employee being saved.
+            if (em != null && !_isEditMode) FillFormFrom(em);
             RefreshButtonStates();
         }
 

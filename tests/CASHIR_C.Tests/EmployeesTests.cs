@@ -30,6 +30,13 @@ namespace CASHIR_C.Tests
 
             Assert.True(Database.AuthenticateEmployee("سالم", "1234", out var e));
             Assert.Equal("الكاشير", e.GroupName);
+
+            // A row clicked while adding leaves the new employee as typed.
+            Call(f, "BtnNew_Click", null, EventArgs.Empty);
+            Field<TextBox>(f, "txtName").Text = "ناصر";
+            grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => ((Employee)r.DataBoundItem).Name == "سالم").Cells["Name"];
+            Call(f, "BtnSave_Click", null, EventArgs.Empty);
+            Assert.Equal(new[] { "سالم", "ناصر" }, Database.ListEmployees().Where(x => x.Id > 0).Select(x => x.Name).OrderBy(n => n));
         }
 
         [Fact]
