@@ -276,7 +276,7 @@ namespace CASHIR_C
             try
             {
                 if (string.IsNullOrEmpty(sale.InvoiceNo))
-                    sale.InvoiceNo = (SalesCount() + 1).ToString();
+                    sale.InvoiceNo = (MaxSaleId() + 1).ToString();
                 var id = ExecInsert(@"INSERT INTO sales (invoice_no, customer_id, date, subtotal, tax_rate,
                                        tax_amount, discount, total, paid, change_amount, pay_method, cashier_id,
                                        is_held) VALUES (@inv, @cust, datetime('now'), @sub, @tr, @ta, @disc, @tot, 0, 0, @pm, @cid, 1);",
@@ -408,8 +408,8 @@ namespace CASHIR_C
                 double returnTotal = 0;
                 foreach (var it in returnedItems) returnTotal += it.Quantity * it.UnitPrice;
 
-                long count = SalesCount() + 1;
-                var inv = count.ToString();
+                long next = MaxSaleId() + 1;
+                var inv = next.ToString();
                 var id = ExecInsert(@"INSERT INTO sales (invoice_no, customer_id, date, subtotal, tax_rate,
                                        tax_amount, discount, total, paid, change_amount, pay_method, cashier_id,
                                        is_return, original_sale_id) VALUES
@@ -512,7 +512,7 @@ namespace CASHIR_C
 
         // The highest sale id, not the row count: every invoice number is this plus one, and a
         // count shrinks when a held sale is dropped, which would give an existing number again.
-        public static long SalesCount()
+        public static long MaxSaleId()
         {
             try
             {
@@ -579,7 +579,7 @@ namespace CASHIR_C
             {
                 if (string.IsNullOrEmpty(sale.InvoiceNo))
                 {
-                    long next = SalesCount() + 1;
+                    long next = MaxSaleId() + 1;
                     sale.InvoiceNo = next.ToString();
                 }
                 var id = ExecInsert(@"INSERT INTO sales (invoice_no, customer_id, date, subtotal, tax_rate,

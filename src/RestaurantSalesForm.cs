@@ -208,7 +208,7 @@ namespace CASHIR_C
             // ── Top Bar (Dock=Top) ──
             pnlTop = new Panel { BackColor = Color.FromArgb(13, 20, 40), Dock = DockStyle.Top, Height = TOP_H };
             lblInvNo = MakeTopLabel("رقم الطلب:");
-            // Read-only because the number comes from NewOrder (sales count + 1) or from a resumed
+            // Read-only because the number comes from NewOrder (highest sale id + 1) or from a resumed
             // held sale, not from typing.
             txtInvNo = new TextBox
             {
@@ -1205,10 +1205,10 @@ namespace CASHIR_C
         private void NewOrder()
         {
             // Clears the cart and the order discount, then numbers the order as the highest sale
-            // id plus one (41 saved sales give 42); if the count fails, a fixed word is shown
+            // id plus one (41 saved sales give 42); if that lookup fails, a fixed word is shown
             // instead.
             _cart.Clear(); _discountAmt = 0;
-            try { txtInvNo.Text = (Database.SalesCount() + 1).ToString(); }
+            try { txtInvNo.Text = (Database.MaxSaleId() + 1).ToString(); }
             catch { txtInvNo.Text = "جديد"; }
             // Index 0 is the cash customer that LoadCustomers always puts first.
             if (cmbCustomer.Items.Count > 0) cmbCustomer.SelectedIndex = 0;

@@ -3,7 +3,7 @@
  * by barcode (Enter in the barcode box) or by name (the name combo and the add button); the cart
  * is the _items list, and grid row i always shows item i. Every change redraws the totals with
  * RestaurantSalesForm's rule. OnLoad reads the settings and customers, then NewSale empties the
- * cart, numbers the sale as the sales count plus one and reloads the products. Pay, hold, resume
+ * cart, numbers the sale as the highest sale id plus one and reloads the products. Pay, hold, resume
  * and return are RestaurantSalesForm's order actions; only the settled part of a payment is
  * stored as Paid, so a credit part stays owed and shows in the receivables.
  */
@@ -248,7 +248,7 @@ namespace CASHIR_C
         private void NewSale()
         {
             _items.Clear();
-            _txtInvNo.Text = (Database.SalesCount() + 1).ToString();
+            _txtInvNo.Text = (Database.MaxSaleId() + 1).ToString();
             if (_cmbCustomer.Items.Count > 0) _cmbCustomer.SelectedIndex = 0;
             _allProducts = Database.ListProducts();
             _cboSearch.Items.Clear();
