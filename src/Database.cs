@@ -1657,8 +1657,8 @@ namespace CASHIR_C
             {
                 using var cmdNo = new SQLiteCommand(
                     "SELECT COALESCE(MAX(id), 0)+1 FROM payment_vouchers;", _conn);
-                long count  = (long)cmdNo.ExecuteScalar();
-                var voucherNo = "VCH-" + count;
+                long next  = (long)cmdNo.ExecuteScalar();
+                var voucherNo = "VCH-" + next;
                 var id = ExecInsert(@"INSERT INTO payment_vouchers
                     (voucher_no, sale_id, amount, pay_method, notes)
                     VALUES (@vno, @sid, @amt, @pm, @n);",
