@@ -543,7 +543,7 @@ namespace CASHIR_C
             catch { return 0; }
         }
 
-        // ق – منتجات منتهية الصلاحية (تاريخها أصغر من اليوم)
+        // منتجات منتهية الصلاحية (تاريخها أصغر من اليوم)
         public static long CountExpired()
         {
             try
@@ -556,7 +556,7 @@ namespace CASHIR_C
             catch { return 0; }
         }
 
-        // ق – منتجات ستنتهي قريباً (خلال N يوم)
+        // منتجات ستنتهي قريباً (خلال N يوم)
         public static long CountExpiringSoon(int days = 7)
         {
             try
