@@ -966,7 +966,7 @@ namespace CASHIR_C
             xTotal += priceW;
 
             // ── DISCOUNT (fixed 80px) ──
-            var lblDisc = new Button
+            var btnDisc = new Button
             {
                 Text      = item.Discount > 0 ? "−" + item.Discount.ToString("N2") : "—",
                 Font      = new Font("Tahoma", item.Discount > 0 ? 9f : 10f,
@@ -977,14 +977,14 @@ namespace CASHIR_C
                 BackColor = Color.Transparent, Cursor = Cursors.Hand,
                 Bounds    = new Rectangle(xTotal+2, 11, discW-4, 28)
             };
-            lblDisc.FlatAppearance.BorderSize  = 1;
-            lblDisc.FlatAppearance.BorderColor = item.Discount > 0
+            btnDisc.FlatAppearance.BorderSize  = 1;
+            btnDisc.FlatAppearance.BorderColor = item.Discount > 0
                 ? Color.FromArgb(180,120,30) : Color.FromArgb(35,55,100);
             // Opens an input dialog prefilled with the current discount. An empty answer leaves
             // the discount unchanged, and a negative or unparsable one is ignored. A valid value
             // is capped at the line's gross amount, so for 2 × 10.00 an entry of 25 becomes 20.
             // Parsing uses the current culture's number format.
-            lblDisc.Click += (s,e) => {
+            btnDisc.Click += (s,e) => {
                 string v = Theme.ShowInputDialog(
                     this,
                     $"خصم على: {item.ProductName}\nالسعر: {item.UnitPrice:N2}  ×  {item.Qty}",
@@ -1085,7 +1085,7 @@ namespace CASHIR_C
             btnX2.Click += (s,e) => RemoveItem(item);
 
             row.Controls.AddRange(new Control[]{
-                lblTotal, lblDisc, lblPrice, btnM, lblQty, btnP,
+                lblTotal, btnDisc, lblPrice, btnM, lblQty, btnP,
                 lblName, pic, btnX2, botLine, accentLeft });
             return row;
         }
