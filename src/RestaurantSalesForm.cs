@@ -67,7 +67,7 @@ namespace CASHIR_C
         /// Every image loaded by LoadThumb is added here so Dispose can release it; the same
         /// objects are the values held in _thumbCache.
         /// </summary>
-        internal List<Image>     _tileImages    = new List<Image>(); // disposed with the form
+        internal List<Image>     _thumbImages   = new List<Image>(); // disposed with the form
         /// <summary>
         /// Selected category id for tile filtering; null means the all-categories button, whose Tag
         /// is also null.
@@ -1116,7 +1116,7 @@ namespace CASHIR_C
                         Image img;
                         using (var src = Image.FromStream(fs)) img = new Bitmap(src);
                         _thumbCache[item.ProductId] = img;
-                        _tileImages.Add(img);   // dispose when form closes
+                        _thumbImages.Add(img);   // dispose when form closes
                         pic.Image = img;
                     }
                     return;
@@ -1534,8 +1534,8 @@ namespace CASHIR_C
             if (disposing)
             {
                 components?.Dispose();
-                _tileImages.ForEach(img => img?.Dispose());
-                _tileImages.Clear();
+                _thumbImages.ForEach(img => img?.Dispose());
+                _thumbImages.Clear();
             }
             base.Dispose(disposing);
         }
