@@ -928,11 +928,11 @@ namespace CASHIR_C
             const int discW   = 80;  // fixed width
             const int priceW  = 110; // fixed width
             const int qtyW    = 130; // fixed width
-            const int thmW    = THUMB_SZ;   // remove button column
+            const int removeW = THUMB_SZ;   // remove button column
 
             // With w = 800 the name gets 800 − 46 − 110 − 80 − 110 − 130 − 36 = 288 pixels, and
             // the remove button starts at 430 + 46 + 288 + 3 = 767.
-            int nameW = Math.Max(60, w - thumbColW - totalW - discW - priceW - qtyW - thmW);
+            int nameW = Math.Max(60, w - thumbColW - totalW - discW - priceW - qtyW - removeW);
 
             Color rowBg    = alt ? _rowOdd : _rowEven;
             Color rowHover = alt ? _rowHoverOdd : _rowHoverEven;
