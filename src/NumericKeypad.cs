@@ -47,10 +47,9 @@ namespace CASHIR_C
         {
             // Both the field and its child text box are hooked, because focus can land on either
             // one. Null entries are skipped, but a null array itself would throw in the foreach.
-            foreach (var f0 in fields)
+            foreach (var f in fields)
             {
-                if (f0 == null) continue;
-                var f = f0;
+                if (f == null) continue;
                 f.GotFocus += (s, e) => SwitchTarget(f);
                 foreach (Control c in f.Controls)
                 {
