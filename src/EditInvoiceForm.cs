@@ -365,8 +365,8 @@ namespace CASHIR_C
             if (name.Length == 0) return;
             // Takes the first product whose name matches, ignoring case. If none matches, nothing
             // happens and no message is shown.
-            var prods = _allProducts.Find(p => p.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
-            if (prods != null) AddProduct(prods);
+            var prod = _allProducts.Find(p => p.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            if (prod != null) AddProduct(prod);
         }
 
         private void AddByBarcode(string barcode)
