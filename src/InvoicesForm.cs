@@ -285,7 +285,7 @@ namespace CASHIR_C
                         case "PayMethod": col.HeaderText = "طريقة الدفع"; col.FillWeight = 80; break;
                         case "Status": col.HeaderText = "الحالة"; col.FillWeight = 80; break;
                     }
-                    if (System.Array.IndexOf(internalCols, col.Name) >= 0)
+                    if (Array.IndexOf(internalCols, col.Name) >= 0)
                         col.Visible = false;
                 }
             }
@@ -481,7 +481,7 @@ namespace CASHIR_C
 
         void CenterStatCards(int cardW, int cardH, int gap)
         {
-            var cards = new System.Collections.Generic.List<Panel>();
+            var cards = new List<Panel>();
             // Cards are recognised only by having exactly the card width. Any other Panel added to
             // pnlStats with that width would be placed among them.
             foreach (Control c in pnlStats.Controls) if (c is Panel pl && pl.Width == cardW) cards.Add(pl);
