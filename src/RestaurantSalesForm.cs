@@ -775,7 +775,7 @@ namespace CASHIR_C
             // Lays out a list-style product row from the left: the add button at 2–40, the price
             // from 42 to 132, then the name from 132. A 400-pixel row gives the name 400 − 42 − 90
             // − 4 = 264 pixels, never less than 60.
-            const int rowH  = 52;
+            const int rowH  = PROD_ROW_H;
             const int addW  = 42;
             const int priceW= 90;
             int nameW = Math.Max(60, w - addW - priceW - 4);
