@@ -189,8 +189,7 @@ namespace CASHIR_C
             lblBarcode = MakeLabel("الباركود:", col4x, y, 100); txtBarcode = MakeTextBox(col3x, y, fieldW);
             lblSupplier = MakeLabel("المورد:", col6x, y, 100); cboSupplier = MakeCombo(col5x, y, fieldW, false);
             lblUnit = MakeLabel("الوحدة:", col7x, y, 100);
-            var unitCell = MakeCombo(colPad + 34, y, 112, freeText: true);
-            cboUnit = unitCell;
+            cboUnit = MakeCombo(colPad + 34, y, 112, freeText: true);
             btnAddUnit = new Button { Text = "+", Font = new Font("Tahoma", 11f, FontStyle.Bold), BackColor = Theme.ButtonBg, ForeColor = Theme.TextFg, FlatStyle = FlatStyle.System, Bounds = new Rectangle(colPad, y - 2, 30, 30) };
             btnAddUnit.Click += new EventHandler(BtnAddUnit_Click);
 

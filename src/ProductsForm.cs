@@ -621,7 +621,7 @@ namespace CASHIR_C
             // then category.
             string barcode = (txtBarcode.Text ?? "").Trim();
             bool cat = cboCategory.SelectedItem is Category cc && cc.Id > 0;
-            var missing = new System.Collections.Generic.List<string>();
+            var missing = new List<string>();
             if (string.IsNullOrEmpty(name)) missing.Add("• اسم المنتج");
             if (!cat) missing.Add("• القسم");
             // --- Barcode must NOT repeat on a different product (always enforced).
@@ -677,8 +677,8 @@ namespace CASHIR_C
             // the form the date filters and FillFormFrom parse back.
             _editing.ExpiryDate = dtExpiry.Checked ? dtExpiry.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : "";
             // Picking a placeholder (Id 0) stores null, not 0.
-            _editing.SupplierId = (cboSupplier.SelectedItem as Supplier) is Supplier s && s.Id > 0 ? s.Id : (int?)null;
-            _editing.CategoryId = (cboCategory.SelectedItem as Category) is Category c && c.Id > 0 ? c.Id : (int?)null;
+            _editing.SupplierId = cboSupplier.SelectedItem is Supplier s && s.Id > 0 ? s.Id : (int?)null;
+            _editing.CategoryId = cboCategory.SelectedItem is Category c && c.Id > 0 ? c.Id : (int?)null;
             _editing.IsTaxable = chkTaxable.Checked;
             _editing.DiscountValue = (double)numDiscount.Value;
             // The discount is always stored as a percentage from 0 to 100, limited by
