@@ -33,7 +33,7 @@ namespace CASHIR_C
         /// </summary>
         private bool _isEditMode;
 
-        private System.ComponentModel.IContainer components = null;
+        private IContainer components = null;
 
         private DataGridView grid;
         private GroupBox grpEdit;
@@ -263,7 +263,7 @@ namespace CASHIR_C
         /// </summary>
         private void InitializeComponent()
         {
-            components = new System.ComponentModel.Container();
+            components = new Container();
             grid = new DataGridView
             {
                 BackgroundColor = Theme.WindowBg, BorderStyle = BorderStyle.FixedSingle,

@@ -22,7 +22,7 @@ namespace CASHIR_C
         /// resets it to a fresh Employee (Id 0, so SaveEmployee inserts).
         /// </summary>
         private Employee _editing = new Employee();
-        private System.ComponentModel.IContainer components = null;
+        private IContainer components = null;
 
         /// <summary>
         /// Tile colours, one per group in Employee.Groups order (which has room for five): the
@@ -256,7 +256,7 @@ namespace CASHIR_C
         /// </summary>
         private void InitializeComponent()
         {
-            components = new System.ComponentModel.Container();
+            components = new Container();
 
             // ---------- Summary header: one tile per group ----------
             var statsPanel = new Panel { Dock = DockStyle.Top, Height = 54, BackColor = Theme.WindowBg };

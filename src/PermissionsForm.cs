@@ -345,7 +345,7 @@ namespace CASHIR_C
                 AutoSize = false,
                 Width = boxW,
                 Height = boxH,
-                CheckAlign = System.Drawing.ContentAlignment.MiddleCenter,
+                CheckAlign = ContentAlignment.MiddleCenter,
                 Bounds = new Rectangle(boxX, y + (ROW_H - boxH) / 2, boxW, boxH),
             };
         }

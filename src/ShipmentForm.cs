@@ -314,7 +314,7 @@ namespace CASHIR_C
         /// </summary>
         private void InitializeComponent()
         {
-            components = new System.ComponentModel.Container();
+            components = new Container();
 
             lblTitle = new Label
             {

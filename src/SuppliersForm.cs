@@ -23,7 +23,7 @@ namespace CASHIR_C
         /// resets it to a fresh Supplier.
         /// </summary>
         private Supplier _editing = new Supplier();
-        private System.ComponentModel.IContainer components = null;
+        private IContainer components = null;
 
         /// <summary>
         /// These colours match the tile backgrounds in the header, so a row's colour matches the
@@ -249,7 +249,7 @@ namespace CASHIR_C
         /// </summary>
         private void InitializeComponent()
         {
-            components = new System.ComponentModel.Container();
+            components = new Container();
 
             // ---------- Summary header ----------
             var statsPanel = new Panel { Dock = DockStyle.Top, Height = 54, BackColor = Theme.WindowBg };
