@@ -8,7 +8,6 @@
  */
 using System;
 using System.ComponentModel;
-using System.Data.SQLite;
 using System.Drawing;
 using System.Windows.Forms;
 
