@@ -88,9 +88,9 @@ namespace CASHIR_C
 
         private void UpdateWelcome()
         {
-            string pageName = Session.DisplayName;
-            pnlHomeDecor.SetUser(pageName);
-            Text = "CASHIR-C — " + pageName;
+            string userName = Session.DisplayName;
+            pnlHomeDecor.SetUser(userName);
+            Text = "CASHIR-C — " + userName;
             // An empty business name falls back to the app name, and the phone line stays blank
             // unless a phone is set.
             var biz = Database.LoadSettings();
