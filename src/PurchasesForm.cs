@@ -194,7 +194,7 @@ namespace CASHIR_C
             var accentBlue = Color.FromArgb(14, 120, 200);
 
             // ---- top tab bar ----
-            var userBar = new Panel { Dock = DockStyle.Top, Height = 42, BackColor = accentBlue };
+            var tabBar = new Panel { Dock = DockStyle.Top, Height = 42, BackColor = accentBlue };
             btnTabNew = new Button
             {
                 Text = "فاتورة جديدة", Font = Theme.FontLabel,
@@ -213,8 +213,8 @@ namespace CASHIR_C
             // page.
             btnTabNew.Click  += (s, e) => ShowPanel(0);
             btnTabList.Click += (s, e) => ShowPanel(1);
-            userBar.Controls.Add(btnTabNew);
-            userBar.Controls.Add(btnTabList);
+            tabBar.Controls.Add(btnTabNew);
+            tabBar.Controls.Add(btnTabList);
 
             // ---- two pages ----
             panelNew = new Panel { Dock = DockStyle.Fill, BackColor = Theme.WindowBg };
@@ -225,7 +225,7 @@ namespace CASHIR_C
             // pages overlap, and only their Visible flags decide which one shows.
             Controls.Add(panelList);
             Controls.Add(panelNew);
-            Controls.Add(userBar);
+            Controls.Add(tabBar);
 
             // Both pages must exist before UpdateTabStyle reads their Visible flags. panelList
             // starts hidden, so the entry page shows first.
@@ -419,26 +419,26 @@ namespace CASHIR_C
         /// </summary>
         private void BuildListPanel(Panel page)
         {
-            // --- user bar ---
-            var userBar = new Panel { Dock = DockStyle.Top, Height = 52, BackColor = Color.FromArgb(14, 165, 233), RightToLeft = RightToLeft.Yes };
-            L(userBar, "الفواتير السابقة", new Font("Tahoma", 14f, FontStyle.Bold), Color.White, 16, 12, 260, 28);
-            L(userBar, "من:", Theme.FontLabel, Color.White, 350, 15, 40, 24);
+            // --- title and filter bar ---
+            var filterBar = new Panel { Dock = DockStyle.Top, Height = 52, BackColor = Color.FromArgb(14, 165, 233), RightToLeft = RightToLeft.Yes };
+            L(filterBar, "الفواتير السابقة", new Font("Tahoma", 14f, FontStyle.Bold), Color.White, 16, 12, 260, 28);
+            L(filterBar, "من:", Theme.FontLabel, Color.White, 350, 15, 40, 24);
             // The default range is the last three months up to today. ValueChanged handlers are
             // attached only after Value is set, because ApplyFilter would otherwise run before
             // gridList and cmbSupplier exist.
-            dtFrom = DP(userBar, 394, DateTime.Today.AddMonths(-3));
+            dtFrom = DP(filterBar, 394, DateTime.Today.AddMonths(-3));
             dtFrom.ValueChanged += (s, e) => ApplyFilter();
-            L(userBar, "إلى:", Theme.FontLabel, Color.White, 540, 15, 42, 24);
-            dtTo = DP(userBar, 586, DateTime.Today);
+            L(filterBar, "إلى:", Theme.FontLabel, Color.White, 540, 15, 42, 24);
+            dtTo = DP(filterBar, 586, DateTime.Today);
             dtTo.ValueChanged += (s, e) => ApplyFilter();
-            L(userBar, "المورد:", Theme.FontLabel, Color.White, 730, 15, 62, 24);
+            L(filterBar, "المورد:", Theme.FontLabel, Color.White, 730, 15, 62, 24);
             cmbSupplier = new ComboBox
             {
                 Font = Theme.FontInput, DropDownStyle = ComboBoxStyle.DropDownList,
                 RightToLeft = RightToLeft.Yes, BackColor = Theme.FieldFill,
                 Bounds = new Rectangle(798, 14, 270, 26)
             };
-            userBar.Controls.Add(cmbSupplier);
+            filterBar.Controls.Add(cmbSupplier);
 
             // --- stat cards (colour bar + number + label) ---
             var pnlStats = new Panel { Dock = DockStyle.Top, Height = 68, BackColor = Theme.WindowBg };
@@ -547,7 +547,7 @@ namespace CASHIR_C
             page.Controls.Add(pnlDet);
             page.Controls.Add(pnlBtn);
             page.Controls.Add(pnlStats);
-            page.Controls.Add(userBar);
+            page.Controls.Add(filterBar);
         }
 
         private void ConfigureNewColumns()
