@@ -68,7 +68,7 @@ namespace CASHIR_C
         private Label lblDetSub;
         private Label lblDetTax;
         private Label lblDetTot;
-        private ComboBox cmbSupplier;
+        private ComboBox cmbSupplierFilter;
         private DateTimePicker dtFrom;
         private DateTimePicker dtTo;
         private Panel panelNew;
@@ -172,16 +172,16 @@ namespace CASHIR_C
             UpdateTotal();
 
             // ----- latest shipments panel init -----
-            cmbSupplier.Items.Add("الكل");
+            cmbSupplierFilter.Items.Add("الكل");
             // The filter combo starts with a fixed "all" text entry at index 0, followed by the
             // Supplier objects. ApplyFilter compares against that same literal, so the two strings
             // must stay identical.
             foreach (var sup in _suppliers)
-                cmbSupplier.Items.Add(sup);
-            cmbSupplier.SelectedIndex = 0;
+                cmbSupplierFilter.Items.Add(sup);
+            cmbSupplierFilter.SelectedIndex = 0;
             // Attached after index 0 is selected, so the first filtering happens through Reload
             // below rather than here.
-            cmbSupplier.SelectedIndexChanged += (s, e) => ApplyFilter();
+            cmbSupplierFilter.SelectedIndexChanged += (s, e) => ApplyFilter();
 
             // Fills _all, the list grid and the stat cards once at start-up.
             Reload();
@@ -425,20 +425,20 @@ namespace CASHIR_C
             L(filterBar, "من:", Theme.FontLabel, Color.White, 350, 15, 40, 24);
             // The default range is the last three months up to today. ValueChanged handlers are
             // attached only after Value is set, because ApplyFilter would otherwise run before
-            // gridList and cmbSupplier exist.
+            // gridList and cmbSupplierFilter exist.
             dtFrom = DP(filterBar, 394, DateTime.Today.AddMonths(-3));
             dtFrom.ValueChanged += (s, e) => ApplyFilter();
             L(filterBar, "إلى:", Theme.FontLabel, Color.White, 540, 15, 42, 24);
             dtTo = DP(filterBar, 586, DateTime.Today);
             dtTo.ValueChanged += (s, e) => ApplyFilter();
             L(filterBar, "المورد:", Theme.FontLabel, Color.White, 730, 15, 62, 24);
-            cmbSupplier = new ComboBox
+            cmbSupplierFilter = new ComboBox
             {
                 Font = Theme.FontInput, DropDownStyle = ComboBoxStyle.DropDownList,
                 RightToLeft = RightToLeft.Yes, BackColor = Theme.FieldFill,
                 Bounds = new Rectangle(798, 14, 270, 26)
             };
-            filterBar.Controls.Add(cmbSupplier);
+            filterBar.Controls.Add(cmbSupplierFilter);
 
             // --- stat cards (colour bar + number + label) ---
             var pnlStats = new Panel { Dock = DockStyle.Top, Height = 68, BackColor = Theme.WindowBg };
@@ -823,7 +823,7 @@ namespace CASHIR_C
             string to   = dtTo .Value.Date.ToString("yyyy-MM-dd", ci);
             // Matches the text of the selected item against SupplierName. The "all" entry, or no
             // selection, lets every supplier through.
-            string curSup = cmbSupplier?.SelectedItem?.ToString() ?? "الكل";
+            string curSup = cmbSupplierFilter?.SelectedItem?.ToString() ?? "الكل";
 
             var filtered = new List<Shipment>();
             foreach (var s in _all)
