@@ -276,21 +276,21 @@ namespace CASHIR_C
                 Text = "بيانات الشحنة", Font = Theme.FontLabel, ForeColor = Theme.TextFg,
                 BackColor = Theme.WindowBg, Bounds = new Rectangle(12, 56, 1080, 120)
             };
-            // Worked layout for the supplier row: maxRight = 442 + 90 + 30 = 562 is the supplier
+            // Worked layout for the supplier row: supBoxX = 442 + 90 + 30 = 562 is the supplier
             // combo's left edge, and suppLblX = 562 + 380 + 10 = 952 places its caption just past
             // the combo's right edge at 942. The notes box spans 12 to 432, with its caption at
             // 442.
-            const int lblW = 90, gap = 10, topY = 30, leftM = 12;
-            const int supW = 420, notesX = 442;
-            int maxRight  = notesX + lblW + topY;
+            const int lblW = 90, gap = 10, colGap = 30, leftM = 12;
+            const int notesW = 420, notesX = 442;
+            int supBoxX  = notesX + lblW + colGap;
             const int supBoxW = 380;
-            int suppLblX  = maxRight + supBoxW + gap;
+            int suppLblX  = supBoxX + supBoxW + gap;
             const int fldY = 32;
             grpHeader.Controls.Add(ML("ملاحظات", notesX, fldY, lblW));
-            txtNotes = MT(leftM, fldY, supW);
+            txtNotes = MT(leftM, fldY, notesW);
             grpHeader.Controls.Add(txtNotes);
             grpHeader.Controls.Add(ML("المورد", suppLblX, fldY, lblW));
-            cboSupplier = MC(maxRight, fldY, supBoxW);
+            cboSupplier = MC(supBoxX, fldY, supBoxW);
             grpHeader.Controls.Add(cboSupplier);
             // Starts checked, but UpdateTotal, BtnAddItem_Click and BuildShipment all ignore the
             // check unless the supplier has a tax number and tax is enabled in settings.
