@@ -742,18 +742,18 @@ namespace CASHIR_C
                         sb.AppendLine(string.Join(",", new[]
                         {
                             p.Id.ToString(),
-                            Q(p.Barcode),
-                            Q(p.Name),
-                            Q(p.CategoryName),
-                            Q(p.SupplierName),
+                            QuoteCsvCell(p.Barcode),
+                            QuoteCsvCell(p.Name),
+                            QuoteCsvCell(p.CategoryName),
+                            QuoteCsvCell(p.SupplierName),
                             p.CostPrice.ToString(CultureInfo.InvariantCulture),
                             p.SellPrice.ToString(CultureInfo.InvariantCulture),
                             p.Quantity.ToString(CultureInfo.InvariantCulture),
-                            Q(p.Unit),
+                            QuoteCsvCell(p.Unit),
                             p.IsTaxable ? "1" : "0",
                             p.AllowNoQty ? "1" : "0",
-                            Q(p.ExpiryDate),
-                            Q(p.Notes)
+                            QuoteCsvCell(p.ExpiryDate),
+                            QuoteCsvCell(p.Notes)
                         }));
                     }
                     // The byte-order mark makes the file read as UTF-8. Import reads it back with
@@ -888,7 +888,7 @@ namespace CASHIR_C
         }
 
         /// <summary>Quote a cell for CSV (wraps in quotes, escapes embedded quotes).</summary>
-        private static string Q(string s)
+        private static string QuoteCsvCell(string s)
         {
             s = s ?? "";
             // Only cells containing a comma, quote or line break are wrapped. For example, say

@@ -101,7 +101,7 @@ namespace CASHIR_C.Tests
         {
             // The two rules that the export and import handlers run on.
             var t = typeof(ProductsForm);
-            Func<string, string> q = c => (string)t.GetMethod("Q", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { c });
+            Func<string, string> q = c => (string)t.GetMethod("QuoteCsvCell", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { c });
             var cells = new[] { "12", "قلم \"أزرق\", كبير", "", "a,b", "1.5" };
             var line = string.Join(",", cells.Select(q));
             var parsed = (System.Collections.Generic.List<string>)t.GetMethod("ParseCsvLine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { line });
