@@ -327,8 +327,8 @@ namespace CASHIR_C
             Theme.StyleNeutralButton(btnInvoices, "savenew.png");
             Theme.StyleNeutralButton(btnClose, "close.png");
 
-            base.AutoScaleDimensions = new SizeF(96f, 96f);
-            base.AutoScaleMode = AutoScaleMode.Dpi;
+            AutoScaleDimensions = new SizeF(96f, 96f);
+            AutoScaleMode = AutoScaleMode.Dpi;
             ClientSize = new Size(1064, 665);
             BackColor = Theme.WindowBg;
             Font = Theme.FontInput;
