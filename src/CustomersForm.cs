@@ -33,7 +33,7 @@ namespace CASHIR_C
         /// </summary>
         private bool _isEditMode;
 
-        private System.ComponentModel.IContainer components = null;
+        private IContainer components = null;
 
         private DataGridView grid;
         private GroupBox grpEdit;
@@ -263,7 +263,7 @@ namespace CASHIR_C
         /// </summary>
         private void InitializeComponent()
         {
-            components = new System.ComponentModel.Container();
+            components = new Container();
             grid = new DataGridView
             {
                 BackgroundColor = Theme.WindowBg, BorderStyle = BorderStyle.FixedSingle,
@@ -327,8 +327,8 @@ namespace CASHIR_C
             Theme.StyleNeutralButton(btnInvoices, "savenew.png");
             Theme.StyleNeutralButton(btnClose, "close.png");
 
-            base.AutoScaleDimensions = new SizeF(96f, 96f);
-            base.AutoScaleMode = AutoScaleMode.Dpi;
+            AutoScaleDimensions = new SizeF(96f, 96f);
+            AutoScaleMode = AutoScaleMode.Dpi;
             ClientSize = new Size(1064, 665);
             BackColor = Theme.WindowBg;
             Font = Theme.FontInput;

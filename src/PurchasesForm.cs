@@ -68,7 +68,7 @@ namespace CASHIR_C
         private Label lblDetSub;
         private Label lblDetTax;
         private Label lblDetTot;
-        private ComboBox cmbSupplier;
+        private ComboBox cmbSupplierFilter;
         private DateTimePicker dtFrom;
         private DateTimePicker dtTo;
         private Panel panelNew;
@@ -172,16 +172,16 @@ namespace CASHIR_C
             UpdateTotal();
 
             // ----- latest shipments panel init -----
-            cmbSupplier.Items.Add("الكل");
+            cmbSupplierFilter.Items.Add("الكل");
             // The filter combo starts with a fixed "all" text entry at index 0, followed by the
             // Supplier objects. ApplyFilter compares against that same literal, so the two strings
             // must stay identical.
             foreach (var sup in _suppliers)
-                cmbSupplier.Items.Add(sup);
-            cmbSupplier.SelectedIndex = 0;
+                cmbSupplierFilter.Items.Add(sup);
+            cmbSupplierFilter.SelectedIndex = 0;
             // Attached after index 0 is selected, so the first filtering happens through Reload
             // below rather than here.
-            cmbSupplier.SelectedIndexChanged += (s, e) => ApplyFilter();
+            cmbSupplierFilter.SelectedIndexChanged += (s, e) => ApplyFilter();
 
             // Fills _all, the list grid and the stat cards once at start-up.
             Reload();
@@ -194,7 +194,7 @@ namespace CASHIR_C
             var accentBlue = Color.FromArgb(14, 120, 200);
 
             // ---- top tab bar ----
-            var userBar = new Panel { Dock = DockStyle.Top, Height = 42, BackColor = accentBlue };
+            var tabBar = new Panel { Dock = DockStyle.Top, Height = 42, BackColor = accentBlue };
             btnTabNew = new Button
             {
                 Text = "فاتورة جديدة", Font = Theme.FontLabel,
@@ -213,8 +213,8 @@ namespace CASHIR_C
             // page.
             btnTabNew.Click  += (s, e) => ShowPanel(0);
             btnTabList.Click += (s, e) => ShowPanel(1);
-            userBar.Controls.Add(btnTabNew);
-            userBar.Controls.Add(btnTabList);
+            tabBar.Controls.Add(btnTabNew);
+            tabBar.Controls.Add(btnTabList);
 
             // ---- two pages ----
             panelNew = new Panel { Dock = DockStyle.Fill, BackColor = Theme.WindowBg };
@@ -225,7 +225,7 @@ namespace CASHIR_C
             // pages overlap, and only their Visible flags decide which one shows.
             Controls.Add(panelList);
             Controls.Add(panelNew);
-            Controls.Add(userBar);
+            Controls.Add(tabBar);
 
             // Both pages must exist before UpdateTabStyle reads their Visible flags. panelList
             // starts hidden, so the entry page shows first.
@@ -276,21 +276,21 @@ namespace CASHIR_C
                 Text = "بيانات الشحنة", Font = Theme.FontLabel, ForeColor = Theme.TextFg,
                 BackColor = Theme.WindowBg, Bounds = new Rectangle(12, 56, 1080, 120)
             };
-            // Worked layout for the supplier row: maxRight = 442 + 90 + 30 = 562 is the supplier
+            // Worked layout for the supplier row: supBoxX = 442 + 90 + 30 = 562 is the supplier
             // combo's left edge, and suppLblX = 562 + 380 + 10 = 952 places its caption just past
             // the combo's right edge at 942. The notes box spans 12 to 432, with its caption at
             // 442.
-            const int lblW = 90, gap = 10, topY = 30, leftM = 12;
-            const int supW = 420, notesX = 442;
-            int maxRight  = notesX + lblW + topY;
+            const int lblW = 90, gap = 10, colGap = 30, leftM = 12;
+            const int notesW = 420, notesX = 442;
+            int supBoxX  = notesX + lblW + colGap;
             const int supBoxW = 380;
-            int suppLblX  = maxRight + supBoxW + gap;
+            int suppLblX  = supBoxX + supBoxW + gap;
             const int fldY = 32;
             grpHeader.Controls.Add(ML("ملاحظات", notesX, fldY, lblW));
-            txtNotes = MT(leftM, fldY, supW);
+            txtNotes = MT(leftM, fldY, notesW);
             grpHeader.Controls.Add(txtNotes);
             grpHeader.Controls.Add(ML("المورد", suppLblX, fldY, lblW));
-            cboSupplier = MC(maxRight, fldY, supBoxW);
+            cboSupplier = MC(supBoxX, fldY, supBoxW);
             grpHeader.Controls.Add(cboSupplier);
             // Starts checked, but UpdateTotal, BtnAddItem_Click and BuildShipment all ignore the
             // check unless the supplier has a tax number and tax is enabled in settings.
@@ -419,26 +419,26 @@ namespace CASHIR_C
         /// </summary>
         private void BuildListPanel(Panel page)
         {
-            // --- user bar ---
-            var userBar = new Panel { Dock = DockStyle.Top, Height = 52, BackColor = Color.FromArgb(14, 165, 233), RightToLeft = RightToLeft.Yes };
-            L(userBar, "الفواتير السابقة", new Font("Tahoma", 14f, FontStyle.Bold), Color.White, 16, 12, 260, 28);
-            L(userBar, "من:", Theme.FontLabel, Color.White, 350, 15, 40, 24);
+            // --- title and filter bar ---
+            var filterBar = new Panel { Dock = DockStyle.Top, Height = 52, BackColor = Color.FromArgb(14, 165, 233), RightToLeft = RightToLeft.Yes };
+            L(filterBar, "الفواتير السابقة", new Font("Tahoma", 14f, FontStyle.Bold), Color.White, 16, 12, 260, 28);
+            L(filterBar, "من:", Theme.FontLabel, Color.White, 350, 15, 40, 24);
             // The default range is the last three months up to today. ValueChanged handlers are
             // attached only after Value is set, because ApplyFilter would otherwise run before
-            // gridList and cmbSupplier exist.
-            dtFrom = DP(userBar, 394, DateTime.Today.AddMonths(-3));
+            // gridList and cmbSupplierFilter exist.
+            dtFrom = DP(filterBar, 394, DateTime.Today.AddMonths(-3));
             dtFrom.ValueChanged += (s, e) => ApplyFilter();
-            L(userBar, "إلى:", Theme.FontLabel, Color.White, 540, 15, 42, 24);
-            dtTo = DP(userBar, 586, DateTime.Today);
+            L(filterBar, "إلى:", Theme.FontLabel, Color.White, 540, 15, 42, 24);
+            dtTo = DP(filterBar, 586, DateTime.Today);
             dtTo.ValueChanged += (s, e) => ApplyFilter();
-            L(userBar, "المورد:", Theme.FontLabel, Color.White, 730, 15, 62, 24);
-            cmbSupplier = new ComboBox
+            L(filterBar, "المورد:", Theme.FontLabel, Color.White, 730, 15, 62, 24);
+            cmbSupplierFilter = new ComboBox
             {
                 Font = Theme.FontInput, DropDownStyle = ComboBoxStyle.DropDownList,
                 RightToLeft = RightToLeft.Yes, BackColor = Theme.FieldFill,
                 Bounds = new Rectangle(798, 14, 270, 26)
             };
-            userBar.Controls.Add(cmbSupplier);
+            filterBar.Controls.Add(cmbSupplierFilter);
 
             // --- stat cards (colour bar + number + label) ---
             var pnlStats = new Panel { Dock = DockStyle.Top, Height = 68, BackColor = Theme.WindowBg };
@@ -547,7 +547,7 @@ namespace CASHIR_C
             page.Controls.Add(pnlDet);
             page.Controls.Add(pnlBtn);
             page.Controls.Add(pnlStats);
-            page.Controls.Add(userBar);
+            page.Controls.Add(filterBar);
         }
 
         private void ConfigureNewColumns()
@@ -823,7 +823,7 @@ namespace CASHIR_C
             string to   = dtTo .Value.Date.ToString("yyyy-MM-dd", ci);
             // Matches the text of the selected item against SupplierName. The "all" entry, or no
             // selection, lets every supplier through.
-            string curSup = cmbSupplier?.SelectedItem?.ToString() ?? "الكل";
+            string curSup = cmbSupplierFilter?.SelectedItem?.ToString() ?? "الكل";
 
             var filtered = new List<Shipment>();
             foreach (var s in _all)

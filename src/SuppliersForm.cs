@@ -8,7 +8,6 @@
  */
 using System;
 using System.ComponentModel;
-using System.Data.SQLite;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -23,7 +22,7 @@ namespace CASHIR_C
         /// resets it to a fresh Supplier.
         /// </summary>
         private Supplier _editing = new Supplier();
-        private System.ComponentModel.IContainer components = null;
+        private IContainer components = null;
 
         /// <summary>
         /// These colours match the tile backgrounds in the header, so a row's colour matches the
@@ -249,7 +248,7 @@ namespace CASHIR_C
         /// </summary>
         private void InitializeComponent()
         {
-            components = new System.ComponentModel.Container();
+            components = new Container();
 
             // ---------- Summary header ----------
             var statsPanel = new Panel { Dock = DockStyle.Top, Height = 54, BackColor = Theme.WindowBg };
