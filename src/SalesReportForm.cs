@@ -7,7 +7,6 @@
  * needs no new query, while changing a date always does. In both windows the cards are placed
  * again whenever the card panel is resized or gets its handle.
  */
-using CASHIR_C;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -37,7 +36,7 @@ namespace CASHIR_C
 
         public SalesReportForm()
         {
-            this.Icon = CASHIR_C.Theme.LoadAppIcon();
+            this.Icon = Theme.LoadAppIcon();
             this.Text = "تقرير المبيعات";
             this.ClientSize = new Size(1200, 700);
             this.StartPosition = FormStartPosition.CenterParent;
@@ -395,7 +394,7 @@ namespace CASHIR_C
 
         public ReturnsReportForm()
         {
-            this.Icon = CASHIR_C.Theme.LoadAppIcon();
+            this.Icon = Theme.LoadAppIcon();
             this.Text = "تقرير المرتجعات";
             this.ClientSize = new Size(1100, 660);
             this.StartPosition = FormStartPosition.CenterParent;
