@@ -114,11 +114,10 @@ namespace CASHIR_C
 
             // Each call returns the number label and its caption; the discards drop the captions,
             // since only the numbers change later.
-            var (c1,  _) = MakeStatCard(pnlStats, cw, ch, "0", "عدد الفواتير",     Color.FromArgb(59, 130, 246));
-            var (c2, __) = MakeStatCard(pnlStats, cw, ch, "0", "إجمالي المبيعات", Color.FromArgb(34, 197, 94));
-            var (c3, ___) = MakeStatCard(pnlStats, cw, ch, "0", "إجمالي الخصم",     Color.FromArgb(245, 158, 11));
-            var (c4, ____) = MakeStatCard(pnlStats, cw, ch, "0", "الصافي",            Color.FromArgb(16, 185, 129));
-            lblCount = c1; lblSubtotal = c2; lblDiscount = c3; lblNet = c4;
+            (lblCount, _) = MakeStatCard(pnlStats, cw, ch, "0", "عدد الفواتير",     Color.FromArgb(59, 130, 246));
+            (lblSubtotal, _) = MakeStatCard(pnlStats, cw, ch, "0", "إجمالي المبيعات", Color.FromArgb(34, 197, 94));
+            (lblDiscount, _) = MakeStatCard(pnlStats, cw, ch, "0", "إجمالي الخصم",     Color.FromArgb(245, 158, 11));
+            (lblNet, _) = MakeStatCard(pnlStats, cw, ch, "0", "الصافي",            Color.FromArgb(16, 185, 129));
 
             // إعادة ترتيب البطاقات عند تغيّر الحجم أو عند إنشاء اللوحة
             pnlStats.Resize += (s, e) => CenterCards(pnlStats, cw, ch, gap);
@@ -436,10 +435,9 @@ namespace CASHIR_C
             // The same cw marks the card panels that Center looks for.
             int cw = 220, ch = 50, gap = 12;
             var amber = Color.FromArgb(245, 158, 11);
-            var (c1, _) = StatCard(pnlStats, cw, ch, "0", "عدد المرتجعات", amber);
-            var (c2, __) = StatCard(pnlStats, cw, ch, "0", "إجمالي المرتجع", Color.FromArgb(220, 38, 38));
-            var (c3, ___) = StatCard(pnlStats, cw, ch, "0", "متوسط الفاتورة", Color.FromArgb(168, 85, 247));
-            lblCount = c1; lblTotal = c2; lblAvg = c3;
+            (lblCount, _) = StatCard(pnlStats, cw, ch, "0", "عدد المرتجعات", amber);
+            (lblTotal, _) = StatCard(pnlStats, cw, ch, "0", "إجمالي المرتجع", Color.FromArgb(220, 38, 38));
+            (lblAvg, _) = StatCard(pnlStats, cw, ch, "0", "متوسط الفاتورة", Color.FromArgb(168, 85, 247));
 
             // إعادة ترتيب البطاقات عند تغيّر الحجم أو عند إنشاء اللوحة
             pnlStats.Resize += (s, e) => Center(pnlStats, cw, ch, gap);
