@@ -412,17 +412,17 @@ namespace CASHIR_C
         {
             var header = new Panel { Dock = DockStyle.Top, Height = 56,
                 BackColor = Color.FromArgb(245, 158, 11), RightToLeft = RightToLeft.Yes };
-            Add(header, "↩️  تقرير المرتجعات", new Font("Tahoma", 14, FontStyle.Bold),
+            MakeLabel(header, "↩️  تقرير المرتجعات", new Font("Tahoma", 14, FontStyle.Bold),
                 Color.White, 16, 14, 340, 28);
 
-            Add(header, "من:", Theme.FontLabel, Color.White, 540, 16, 38, 24);
+            MakeLabel(header, "من:", Theme.FontLabel, Color.White, 540, 16, 38, 24);
             dtFrom = new DateTimePicker { Format = DateTimePickerFormat.Short, Font = Theme.FontInput,
                 Bounds = new Rectangle(585, 15, 130, 26), Value = DateTime.Today.AddMonths(-1) };
             // Value was set in the initializer before this subscription, so building the picker
             // does not trigger a Reload.
             dtFrom.ValueChanged += (s, e) => Reload();
 
-            Add(header, "إلى:", Theme.FontLabel, Color.White, 728, 16, 40, 24);
+            MakeLabel(header, "إلى:", Theme.FontLabel, Color.White, 728, 16, 40, 24);
             dtTo = new DateTimePicker { Format = DateTimePickerFormat.Short, Font = Theme.FontInput,
                 Bounds = new Rectangle(774, 15, 130, 26), Value = DateTime.Today };
             dtTo.ValueChanged += (s, e) => Reload();
@@ -432,19 +432,19 @@ namespace CASHIR_C
 
             // حاوية البطاقات
             var pnlStats = new Panel { Dock = DockStyle.Top, Height = 68, BackColor = Theme.WindowBg };
-            // The same cw marks the card panels that Center looks for.
+            // The same cw marks the card panels that CenterCards looks for.
             int cw = 220, ch = 50, gap = 12;
             var amber = Color.FromArgb(245, 158, 11);
-            (lblCount, _) = StatCard(pnlStats, cw, ch, "0", "عدد المرتجعات", amber);
-            (lblTotal, _) = StatCard(pnlStats, cw, ch, "0", "إجمالي المرتجع", Color.FromArgb(220, 38, 38));
-            (lblAvg, _) = StatCard(pnlStats, cw, ch, "0", "متوسط الفاتورة", Color.FromArgb(168, 85, 247));
+            (lblCount, _) = MakeStatCard(pnlStats, cw, ch, "0", "عدد المرتجعات", amber);
+            (lblTotal, _) = MakeStatCard(pnlStats, cw, ch, "0", "إجمالي المرتجع", Color.FromArgb(220, 38, 38));
+            (lblAvg, _) = MakeStatCard(pnlStats, cw, ch, "0", "متوسط الفاتورة", Color.FromArgb(168, 85, 247));
 
             // إعادة ترتيب البطاقات عند تغيّر الحجم أو عند إنشاء اللوحة
-            pnlStats.Resize += (s, e) => Center(pnlStats, cw, ch, gap);
+            pnlStats.Resize += (s, e) => CenterCards(pnlStats, cw, ch, gap);
             // As in the sales window, this places the cards before any resize.
-            pnlStats.HandleCreated += (s, e) => Center(pnlStats, cw, ch, gap);
+            pnlStats.HandleCreated += (s, e) => CenterCards(pnlStats, cw, ch, gap);
 
-            grid = Grid();
+            grid = MakeGrid();
             grid.Columns.Add("colInv", "رقم المرتجع");
             grid.Columns.Add("colDate", "التاريخ");
             grid.Columns.Add("colCust", "العميل");
@@ -456,9 +456,9 @@ namespace CASHIR_C
             grid.Columns["colAmt"].FillWeight = 100f;
             grid.Columns["colMeth"].FillWeight = 100f;
 
-            var footer = Footer();
-            var btnClose = FBtn(footer, "إغلاق", 10, 180, DialogResult.Cancel);
-            var btnReload = FBtn(footer, "تحديث", 200, 150);
+            var footer = MakeFooter();
+            var btnClose = FooterBtn(footer, "إغلاق", 10, 180, DialogResult.Cancel);
+            var btnReload = FooterBtn(footer, "تحديث", 200, 150);
             Theme.StyleNeutralButton(btnClose, "close.png");
             Theme.StyleNewButton(btnReload, "reset.png");
             btnClose.Click += (s, e) => Close();
@@ -505,7 +505,7 @@ namespace CASHIR_C
         }
 
         // ── دوال مساعدة ──
-        static void Add(Panel p, string t, Font f, Color fg, int x, int y, int w, int h)
+        static void MakeLabel(Panel p, string t, Font f, Color fg, int x, int y, int w, int h)
         {
             // Labels get fixed bounds in the header, with no docking or anchoring, so they stay
             // put when the window is resized.
@@ -514,7 +514,7 @@ namespace CASHIR_C
                 Bounds = new Rectangle(x, y, w, h) });
         }
 
-        static DataGridView Grid()
+        static DataGridView MakeGrid()
         {
             var g = new DataGridView();
             g.Dock = DockStyle.Fill;
@@ -543,13 +543,13 @@ namespace CASHIR_C
         /// <summary>
         /// A 56-high panel docked at the bottom, holding the fixed-position footer buttons.
         /// </summary>
-        static Panel Footer() => new Panel { Dock = DockStyle.Bottom, Height = 56,
+        static Panel MakeFooter() => new Panel { Dock = DockStyle.Bottom, Height = 56,
                                BackColor = Theme.SidebarBg, RightToLeft = RightToLeft.Yes };
 
         /// <summary>
         /// Same layout as in the sales window: 40 high and 8 pixels from the top of the footer.
         /// </summary>
-        static Button FBtn(Panel p, string text, int x, int w,
+        static Button FooterBtn(Panel p, string text, int x, int w,
                            DialogResult dr = DialogResult.None)
         {
             var b = new Button { Text = text, Font = Theme.FontButton,
@@ -563,7 +563,7 @@ namespace CASHIR_C
         /// <summary>
         /// Same card layout as in the sales window; only the number label is kept by the caller.
         /// </summary>
-        static (Label numLbl, Label capLbl) StatCard(Panel host, int cw, int ch,
+        static (Label numLbl, Label capLbl) MakeStatCard(Panel host, int cw, int ch,
             string num, string cap, Color accent)
         {
             var card = new Panel { Bounds = new Rectangle(0, 0, cw, ch), BackColor = Color.White };
@@ -584,7 +584,7 @@ namespace CASHIR_C
         /// Same placement rule as in the sales window. With three cards in a 1100-wide panel, right
         /// is 1090 and the cards land at x 870, 638 and 406.
         /// </summary>
-        static void Center(Panel host, int cw, int ch, int gap)
+        static void CenterCards(Panel host, int cw, int ch, int gap)
         {
             var cards = new List<Panel>();
             foreach (Control c in host.Controls)
