@@ -51,13 +51,13 @@ namespace CASHIR_C
             // Stats
             var pnlStats = new Panel { Dock = DockStyle.Top, Height = 68, BackColor = Theme.WindowBg };
             const int stw = 220, sth = 50, sgap = 12;
-            lblTotal      = SC(pnlStats, stw, sth, "0", "إجمالي العملاء",           Color.FromArgb(20, 184, 166));
-            lblHasBalance = SC(pnlStats, stw, sth, "0", "لديهم رصيد مستحق",        Color.FromArgb(220, 38, 38));
-            lblNoBalance  = SC(pnlStats, stw, sth, "0", "تم السداد بالكامل",        Color.FromArgb(34, 197, 94));
+            lblTotal      = MakeStatCard(pnlStats, stw, sth, "0", "إجمالي العملاء",           Color.FromArgb(20, 184, 166));
+            lblHasBalance = MakeStatCard(pnlStats, stw, sth, "0", "لديهم رصيد مستحق",        Color.FromArgb(220, 38, 38));
+            lblNoBalance  = MakeStatCard(pnlStats, stw, sth, "0", "تم السداد بالكامل",        Color.FromArgb(34, 197, 94));
             // Resize repositions the cards whenever the panel's width changes. HandleCreated gives
             // them their first placement once the panel has a size.
-            pnlStats.Resize       += (s, e) => Center(pnlStats, stw, sth, sgap);
-            pnlStats.HandleCreated+= (s, e) => Center(pnlStats, stw, sth, sgap);
+            pnlStats.Resize       += (s, e) => CenterCards(pnlStats, stw, sth, sgap);
+            pnlStats.HandleCreated+= (s, e) => CenterCards(pnlStats, stw, sth, sgap);
 
             // Grid
             grid = MkGrid();
@@ -173,7 +173,7 @@ namespace CASHIR_C
         /// Returns the big number label so the caller can update the card's value later. The
         /// caption and accent strip are not reachable afterwards.
         /// </summary>
-        private static Label SC(Panel host, int cw, int ch, string num, string cap, Color accent)
+        private static Label MakeStatCard(Panel host, int cw, int ch, string num, string cap, Color accent)
         {
             var card = new Panel { Bounds = new Rectangle(0, 0, cw, ch), BackColor = Color.White };
             var ac   = new Panel { Dock = DockStyle.Left, Width = 5, BackColor = accent };
@@ -192,7 +192,7 @@ namespace CASHIR_C
         /// Picks out the card panels by their width and lines them up from the right edge leftward,
         /// with gap pixels between them and vertically centred in the host.
         /// </summary>
-        private static void Center(Panel host, int cw, int ch, int gap)
+        private static void CenterCards(Panel host, int cw, int ch, int gap)
         {
             var cards = new List<Panel>();
             foreach (Control c in host.Controls)

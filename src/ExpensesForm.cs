@@ -72,16 +72,16 @@ namespace CASHIR_C
 
             // شريط الإحصائيات — في أعلى النافذة
             var pnlStats = new Panel { Dock = DockStyle.Top, Height = 62, BackColor = Theme.WindowBg };
-            // Card width, height and spacing. Center finds cards by comparing a panel's width with
-            // cw, so the same value must be passed to SC and Center.
+            // Card width, height and spacing. CenterCards finds cards by comparing a panel's width with
+            // cw, so the same value must be passed to MakeStatCard and CenterCards.
             int cw = 200, ch = 48, gap = 12;
-            (lblCount, _) = SC(pnlStats, cw, ch, "0", "عدد المصروفات", Color.FromArgb(59, 130, 246));
-            (lblMonthTotal, _) = SC(pnlStats, cw, ch, "0", "هذا الشهر", Color.FromArgb(245, 158, 11));
-            (lblYearTotal, _) = SC(pnlStats, cw, ch, "0", "هذا العام", Color.FromArgb(220, 38, 38));
-            // Cards are created at (0,0) by SC; these two handlers move them into place once a
+            (lblCount, _) = MakeStatCard(pnlStats, cw, ch, "0", "عدد المصروفات", Color.FromArgb(59, 130, 246));
+            (lblMonthTotal, _) = MakeStatCard(pnlStats, cw, ch, "0", "هذا الشهر", Color.FromArgb(245, 158, 11));
+            (lblYearTotal, _) = MakeStatCard(pnlStats, cw, ch, "0", "هذا العام", Color.FromArgb(220, 38, 38));
+            // Cards are created at (0,0) by MakeStatCard; these two handlers move them into place once a
             // handle exists and again on every resize.
-            pnlStats.Resize += (s, e) => Center(pnlStats, cw, ch, gap);
-            pnlStats.HandleCreated += (s, e) => Center(pnlStats, cw, ch, gap);
+            pnlStats.Resize += (s, e) => CenterCards(pnlStats, cw, ch, gap);
+            pnlStats.HandleCreated += (s, e) => CenterCards(pnlStats, cw, ch, gap);
 
             // الشبكة — وسط النافذة، تأخذ كل المساحة المتبقية
             grid = new DataGridView
@@ -451,7 +451,7 @@ namespace CASHIR_C
     /// Builds one stat card of size cw by ch at (0,0), adds it to host and returns its number and
     /// caption labels. The caller keeps only the number label for later updates.
     /// </summary>
-    private static (Label valueLabel, Label captionLabel) SC(Panel host, int cw, int ch, string num, string cap, Color accent)
+    private static (Label valueLabel, Label captionLabel) MakeStatCard(Panel host, int cw, int ch, string num, string cap, Color accent)
     {
         var card = new Panel { Bounds = new Rectangle(0, 0, cw, ch), BackColor = Color.White };
         var bar = new Panel { Dock = DockStyle.Left, Width = 5, BackColor = accent };
@@ -479,7 +479,7 @@ namespace CASHIR_C
     /// Places the cards in their add order from the right edge leftwards. With a host 1100 wide and
     /// 62 high: x = 1090 and y = 7, giving cards at 890, 678 and 466.
     /// </summary>
-    private static void Center(Panel host, int cw, int ch, int gap)
+    private static void CenterCards(Panel host, int cw, int ch, int gap)
     {
         var cards = new List<Panel>();
         // Only panels exactly cw wide count as cards, so any other panel added to host is ignored.
