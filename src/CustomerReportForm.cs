@@ -81,8 +81,8 @@ namespace CASHIR_C
 
             // Footer
             var footer   = new Panel { Dock = DockStyle.Bottom, Height = 56, BackColor = Theme.SidebarBg, RightToLeft = RightToLeft.Yes };
-            var btnClose = FB(footer, "إغلاق", 10,  180, DialogResult.Cancel);
-            var btnReset = FB(footer, "تحديث", 200, 150);
+            var btnClose = FooterBtn(footer, "إغلاق", 10,  180, DialogResult.Cancel);
+            var btnReset = FooterBtn(footer, "تحديث", 200, 150);
             Theme.StyleNeutralButton(btnClose, "close.png");
             Theme.StyleNewButton(btnReset, "reset.png");
             btnClose.Click += (s, e) => Close();
@@ -161,7 +161,7 @@ namespace CASHIR_C
             EnableHeadersVisualStyles = false
         };
 
-        private static Button FB(Panel p, string t, int x, int w, DialogResult dr = DialogResult.None)
+        private static Button FooterBtn(Panel p, string t, int x, int w, DialogResult dr = DialogResult.None)
         {
             var b = new Button { Text = t, Font = Theme.FontButton, BackColor = Theme.ButtonBg, ForeColor = Theme.TextFg,
                 FlatStyle = FlatStyle.System, Bounds = new Rectangle(x, 8, w, 40), DialogResult = dr };

@@ -146,8 +146,8 @@ namespace CASHIR_C
 
             // ========== أزرار ==========
             var pnlBtns = new Panel { Dock = DockStyle.Bottom, Height = 56, BackColor = Theme.SidebarBg, RightToLeft = RightToLeft.Yes };
-            var btnClose = FB(pnlBtns, "إغلاق", 10, 180, DialogResult.Cancel);
-            var btnRefresh = FB(pnlBtns, "تحديث", 200, 150);
+            var btnClose = FooterBtn(pnlBtns, "إغلاق", 10, 180, DialogResult.Cancel);
+            var btnRefresh = FooterBtn(pnlBtns, "تحديث", 200, 150);
             Theme.StyleNeutralButton(btnClose, "close.png");
             Theme.StyleNewButton(btnRefresh, "reset.png");
             btnClose.Click += (s, e) => Close();
@@ -273,7 +273,7 @@ namespace CASHIR_C
         /// Creates a 40-pixel-high button at y 8 inside the 56-pixel panel, adds it to p and
         /// returns it; dr defaults to None, so only the close button carries a dialog result.
         /// </summary>
-        private static Button FB(Panel p, string t, int x, int w, DialogResult dr = DialogResult.None)
+        private static Button FooterBtn(Panel p, string t, int x, int w, DialogResult dr = DialogResult.None)
         {
             var b = new Button
             {
