@@ -111,14 +111,10 @@ namespace CASHIR_C
             const int cardW = 220;
             const int cardH = 50;
             const int gap = 12;
-            (Label lblCount, Label lblCap) c1 = AddStatCard(pnlStats, cardW, cardH, "0", "عدد الفواتير", Color.FromArgb(220, 38, 38));
-            lblCount = c1.Item1;
-            (Label lblTotal, Label lblCap) c2 = AddStatCard(pnlStats, cardW, cardH, "0", "إجمالي المستحق", Color.FromArgb(245, 158, 11));
-            lblTotal = c2.Item1;
-            (Label lblPaid, Label lblCap) c3 = AddStatCard(pnlStats, cardW, cardH, "0", "المدفوع حتى الآن", Color.FromArgb(59, 130, 246));
-            lblPaid = c3.Item1;
-            (Label lblRemaining, Label lblCap) c4 = AddStatCard(pnlStats, cardW, cardH, "0", "الرصيد المتبقي", Color.FromArgb(168, 85, 247));
-            lblRemaining = c4.Item1;
+            (lblCount, _) = AddStatCard(pnlStats, cardW, cardH, "0", "عدد الفواتير", Color.FromArgb(220, 38, 38));
+            (lblTotal, _) = AddStatCard(pnlStats, cardW, cardH, "0", "إجمالي المستحق", Color.FromArgb(245, 158, 11));
+            (lblPaid, _) = AddStatCard(pnlStats, cardW, cardH, "0", "المدفوع حتى الآن", Color.FromArgb(59, 130, 246));
+            (lblRemaining, _) = AddStatCard(pnlStats, cardW, cardH, "0", "الرصيد المتبقي", Color.FromArgb(168, 85, 247));
             // Cards are positioned on HandleCreated as well as on Resize, because the panel's
             // final width is only known after docking layout.
             pnlStats.Resize += (s, e) => CenterStatCards(pnlStats, cardW, cardH, gap);

@@ -53,12 +53,9 @@ namespace CASHIR_C
             var pnlStats = new Panel { Dock = DockStyle.Top, Height = 72, BackColor = Theme.WindowBg };
             int cw = 220, ch = 52, gap = 12;
 
-            var s1 = MakeStatCard(pnlStats, "0", "عدد السندات", Color.FromArgb(59, 130, 246));
-            _statCount = s1.Item1;
-            var s2 = MakeStatCard(pnlStats, "0", "إجمالي المحصّل", Color.FromArgb(16, 185, 129));
-            _statTotal = s2.Item1;
-            var s3 = MakeStatCard(pnlStats, "0", "إجمالي المتبقي", Color.FromArgb(220, 38, 38));
-            _statRemaining = s3.Item1;
+            (_statCount, _) = MakeStatCard(pnlStats, "0", "عدد السندات", Color.FromArgb(59, 130, 246));
+            (_statTotal, _) = MakeStatCard(pnlStats, "0", "إجمالي المحصّل", Color.FromArgb(16, 185, 129));
+            (_statRemaining, _) = MakeStatCard(pnlStats, "0", "إجمالي المتبقي", Color.FromArgb(220, 38, 38));
 
             pnlStats.Resize += (s, e) => CenterCards(pnlStats, cw, ch, gap);
             pnlStats.HandleCreated += (s, e) => CenterCards(pnlStats, cw, ch, gap);
