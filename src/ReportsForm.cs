@@ -205,8 +205,8 @@ namespace CASHIR_C
 
             // Both wiring passes run after all child labels are added, because they only reach the
             // controls present in card.Controls at that moment.
-            second_wire(card, onClick);
-            hover_wire(card, card);
+            WireClick(card, onClick);
+            WireHover(card, card);
             return card;
         }
 
@@ -215,10 +215,10 @@ namespace CASHIR_C
         /// clicks landing on the icon, title or hint labels would do nothing, since labels swallow
         /// their own clicks.
         /// </summary>
-        private void second_wire(Control c, Action onClick)
+        private void WireClick(Control c, Action onClick)
         {
             c.Click += delegate { onClick(); };
-            foreach (Control k in c.Controls) second_wire(k, onClick);
+            foreach (Control k in c.Controls) WireClick(k, onClick);
         }
 
         /// <summary>
@@ -226,18 +226,18 @@ namespace CASHIR_C
         /// Moving from the card onto a child label fires the card's leave and then the child's
         /// enter, so the highlight is set again.
         /// </summary>
-        private void hover_wire(Control c, Control card)
+        private void WireHover(Control c, Control card)
         {
-            c.MouseEnter += delegate { hover_apply(true, card); };
-            c.MouseLeave += delegate { hover_apply(false, card); };
-            foreach (Control k in c.Controls) hover_wire(k, card);
+            c.MouseEnter += delegate { ApplyHover(true, card); };
+            c.MouseLeave += delegate { ApplyHover(false, card); };
+            foreach (Control k in c.Controls) WireHover(k, card);
         }
 
         /// <summary>
         /// Toggles only the card's own background. The labels are transparent, so the tint shows
         /// through them, while the accent strip keeps its colour.
         /// </summary>
-        private void hover_apply(bool on, Control card)
+        private void ApplyHover(bool on, Control card)
         {
             card.BackColor = on ? System.Drawing.Color.FromArgb(245, 248, 252) : System.Drawing.Color.White;
         }
