@@ -269,7 +269,7 @@ namespace CASHIR_C
             // title at y = 21, inset 16 px from both sides; the other is a border along the
             // panel's top edge. Both use the panel's current width, so they follow resizing. The
             // pen is disposed after each paint.
-            pnlPays.Paint += delegate(object s, System.Windows.Forms.PaintEventArgs ev)
+            pnlPays.Paint += delegate(object s, PaintEventArgs ev)
             {
                 using (var sep = new System.Drawing.Pen(System.Drawing.Color.FromArgb(35, 80, 140, 255), 1))
                 {
@@ -326,7 +326,7 @@ namespace CASHIR_C
         }
 
         /// <summary>إنشاء بطاقة ملخص طريقة دفع واحدة (مبلغ + تسمية).</summary>
-        private System.ValueTuple<Panel, Label> MakePayCard(string caption,
+        private (Panel, Label) MakePayCard(string caption,
             System.Drawing.Color accent, int w, int h)
         {
             // Returns the card together with its value label, so the caller can position the card
@@ -363,14 +363,14 @@ namespace CASHIR_C
             card.Controls.Add(strip);
             card.Controls.Add(lblVal);
             card.Controls.Add(lblCap);
-            return new System.ValueTuple<Panel, Label>(card, lblVal);
+            return (card, lblVal);
         }
 
         /// <summary>
         /// Same pattern as MakePayCard, but with fixed inner coordinates. It depends on the caller
         /// giving it a 200×76 size, which BuildUi does.
         /// </summary>
-        private System.ValueTuple<Panel, Label> MakeStatCard(string caption, System.Drawing.Color accent)
+        private (Panel, Label) MakeStatCard(string caption, System.Drawing.Color accent)
         {
             Panel card = new Panel
             {
@@ -403,7 +403,7 @@ namespace CASHIR_C
             card.Controls.Add(strip);
             card.Controls.Add(lblVal);
             card.Controls.Add(lblCap);
-            return new System.ValueTuple<Panel, Label>(card, lblVal);
+            return (card, lblVal);
         }
 
         /// <summary>

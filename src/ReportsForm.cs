@@ -152,7 +152,7 @@ namespace CASHIR_C
         /// Returns a fixed-size card with a coloured strip, an icon, a title and a hint. Clicking
         /// anywhere on it runs onClick.
         /// </summary>
-        private System.Windows.Forms.Panel MakeTile(string emoji, string title, string hint,
+        private Panel MakeTile(string emoji, string title, string hint,
             System.Drawing.Color accent, Action onClick)
         {
             // Each tile takes 320 + 2×12 = 344 px of width including margins. At the default 1100

@@ -427,7 +427,7 @@ namespace CASHIR_C
                 BackColor = col,
                 TextAlign = ContentAlignment.MiddleLeft,
                 Bounds    = new Rectangle(LM, y, FW-LM*2, 28),
-                Padding   = new System.Windows.Forms.Padding(0,0,8,0)
+                Padding   = new Padding(0,0,8,0)
             });
             // Returns the next top after a 28 px band and a 2 px gap.
             return y + 30;
