@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.Windows.Forms;
 
 namespace CASHIR_C

@@ -7,7 +7,6 @@
  * tiles; each delegate captures only its own form type and the owner window.
  */
 using System;
-using System.Data.SQLite;
 using System.Windows.Forms;
 
 namespace CASHIR_C
