@@ -380,18 +380,18 @@ namespace CASHIR_C
             // The fields are encoded in the fixed order 1 to 5. The money values use "0.00", so
             // the amounts in the QR match the printed totals to two decimals.
             string name    = string.IsNullOrWhiteSpace(biz.Name) ? "" : biz.Name;
-            string tax     = biz.TaxNumber ?? "";
+            string taxNo   = biz.TaxNumber ?? "";
             string dateStr = NormalizeIso8601(sale.Date);
             string total   = sale.Total.ToString("0.00");
-            string tax2    = sale.TaxAmount.ToString("0.00");
+            string taxAmount = sale.TaxAmount.ToString("0.00");
 
             using (var ms = new System.IO.MemoryStream())
             {
                 WriteTlv(ms, 1, name);
-                WriteTlv(ms, 2, tax);
+                WriteTlv(ms, 2, taxNo);
                 WriteTlv(ms, 3, dateStr);
                 WriteTlv(ms, 4, total);
-                WriteTlv(ms, 5, tax2);
+                WriteTlv(ms, 5, taxAmount);
                 // The tag-length-value records are concatenated in the memory stream, and the
                 // whole byte sequence is Base64-encoded into the QR text.
                 return Convert.ToBase64String(ms.ToArray());
@@ -552,15 +552,15 @@ namespace CASHIR_C
                 // Fractions of w: item 50%, qty 12%, price 18%, total 20%. With w = 679 the total
                 // column starts at x, price at x + 135.8, qty at x + 258.0, and the item at x +
                 // 339.5. The item name therefore fills the right half of the row.
-                float wAll   = w * 0.50f;
+                float wItem  = w * 0.50f;
                 float wQty   = w * 0.12f;
                 float wPrice = w * 0.18f;
                 float wTotal = w * 0.20f;
 
-                float xAll   = x;
-                float xPrice = xAll + wTotal;
+                float xTotal = x;
+                float xPrice = xTotal + wTotal;
                 float xQty   = xPrice + wPrice;
-                float xInfo  = xQty + wQty;
+                float xItem  = xQty + wQty;
 
                 // A light grey fill first, then a black border on top, so the header row is shaded
                 // and outlined.
@@ -568,10 +568,10 @@ namespace CASHIR_C
                     g.FillRectangle(br, x, y, w, rowHdr);
                 using (Pen pen = new Pen(Color.Black, 1f))
                     g.DrawRectangle(pen, x, y, w, rowHdr);
-                g.DrawString("الصنف",   fBold, Brushes.Black, new RectangleF(xInfo,  y, wAll,   rowHdr), fmtCenter);
+                g.DrawString("الصنف",   fBold, Brushes.Black, new RectangleF(xItem,  y, wItem,  rowHdr), fmtCenter);
                 g.DrawString("الكمية",  fBold, Brushes.Black, new RectangleF(xQty,   y, wQty,   rowHdr), fmtCenter);
                 g.DrawString("السعر",   fBold, Brushes.Black, new RectangleF(xPrice, y, wPrice, rowHdr), fmtCenter);
-                g.DrawString("الإجمالي",fBold, Brushes.Black, new RectangleF(xAll,   y, wTotal, rowHdr), fmtCenter);
+                g.DrawString("الإجمالي",fBold, Brushes.Black, new RectangleF(xTotal, y, wTotal, rowHdr), fmtCenter);
                 y += rowHdr;
 
                 // The totals, terms and footer under the last row: at most six rows of 26 and the
@@ -589,10 +589,10 @@ namespace CASHIR_C
                     double lineT = it.Quantity * it.UnitPrice;
                     using (Pen pen = new Pen(Color.Gray, 0.5f))
                         g.DrawRectangle(pen, x, y, w, rowHdr);
-                    g.DrawString(it.ProductName ?? "",                  fBody, Brushes.Black, new RectangleF(xInfo,  y, wAll,   rowHdr), fmtRight);
+                    g.DrawString(it.ProductName ?? "",                  fBody, Brushes.Black, new RectangleF(xItem,  y, wItem,  rowHdr), fmtRight);
                     g.DrawString(Math.Abs(it.Quantity).ToString("0.##"), fBody, Brushes.Black, new RectangleF(xQty,   y, wQty,   rowHdr), fmtNumC);
                     g.DrawString(it.UnitPrice.ToString("0.00"),          fBody, Brushes.Black, new RectangleF(xPrice, y, wPrice, rowHdr), fmtNumC);
-                    g.DrawString(Math.Abs(lineT).ToString("0.00"),       fBody, Brushes.Black, new RectangleF(xAll,   y, wTotal, rowHdr), fmtNumC);
+                    g.DrawString(Math.Abs(lineT).ToString("0.00"),       fBody, Brushes.Black, new RectangleF(xTotal, y, wTotal, rowHdr), fmtNumC);
                     y += rowHdr;
                 }
 
@@ -815,7 +815,7 @@ namespace CASHIR_C
                 double taxAmt = ship.TaxAmount;                                  // صافي
                 // A positive stored Total is printed as the grand total. Otherwise the sum of the
                 // lines plus the tax is used: for example 200.00 + 30.00 = 230.00.
-                double taxTotal = ship.Total > 0 ? ship.Total : (grandTotal + taxAmt); // شامل
+                double totalWithTax = ship.Total > 0 ? ship.Total : (grandTotal + taxAmt); // شامل
                 int colW = 320;
                 // The totals block is a 320-unit strip at the right edge of the content area.
                 // Labels go in its right half (less a 6-unit gap) and amounts in its left half.
@@ -828,7 +828,7 @@ namespace CASHIR_C
                     TotalLine("الإجمالي قبل الضريبة:", grandTotal, fSmall, Color.Black);
                     TotalLine($"الضريبة ({ship.TaxRate:0.##}%):", taxAmt, fSmall, Color.FromArgb(180, 30, 30));
                 }
-                TotalLine("الإجمالي الكلي:", taxTotal, fHead, Color.FromArgb(34, 197, 94));
+                TotalLine("الإجمالي الكلي:", totalWithTax, fHead, Color.FromArgb(34, 197, 94));
 
                 // This is a local function, so it can be called above its declaration. It shares
                 // the y cursor, so each call moves the next line down by 28 units.
