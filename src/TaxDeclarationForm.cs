@@ -306,8 +306,6 @@ namespace CASHIR_C
         {
             var g = e.Graphics;
             Rectangle m = e.MarginBounds;
-            string fromDate = _dataFrom;
-            string toDate   = _dataTo;
             using var fTitle  = new Font("Tahoma", 14, FontStyle.Bold);
             using var fHead   = new Font("Tahoma", 10, FontStyle.Bold);
             using var fBody   = new Font("Tahoma", 9);
@@ -330,7 +328,7 @@ namespace CASHIR_C
             // Period / company bar
             g.FillRectangle(new SolidBrush(Color.FromArgb(235,244,255)), x, y, w, 38);
             g.DrawRectangle(Pens.LightSteelBlue, x, y, w, 38);
-            g.DrawString($"المنشأة: {_biz.Name}   |   الرقم الضريبي: {_biz.TaxNumber ?? "—"}   |   الفترة: {fromDate} → {toDate}",
+            g.DrawString($"المنشأة: {_biz.Name}   |   الرقم الضريبي: {_biz.TaxNumber ?? "—"}   |   الفترة: {_dataFrom} → {_dataTo}",
                 fHead, new SolidBrush(Theme.TextFg), new RectangleF(x+4, y, w-8, 38), sf_r);
             y += 42;
 
