@@ -116,21 +116,21 @@ namespace CASHIR_C
                 Dock = DockStyle.Bottom,
                 Height = 140
             };
-            // Layout uses a fixed width of 1064, not the live client width. Worked through: focusW
+            // Layout uses a fixed width of 1064, not the live client width. Worked through: halfW
             // = (1064 - 24 - 20) / 2 = 510 and ctrlW = 510 - 120 - 10 = 380.
             int pad = 12, labW = 120, colGap = 10, midGap = 20;
             int clientW = 1064;
-            int focusW = (clientW - pad * 2 - midGap) / 2;
-            int focusX = pad;
-            int ctrlW = focusW - labW - colGap;
+            int halfW = (clientW - pad * 2 - midGap) / 2;
+            int leftX = pad;
+            int ctrlW = halfW - labW - colGap;
 
             // Rows sit at 28, 66 and 104, which fits inside the group's height of 140.
             int row1Y = 28, row2Y = row1Y + 38;
             // Right half: control at 542, label at 542 + 380 + 10 = 932. Left half: control at 12,
             // label at 12 + 380 + 10 = 402.
-            int ctrlX1 = focusX + focusW + midGap, lblX1 = ctrlX1 + ctrlW + colGap;
-            int lblX2 = focusX + ctrlW + colGap;
-            int ctrlX2 = focusX;
+            int ctrlX1 = leftX + halfW + midGap, lblX1 = ctrlX1 + ctrlW + colGap;
+            int lblX2 = leftX + ctrlW + colGap;
+            int ctrlX2 = leftX;
 
             // الصف الأوّل: التاريخ ... القسم
             grpEdit.Controls.Add(Lbl("التاريخ", lblX1, row1Y, labW));
