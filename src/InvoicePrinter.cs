@@ -97,7 +97,7 @@ namespace CASHIR_C
             int w = area.Width, x = area.X, y = area.Y;
 
             using (Font fTitle  = new Font("Tahoma", 11f, FontStyle.Bold))
-            using (Font fStoreInfo = new Font("Tahoma", 9f,  FontStyle.Bold))
+            using (Font fBold   = new Font("Tahoma", 9f,  FontStyle.Bold))
             using (Font fSmall  = new Font("Tahoma", 7.5f, FontStyle.Regular))
             using (Font fBody   = new Font("Tahoma", 8f,  FontStyle.Regular))
             using (Font fTotals = new Font("Tahoma", 11f, FontStyle.Bold))
@@ -197,7 +197,7 @@ namespace CASHIR_C
                 {
                     RectangleF cellH = new RectangleF(x + colW * i, y, colW, tableRowH);
                     RectangleF cellV = new RectangleF(x + colW * i, y + tableRowH, colW, tableRowH);
-                    g.DrawString(tableHdr[i], fStoreInfo, Brushes.Black, cellH, new StringFormat(StringFormatFlags.DirectionRightToLeft) { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
+                    g.DrawString(tableHdr[i], fBold, Brushes.Black, cellH, new StringFormat(StringFormatFlags.DirectionRightToLeft) { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
                     g.DrawString(tableVal[i], fBody, Brushes.Black, cellV, new StringFormat(StringFormatFlags.DirectionRightToLeft) { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
                 }
                 y += tableRowH * 2 + 8;
@@ -238,8 +238,8 @@ namespace CASHIR_C
                 double rateFrac = sale.TaxRate > 0 ? sale.TaxRate / 100 : (biz.TaxRate > 0 ? biz.TaxRate / 100 : 0);
                 // What follows the last row: at most six body and two large rows with their gaps,
                 // the footer, the QR and the invoice number (280 of fixed gaps), and the terms.
-                int totalsH = 6 * fBody.Height + 2 * fTotals.Height + 2 * fStoreInfo.Height + 280
-                    + (string.IsNullOrWhiteSpace(biz.InvoiceTerms) ? 0 : fStoreInfo.Height + 6 + (fSmall.Height + 4) * biz.InvoiceTerms.Split('\n').Length);
+                int totalsH = 6 * fBody.Height + 2 * fTotals.Height + 2 * fBold.Height + 280
+                    + (string.IsNullOrWhiteSpace(biz.InvoiceTerms) ? 0 : fBold.Height + 6 + (fSmall.Height + 4) * biz.InvoiceTerms.Split('\n').Length);
                 for (int first = next; next < items.Count; next++)
                 {
                     var it = items[next];
@@ -292,7 +292,7 @@ namespace CASHIR_C
                 TotalRow("المتبقي", "Remaining", Math.Max(0, sale.Total - sale.Paid).ToString("0.00"), fBody);
 
                 y += 4;
-                g.DrawString("طريقة الدفع:", fStoreInfo, Brushes.Black, new RectangleF(x, y, w, fStoreInfo.Height + 4), FmtRtlRight);
+                g.DrawString("طريقة الدفع:", fBold, Brushes.Black, new RectangleF(x, y, w, fBold.Height + 4), FmtRtlRight);
                 // Label and value share one rectangle: the label goes flush right, and the method
                 // in the larger totals font goes flush left. An unset PayMethod prints the default
                 // cash wording.
@@ -306,8 +306,8 @@ namespace CASHIR_C
 
                 if (!string.IsNullOrWhiteSpace(biz.InvoiceTerms))
                 {
-                    g.DrawString("الشروط:", fStoreInfo, Brushes.Black, new RectangleF(x, y, w, fStoreInfo.Height + 2), FmtRtlRight);
-                    y += fStoreInfo.Height + 2;
+                    g.DrawString("الشروط:", fBold, Brushes.Black, new RectangleF(x, y, w, fBold.Height + 2), FmtRtlRight);
+                    y += fBold.Height + 2;
                     int idx = 1;
                     // Terms are split into lines and leading bullets are stripped, then blank
                     // lines are dropped and the rest numbered. For example, "- first\n\n• second"
@@ -327,8 +327,8 @@ namespace CASHIR_C
 
                 // ===== 9) رسالة الشكر =====
                 string footer = string.IsNullOrWhiteSpace(biz.InvoiceFooterMessage) ? "شكراً لزيارتكم" : biz.InvoiceFooterMessage;
-                g.DrawString(footer, fStoreInfo, Brushes.Black, new RectangleF(x, y + 4, w, fStoreInfo.Height + 4), FmtRtlCenter);
-                y += fStoreInfo.Height + 14;
+                g.DrawString(footer, fBold, Brushes.Black, new RectangleF(x, y + 4, w, fBold.Height + 4), FmtRtlCenter);
+                y += fBold.Height + 14;
 
                 // ===== 10) رمز QR =====
                 string payload = BuildZatcaQrPayload(biz, sale);
