@@ -97,7 +97,7 @@ namespace CASHIR_C
             int w = area.Width, x = area.X, y = area.Y;
 
             using (Font fTitle  = new Font("Tahoma", 11f, FontStyle.Bold))
-            using (Font fStoreInfo = new Font("Tahoma", 9f,  FontStyle.Bold))
+            using (Font fBold   = new Font("Tahoma", 9f,  FontStyle.Bold))
             using (Font fSmall  = new Font("Tahoma", 7.5f, FontStyle.Regular))
             using (Font fBody   = new Font("Tahoma", 8f,  FontStyle.Regular))
             using (Font fTotals = new Font("Tahoma", 11f, FontStyle.Bold))
@@ -197,7 +197,7 @@ namespace CASHIR_C
                 {
                     RectangleF cellH = new RectangleF(x + colW * i, y, colW, tableRowH);
                     RectangleF cellV = new RectangleF(x + colW * i, y + tableRowH, colW, tableRowH);
-                    g.DrawString(tableHdr[i], fStoreInfo, Brushes.Black, cellH, new StringFormat(StringFormatFlags.DirectionRightToLeft) { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
+                    g.DrawString(tableHdr[i], fBold, Brushes.Black, cellH, new StringFormat(StringFormatFlags.DirectionRightToLeft) { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
                     g.DrawString(tableVal[i], fBody, Brushes.Black, cellV, new StringFormat(StringFormatFlags.DirectionRightToLeft) { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
                 }
                 y += tableRowH * 2 + 8;
@@ -238,8 +238,8 @@ namespace CASHIR_C
                 double rateFrac = sale.TaxRate > 0 ? sale.TaxRate / 100 : (biz.TaxRate > 0 ? biz.TaxRate / 100 : 0);
                 // What follows the last row: at most six body and two large rows with their gaps,
                 // the footer, the QR and the invoice number (280 of fixed gaps), and the terms.
-                int totalsH = 6 * fBody.Height + 2 * fTotals.Height + 2 * fStoreInfo.Height + 280
-                    + (string.IsNullOrWhiteSpace(biz.InvoiceTerms) ? 0 : fStoreInfo.Height + 6 + (fSmall.Height + 4) * biz.InvoiceTerms.Split('\n').Length);
+                int totalsH = 6 * fBody.Height + 2 * fTotals.Height + 2 * fBold.Height + 280
+                    + (string.IsNullOrWhiteSpace(biz.InvoiceTerms) ? 0 : fBold.Height + 6 + (fSmall.Height + 4) * biz.InvoiceTerms.Split('\n').Length);
                 for (int first = next; next < items.Count; next++)
                 {
                     var it = items[next];
@@ -292,7 +292,7 @@ namespace CASHIR_C
                 TotalRow("المتبقي", "Remaining", Math.Max(0, sale.Total - sale.Paid).ToString("0.00"), fBody);
 
                 y += 4;
-                g.DrawString("طريقة الدفع:", fStoreInfo, Brushes.Black, new RectangleF(x, y, w, fStoreInfo.Height + 4), FmtRtlRight);
+                g.DrawString("طريقة الدفع:", fBold, Brushes.Black, new RectangleF(x, y, w, fBold.Height + 4), FmtRtlRight);
                 // Label and value share one rectangle: the label goes flush right, and the method
                 // in the larger totals font goes flush left. An unset PayMethod prints the default
                 // cash wording.
@@ -306,8 +306,8 @@ namespace CASHIR_C
 
                 if (!string.IsNullOrWhiteSpace(biz.InvoiceTerms))
                 {
-                    g.DrawString("الشروط:", fStoreInfo, Brushes.Black, new RectangleF(x, y, w, fStoreInfo.Height + 2), FmtRtlRight);
-                    y += fStoreInfo.Height + 2;
+                    g.DrawString("الشروط:", fBold, Brushes.Black, new RectangleF(x, y, w, fBold.Height + 2), FmtRtlRight);
+                    y += fBold.Height + 2;
                     int idx = 1;
                     // Terms are split into lines and leading bullets are stripped, then blank
                     // lines are dropped and the rest numbered. For example, "- first\n\n• second"
@@ -327,8 +327,8 @@ namespace CASHIR_C
 
                 // ===== 9) رسالة الشكر =====
                 string footer = string.IsNullOrWhiteSpace(biz.InvoiceFooterMessage) ? "شكراً لزيارتكم" : biz.InvoiceFooterMessage;
-                g.DrawString(footer, fStoreInfo, Brushes.Black, new RectangleF(x, y + 4, w, fStoreInfo.Height + 4), FmtRtlCenter);
-                y += fStoreInfo.Height + 14;
+                g.DrawString(footer, fBold, Brushes.Black, new RectangleF(x, y + 4, w, fBold.Height + 4), FmtRtlCenter);
+                y += fBold.Height + 14;
 
                 // ===== 10) رمز QR =====
                 string payload = BuildZatcaQrPayload(biz, sale);
@@ -380,18 +380,18 @@ namespace CASHIR_C
             // The fields are encoded in the fixed order 1 to 5. The money values use "0.00", so
             // the amounts in the QR match the printed totals to two decimals.
             string name    = string.IsNullOrWhiteSpace(biz.Name) ? "" : biz.Name;
-            string tax     = biz.TaxNumber ?? "";
+            string taxNo   = biz.TaxNumber ?? "";
             string dateStr = NormalizeIso8601(sale.Date);
             string total   = sale.Total.ToString("0.00");
-            string tax2    = sale.TaxAmount.ToString("0.00");
+            string taxAmount = sale.TaxAmount.ToString("0.00");
 
             using (var ms = new System.IO.MemoryStream())
             {
                 WriteTlv(ms, 1, name);
-                WriteTlv(ms, 2, tax);
+                WriteTlv(ms, 2, taxNo);
                 WriteTlv(ms, 3, dateStr);
                 WriteTlv(ms, 4, total);
-                WriteTlv(ms, 5, tax2);
+                WriteTlv(ms, 5, taxAmount);
                 // The tag-length-value records are concatenated in the memory stream, and the
                 // whole byte sequence is Base64-encoded into the QR text.
                 return Convert.ToBase64String(ms.ToArray());
@@ -552,15 +552,15 @@ namespace CASHIR_C
                 // Fractions of w: item 50%, qty 12%, price 18%, total 20%. With w = 679 the total
                 // column starts at x, price at x + 135.8, qty at x + 258.0, and the item at x +
                 // 339.5. The item name therefore fills the right half of the row.
-                float wAll   = w * 0.50f;
+                float wItem  = w * 0.50f;
                 float wQty   = w * 0.12f;
                 float wPrice = w * 0.18f;
                 float wTotal = w * 0.20f;
 
-                float xAll   = x;
-                float xPrice = xAll + wTotal;
+                float xTotal = x;
+                float xPrice = xTotal + wTotal;
                 float xQty   = xPrice + wPrice;
-                float xInfo  = xQty + wQty;
+                float xItem  = xQty + wQty;
 
                 // A light grey fill first, then a black border on top, so the header row is shaded
                 // and outlined.
@@ -568,10 +568,10 @@ namespace CASHIR_C
                     g.FillRectangle(br, x, y, w, rowHdr);
                 using (Pen pen = new Pen(Color.Black, 1f))
                     g.DrawRectangle(pen, x, y, w, rowHdr);
-                g.DrawString("الصنف",   fBold, Brushes.Black, new RectangleF(xInfo,  y, wAll,   rowHdr), fmtCenter);
+                g.DrawString("الصنف",   fBold, Brushes.Black, new RectangleF(xItem,  y, wItem,  rowHdr), fmtCenter);
                 g.DrawString("الكمية",  fBold, Brushes.Black, new RectangleF(xQty,   y, wQty,   rowHdr), fmtCenter);
                 g.DrawString("السعر",   fBold, Brushes.Black, new RectangleF(xPrice, y, wPrice, rowHdr), fmtCenter);
-                g.DrawString("الإجمالي",fBold, Brushes.Black, new RectangleF(xAll,   y, wTotal, rowHdr), fmtCenter);
+                g.DrawString("الإجمالي",fBold, Brushes.Black, new RectangleF(xTotal, y, wTotal, rowHdr), fmtCenter);
                 y += rowHdr;
 
                 // The totals, terms and footer under the last row: at most six rows of 26 and the
@@ -589,10 +589,10 @@ namespace CASHIR_C
                     double lineT = it.Quantity * it.UnitPrice;
                     using (Pen pen = new Pen(Color.Gray, 0.5f))
                         g.DrawRectangle(pen, x, y, w, rowHdr);
-                    g.DrawString(it.ProductName ?? "",                  fBody, Brushes.Black, new RectangleF(xInfo,  y, wAll,   rowHdr), fmtRight);
+                    g.DrawString(it.ProductName ?? "",                  fBody, Brushes.Black, new RectangleF(xItem,  y, wItem,  rowHdr), fmtRight);
                     g.DrawString(Math.Abs(it.Quantity).ToString("0.##"), fBody, Brushes.Black, new RectangleF(xQty,   y, wQty,   rowHdr), fmtNumC);
                     g.DrawString(it.UnitPrice.ToString("0.00"),          fBody, Brushes.Black, new RectangleF(xPrice, y, wPrice, rowHdr), fmtNumC);
-                    g.DrawString(Math.Abs(lineT).ToString("0.00"),       fBody, Brushes.Black, new RectangleF(xAll,   y, wTotal, rowHdr), fmtNumC);
+                    g.DrawString(Math.Abs(lineT).ToString("0.00"),       fBody, Brushes.Black, new RectangleF(xTotal, y, wTotal, rowHdr), fmtNumC);
                     y += rowHdr;
                 }
 
@@ -815,7 +815,7 @@ namespace CASHIR_C
                 double taxAmt = ship.TaxAmount;                                  // صافي
                 // A positive stored Total is printed as the grand total. Otherwise the sum of the
                 // lines plus the tax is used: for example 200.00 + 30.00 = 230.00.
-                double taxTotal = ship.Total > 0 ? ship.Total : (grandTotal + taxAmt); // شامل
+                double totalWithTax = ship.Total > 0 ? ship.Total : (grandTotal + taxAmt); // شامل
                 int colW = 320;
                 // The totals block is a 320-unit strip at the right edge of the content area.
                 // Labels go in its right half (less a 6-unit gap) and amounts in its left half.
@@ -828,7 +828,7 @@ namespace CASHIR_C
                     TotalLine("الإجمالي قبل الضريبة:", grandTotal, fSmall, Color.Black);
                     TotalLine($"الضريبة ({ship.TaxRate:0.##}%):", taxAmt, fSmall, Color.FromArgb(180, 30, 30));
                 }
-                TotalLine("الإجمالي الكلي:", taxTotal, fHead, Color.FromArgb(34, 197, 94));
+                TotalLine("الإجمالي الكلي:", totalWithTax, fHead, Color.FromArgb(34, 197, 94));
 
                 // This is a local function, so it can be called above its declaration. It shares
                 // the y cursor, so each call moves the next line down by 28 units.

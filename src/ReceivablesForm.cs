@@ -111,14 +111,10 @@ namespace CASHIR_C
             const int cardW = 220;
             const int cardH = 50;
             const int gap = 12;
-            (Label lblCount, Label lblCap) c1 = AddStatCard(pnlStats, cardW, cardH, "0", "عدد الفواتير", Color.FromArgb(220, 38, 38));
-            lblCount = c1.Item1;
-            (Label lblTotal, Label lblCap) c2 = AddStatCard(pnlStats, cardW, cardH, "0", "إجمالي المستحق", Color.FromArgb(245, 158, 11));
-            lblTotal = c2.Item1;
-            (Label lblPaid, Label lblCap) c3 = AddStatCard(pnlStats, cardW, cardH, "0", "المدفوع حتى الآن", Color.FromArgb(59, 130, 246));
-            lblPaid = c3.Item1;
-            (Label lblRemaining, Label lblCap) c4 = AddStatCard(pnlStats, cardW, cardH, "0", "الرصيد المتبقي", Color.FromArgb(168, 85, 247));
-            lblRemaining = c4.Item1;
+            (lblCount, _) = AddStatCard(pnlStats, cardW, cardH, "0", "عدد الفواتير", Color.FromArgb(220, 38, 38));
+            (lblTotal, _) = AddStatCard(pnlStats, cardW, cardH, "0", "إجمالي المستحق", Color.FromArgb(245, 158, 11));
+            (lblPaid, _) = AddStatCard(pnlStats, cardW, cardH, "0", "المدفوع حتى الآن", Color.FromArgb(59, 130, 246));
+            (lblRemaining, _) = AddStatCard(pnlStats, cardW, cardH, "0", "الرصيد المتبقي", Color.FromArgb(168, 85, 247));
             // Cards are positioned on HandleCreated as well as on Resize, because the panel's
             // final width is only known after docking layout.
             pnlStats.Resize += (s, e) => CenterStatCards(pnlStats, cardW, cardH, gap);
@@ -146,8 +142,8 @@ namespace CASHIR_C
 
             // ========== أزرار ==========
             var pnlBtns = new Panel { Dock = DockStyle.Bottom, Height = 56, BackColor = Theme.SidebarBg, RightToLeft = RightToLeft.Yes };
-            var btnClose = FB(pnlBtns, "إغلاق", 10, 180, DialogResult.Cancel);
-            var btnRefresh = FB(pnlBtns, "تحديث", 200, 150);
+            var btnClose = FooterBtn(pnlBtns, "إغلاق", 10, 180, DialogResult.Cancel);
+            var btnRefresh = FooterBtn(pnlBtns, "تحديث", 200, 150);
             Theme.StyleNeutralButton(btnClose, "close.png");
             Theme.StyleNewButton(btnRefresh, "reset.png");
             btnClose.Click += (s, e) => Close();
@@ -273,7 +269,7 @@ namespace CASHIR_C
         /// Creates a 40-pixel-high button at y 8 inside the 56-pixel panel, adds it to p and
         /// returns it; dr defaults to None, so only the close button carries a dialog result.
         /// </summary>
-        private static Button FB(Panel p, string t, int x, int w, DialogResult dr = DialogResult.None)
+        private static Button FooterBtn(Panel p, string t, int x, int w, DialogResult dr = DialogResult.None)
         {
             var b = new Button
             {
