@@ -60,7 +60,7 @@ namespace CASHIR_C
             pnlStats.HandleCreated+= (s, e) => CenterCards(pnlStats, stw, sth, sgap);
 
             // Grid
-            grid = MkGrid();
+            grid = MakeGrid();
             grid.Columns.Add("colName",     "اسم العميل");
             grid.Columns.Add("colPhone",    "الهاتف");
             grid.Columns.Add("colCount",    "عدد الفواتير");
@@ -147,7 +147,7 @@ namespace CASHIR_C
                 e.CellStyle.ForeColor = Color.FromArgb(59, 130, 246);
         }
 
-        private static DataGridView MkGrid() => new DataGridView
+        private static DataGridView MakeGrid() => new DataGridView
         {
             Dock = DockStyle.Fill, BackgroundColor = Color.White, BorderStyle = BorderStyle.FixedSingle,
             ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false,

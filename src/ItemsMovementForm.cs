@@ -48,17 +48,17 @@ namespace CASHIR_C
         {
             // Banner
             var banner = new Panel { Dock = DockStyle.Top, Height = 56, BackColor = Color.FromArgb(168, 85, 247), RightToLeft = RightToLeft.Yes };
-            Lbl(banner, "🏷️  حركة الأصناف",  new Font("Tahoma", 14, FontStyle.Bold), Color.White, 16, 14, 280, 28);
+            MakeLabel(banner, "🏷️  حركة الأصناف",  new Font("Tahoma", 14, FontStyle.Bold), Color.White, 16, 14, 280, 28);
 
             // Date filter inside banner
-            Lbl(banner, "من:", Theme.FontLabel, Color.White, 460, 16, 38, 24);
+            MakeLabel(banner, "من:", Theme.FontLabel, Color.White, 460, 16, 38, 24);
             // The initial Value is set in the initializer, before the ValueChanged handler below
             // is attached, so no Reload runs while the grid and cards do not exist yet.
             dtFrom = new DateTimePicker { Format = DateTimePickerFormat.Short, Font = Theme.FontInput,
                 Bounds = new Rectangle(504, 15, 130, 26), Value = DateTime.Today.AddMonths(-1) };
             dtFrom.ValueChanged += (s, e) => Reload();
 
-            Lbl(banner, "إلى:", Theme.FontLabel, Color.White, 644, 16, 40, 24);
+            MakeLabel(banner, "إلى:", Theme.FontLabel, Color.White, 644, 16, 40, 24);
             // dtTo starts at today and dtFrom one month earlier. Both are passed to the query as
             // dates with no time part.
             dtTo = new DateTimePicker { Format = DateTimePickerFormat.Short, Font = Theme.FontInput,
@@ -66,7 +66,7 @@ namespace CASHIR_C
             dtTo.ValueChanged += (s, e) => Reload();
 
             // Sort combo
-            Lbl(banner, "ترتيب:", Theme.FontLabel, Color.White, 830, 16, 58, 24);
+            MakeLabel(banner, "ترتيب:", Theme.FontLabel, Color.White, 830, 16, 58, 24);
             cmbSort = new ComboBox
             {
                 Font = Theme.FontInput, DropDownStyle = ComboBoxStyle.DropDownList,
@@ -85,17 +85,17 @@ namespace CASHIR_C
             // Stats
             var pnlStats = new Panel { Dock = DockStyle.Top, Height = 68, BackColor = Theme.WindowBg };
             const int stw = 220, sth = 50, sgap = 12;
-            // SC returns the card's number label, so these fields are what ApplySort updates.
-            lblItems   = SC(pnlStats, stw, sth, "0", "عدد الأصناف",  Color.FromArgb(168, 85, 247));
-            lblQty     = SC(pnlStats, stw, sth, "0", "إجمالي الكميات", Color.FromArgb(59, 130, 246));
-            lblRevenue = SC(pnlStats, stw, sth, "0", "إجمالي الإيراد", Color.FromArgb(34, 197, 94));
-            pnlStats.Resize       += (s, e) => Center(pnlStats, stw, sth, sgap);
+            // MakeStatCard returns the card's number label, so these fields are what ApplySort updates.
+            lblItems   = MakeStatCard(pnlStats, stw, sth, "0", "عدد الأصناف",  Color.FromArgb(168, 85, 247));
+            lblQty     = MakeStatCard(pnlStats, stw, sth, "0", "إجمالي الكميات", Color.FromArgb(59, 130, 246));
+            lblRevenue = MakeStatCard(pnlStats, stw, sth, "0", "إجمالي الإيراد", Color.FromArgb(34, 197, 94));
+            pnlStats.Resize       += (s, e) => CenterCards(pnlStats, stw, sth, sgap);
             // Resize alone would not position the cards on first display, so HandleCreated also
             // lays them out once the panel has a real size.
-            pnlStats.HandleCreated+= (s, e) => Center(pnlStats, stw, sth, sgap);
+            pnlStats.HandleCreated+= (s, e) => CenterCards(pnlStats, stw, sth, sgap);
 
             // Grid
-            grid = MkGrid();
+            grid = MakeGrid();
             grid.Columns.Add("colName",  "الصنف");
             grid.Columns.Add("colCat",   "القسم");
             grid.Columns.Add("colQty",   "الكمية المباعة");
@@ -115,11 +115,11 @@ namespace CASHIR_C
             grid.Columns["colStock"].DefaultCellStyle.Format = "0.##";
 
             // Footer
-            var footer   = FTR();
+            var footer   = MakeFooter();
             // The close button carries DialogResult.Cancel and is the CancelButton, so Esc closes
             // the form as well.
-            var btnClose = FB(footer, "إغلاق", 10,  180, DialogResult.Cancel);
-            var btnReset = FB(footer, "تحديث", 200, 150);
+            var btnClose = FooterBtn(footer, "إغلاق", 10,  180, DialogResult.Cancel);
+            var btnReset = FooterBtn(footer, "تحديث", 200, 150);
             Theme.StyleNeutralButton(btnClose, "close.png");
             Theme.StyleNewButton(btnReset, "reset.png");
             btnClose.Click += (s, e) => Close();
@@ -191,14 +191,14 @@ namespace CASHIR_C
         }
 
         // ── UI helpers ────────────────────────────────────────────────────────
-        private static void Lbl(Panel p, string t, Font f, Color fg, int x, int y, int w, int h)
+        private static void MakeLabel(Panel p, string t, Font f, Color fg, int x, int y, int w, int h)
         {
             p.Controls.Add(new Label { Text = t, Font = f, ForeColor = fg,
                 BackColor = Color.Transparent, TextAlign = ContentAlignment.MiddleLeft,
                 Bounds = new Rectangle(x, y, w, h) });
         }
 
-        private static DataGridView MkGrid() => new DataGridView
+        private static DataGridView MakeGrid() => new DataGridView
         {
             Dock = DockStyle.Fill, BackgroundColor = Color.White, BorderStyle = BorderStyle.FixedSingle,
             ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false,
@@ -212,7 +212,7 @@ namespace CASHIR_C
             EnableHeadersVisualStyles = false
         };
 
-        private static Panel FTR() => new Panel
+        private static Panel MakeFooter() => new Panel
         {
             Dock = DockStyle.Bottom, Height = 56, BackColor = Theme.SidebarBg, RightToLeft = RightToLeft.Yes
         };
@@ -221,7 +221,7 @@ namespace CASHIR_C
         /// Footer buttons are placed at a fixed top of 8 and a height of 40 inside the 56-pixel
         /// footer. Only x and width vary.
         /// </summary>
-        private static Button FB(Panel p, string t, int x, int w, DialogResult dr = DialogResult.None)
+        private static Button FooterBtn(Panel p, string t, int x, int w, DialogResult dr = DialogResult.None)
         {
             var b = new Button { Text = t, Font = Theme.FontButton, BackColor = Theme.ButtonBg, ForeColor = Theme.TextFg,
                 FlatStyle = FlatStyle.System, Bounds = new Rectangle(x, 8, w, 40), DialogResult = dr };
@@ -233,7 +233,7 @@ namespace CASHIR_C
         /// Each card is a white panel with a 5-pixel accent strip docked left. The number label
         /// sits at x=8, clear of the strip, and the caption starts at x=72.
         /// </summary>
-        private static Label SC(Panel host, int cw, int ch, string num, string cap, Color accent)
+        private static Label MakeStatCard(Panel host, int cw, int ch, string num, string cap, Color accent)
         {
             var card = new Panel { Bounds = new Rectangle(0, 0, cw, ch), BackColor = Color.White };
             var ac   = new Panel { Dock = DockStyle.Left, Width = 5, BackColor = accent };
@@ -248,7 +248,7 @@ namespace CASHIR_C
             return ln;
         }
 
-        private static void Center(Panel host, int cw, int ch, int gap)
+        private static void CenterCards(Panel host, int cw, int ch, int gap)
         {
             // Cards are found by width, so any other child panel exactly cw wide would also be
             // moved.

@@ -286,11 +286,11 @@ namespace CASHIR_C
             const int supBoxW = 380;
             int suppLblX  = supBoxX + supBoxW + gap;
             const int fldY = 32;
-            grpHeader.Controls.Add(ML("ملاحظات", notesX, fldY, lblW));
-            txtNotes = MT(leftM, fldY, notesW);
+            grpHeader.Controls.Add(MakeLabel("ملاحظات", notesX, fldY, lblW));
+            txtNotes = MakeTextBox(leftM, fldY, notesW);
             grpHeader.Controls.Add(txtNotes);
-            grpHeader.Controls.Add(ML("المورد", suppLblX, fldY, lblW));
-            cboSupplier = MC(supBoxX, fldY, supBoxW);
+            grpHeader.Controls.Add(MakeLabel("المورد", suppLblX, fldY, lblW));
+            cboSupplier = MakeCombo(supBoxX, fldY, supBoxW);
             grpHeader.Controls.Add(cboSupplier);
             // Starts checked, but UpdateTotal, BtnAddItem_Click and BuildShipment all ignore the
             // check unless the supplier has a tax number and tax is enabled in settings.
@@ -328,12 +328,12 @@ namespace CASHIR_C
             btnAdd.Click += BtnAddItem_Click;
             Theme.StyleNewButton(btnAdd, "new.png");
 
-            cboProduct = MC(prodX, ay, prodW); cboProduct.TabIndex = 0;
+            cboProduct = MakeCombo(prodX, ay, prodW); cboProduct.TabIndex = 0;
             // Quantity gets 0 decimal places, so only whole numbers can be entered. Cost and sell
-            // keep MN's default of 2, and all three are limited to 0 to 999999.
-            numQty     = MN(qtyLX, ay, qtyLW, 0); numQty.TabIndex = 1;
-            numCost    = MN(costLX, ay, costLW);  numCost.TabIndex = 2;
-            numSell    = MN(sellLX, ay, sellLW);  numSell.TabIndex = 3;
+            // keep MakeNum's default of 2, and all three are limited to 0 to 999999.
+            numQty     = MakeNum(qtyLX, ay, qtyLW, 0); numQty.TabIndex = 1;
+            numCost    = MakeNum(costLX, ay, costLW);  numCost.TabIndex = 2;
+            numSell    = MakeNum(sellLX, ay, sellLW);  numSell.TabIndex = 3;
 
             // Select-all on Enter so typing replaces the current value
             EventHandler selectAll = (s, e) => {
@@ -345,10 +345,10 @@ namespace CASHIR_C
             numQty.Enter += selectAll; numCost.Enter += selectAll; numSell.Enter += selectAll;
 
             grpAdd.Controls.Add(btnAdd);
-            grpAdd.Controls.Add(numSell);   grpAdd.Controls.Add(ML("سعر البيع", sellX, ay, sellW));
-            grpAdd.Controls.Add(numCost);   grpAdd.Controls.Add(ML("سعر التكلفة", costX, ay, costW));
-            grpAdd.Controls.Add(numQty);    grpAdd.Controls.Add(ML("الكمية", qtyX, ay, qtyW));
-            grpAdd.Controls.Add(cboProduct);grpAdd.Controls.Add(ML("المنتج", lblLX, ay, lblLW));
+            grpAdd.Controls.Add(numSell);   grpAdd.Controls.Add(MakeLabel("سعر البيع", sellX, ay, sellW));
+            grpAdd.Controls.Add(numCost);   grpAdd.Controls.Add(MakeLabel("سعر التكلفة", costX, ay, costW));
+            grpAdd.Controls.Add(numQty);    grpAdd.Controls.Add(MakeLabel("الكمية", qtyX, ay, qtyW));
+            grpAdd.Controls.Add(cboProduct);grpAdd.Controls.Add(MakeLabel("المنتج", lblLX, ay, lblLW));
 
             // Vertical stack: the add group ends at 184 + 82 = 266, the grid starts at 278 and is
             // 270 high, and the summary block begins 280 below gridY, at 558.
@@ -371,13 +371,13 @@ namespace CASHIR_C
 
             const int tX = 12, tW = 200;
             const int tlX = 220, tlW = 175;
-            var lblSubCap = TL("الإجمالي قبل الضريبة:", tlX, botY + 50, tlW, 24);
-            lblSubVal     = VL("0.00",     tX, botY + 50,  tW, 26);
+            var lblSubCap = MakeCaptionLabel("الإجمالي قبل الضريبة:", tlX, botY + 50, tlW, 24);
+            lblSubVal     = MakeValueLabel("0.00",     tX, botY + 50,  tW, 26);
             // The tax caption and value start hidden. UpdateTotal shows them only when the
             // effective rate is above zero.
-            lblTaxCap     = TL("الضريبة:", tlX, botY + 80,  tlW, 24); lblTaxCap.Visible = false;
-            lblTaxVal     = VL("0.00",     tX, botY + 80,  tW, 26); lblTaxVal.Visible = false;
-            var lblTotCap = TL("الإجمالي النهائي:", tlX, botY + 110, tlW, 24);
+            lblTaxCap     = MakeCaptionLabel("الضريبة:", tlX, botY + 80,  tlW, 24); lblTaxCap.Visible = false;
+            lblTaxVal     = MakeValueLabel("0.00",     tX, botY + 80,  tW, 26); lblTaxVal.Visible = false;
+            var lblTotCap = MakeCaptionLabel("الإجمالي النهائي:", tlX, botY + 110, tlW, 24);
             lblTotalNew = new Label
             {
                 Text = "0.00", Font = Theme.FontTitle, ForeColor = Theme.TextFg,
@@ -421,17 +421,17 @@ namespace CASHIR_C
         {
             // --- title and filter bar ---
             var filterBar = new Panel { Dock = DockStyle.Top, Height = 52, BackColor = Color.FromArgb(14, 165, 233), RightToLeft = RightToLeft.Yes };
-            L(filterBar, "الفواتير السابقة", new Font("Tahoma", 14f, FontStyle.Bold), Color.White, 16, 12, 260, 28);
-            L(filterBar, "من:", Theme.FontLabel, Color.White, 350, 15, 40, 24);
+            MakeLabel(filterBar, "الفواتير السابقة", new Font("Tahoma", 14f, FontStyle.Bold), Color.White, 16, 12, 260, 28);
+            MakeLabel(filterBar, "من:", Theme.FontLabel, Color.White, 350, 15, 40, 24);
             // The default range is the last three months up to today. ValueChanged handlers are
             // attached only after Value is set, because ApplyFilter would otherwise run before
             // gridList and cmbSupplierFilter exist.
-            dtFrom = DP(filterBar, 394, DateTime.Today.AddMonths(-3));
+            dtFrom = MakeDatePicker(filterBar, 394, DateTime.Today.AddMonths(-3));
             dtFrom.ValueChanged += (s, e) => ApplyFilter();
-            L(filterBar, "إلى:", Theme.FontLabel, Color.White, 540, 15, 42, 24);
-            dtTo = DP(filterBar, 586, DateTime.Today);
+            MakeLabel(filterBar, "إلى:", Theme.FontLabel, Color.White, 540, 15, 42, 24);
+            dtTo = MakeDatePicker(filterBar, 586, DateTime.Today);
             dtTo.ValueChanged += (s, e) => ApplyFilter();
-            L(filterBar, "المورد:", Theme.FontLabel, Color.White, 730, 15, 62, 24);
+            MakeLabel(filterBar, "المورد:", Theme.FontLabel, Color.White, 730, 15, 62, 24);
             cmbSupplierFilter = new ComboBox
             {
                 Font = Theme.FontInput, DropDownStyle = ComboBoxStyle.DropDownList,
@@ -444,14 +444,14 @@ namespace CASHIR_C
             var pnlStats = new Panel { Dock = DockStyle.Top, Height = 68, BackColor = Theme.WindowBg };
             const int cw = 230, ch = 50;
             const int gap = 12;
-            (lblCount, _) = SC(pnlStats, cw, ch, "0",    "عدد الفواتير",            Color.FromArgb(14, 165, 233));
-            (lblSubTotal, _) = SC(pnlStats, cw, ch, "0.00", "إجمالي قبل الضريبة", Color.FromArgb(99, 102, 241));
-            (lblTaxTotal,  _) = SC(pnlStats, cw, ch, "0.00", "إجمالي الضريبة",     Color.FromArgb(245, 158, 11));
-            (lblTotal, _)     = SC(pnlStats, cw, ch, "0.00", "الإجمالي النهائي",    Color.FromArgb(34,  197, 94));
+            (lblCount, _) = MakeStatCard(pnlStats, cw, ch, "0",    "عدد الفواتير",            Color.FromArgb(14, 165, 233));
+            (lblSubTotal, _) = MakeStatCard(pnlStats, cw, ch, "0.00", "إجمالي قبل الضريبة", Color.FromArgb(99, 102, 241));
+            (lblTaxTotal,  _) = MakeStatCard(pnlStats, cw, ch, "0.00", "إجمالي الضريبة",     Color.FromArgb(245, 158, 11));
+            (lblTotal, _)     = MakeStatCard(pnlStats, cw, ch, "0.00", "الإجمالي النهائي",    Color.FromArgb(34,  197, 94));
             // Cards are repositioned both on Resize and when the handle is created, since the
             // panel's docked width is known only after layout.
-            pnlStats.Resize += (s, e) => Center(pnlStats, cw, ch, gap);
-            pnlStats.HandleCreated += (s, e) => Center(pnlStats, cw, ch, gap);
+            pnlStats.Resize += (s, e) => CenterCards(pnlStats, cw, ch, gap);
+            pnlStats.HandleCreated += (s, e) => CenterCards(pnlStats, cw, ch, gap);
 
             // --- details panel ---
             var pnlDet = new Panel { Dock = DockStyle.Bottom, Height = 252, BackColor = Theme.SidebarBg };
@@ -478,7 +478,7 @@ namespace CASHIR_C
             pnlDetParts.Controls.Add(lblDetTot);
             // The six columns added below must stay in the same order as the six values
             // GridList_SelectionChanged passes to Rows.Add for each line.
-            gridItems = MkGrid(28);
+            gridItems = MakeGrid(28);
             gridItems.Dock = DockStyle.Fill;
             gridItems.Columns.Add("ciName", "المنتج");
             gridItems.Columns.Add("ciQty",  "الكمية");
@@ -505,10 +505,10 @@ namespace CASHIR_C
             var pnlBtn = new Panel { Dock = DockStyle.Bottom, Height = 52, BackColor = Theme.SidebarBg, RightToLeft = RightToLeft.Yes };
             // Buttons are placed by x offset in a 52-high bar. Close carries DialogResult.Cancel
             // and is also set as the form's CancelButton below.
-            var btnClose  = FB(pnlBtn, "إغلاق",         10,  150, DialogResult.Cancel);
-            var btnReset  = FB(pnlBtn, "تحديث",         170, 130);
-            var btnPrint  = FB(pnlBtn, "طباعة الفاتورة",310, 170);
-            var btnNew    = FB(pnlBtn, "فاتورة جديدة",  490, 170);
+            var btnClose  = FooterBtn(pnlBtn, "إغلاق",         10,  150, DialogResult.Cancel);
+            var btnReset  = FooterBtn(pnlBtn, "تحديث",         170, 130);
+            var btnPrint  = FooterBtn(pnlBtn, "طباعة الفاتورة",310, 170);
+            var btnNew    = FooterBtn(pnlBtn, "فاتورة جديدة",  490, 170);
             Theme.StyleNeutralButton(btnClose, "close.png");
             Theme.StyleNewButton(btnReset, "reset.png");
             Theme.StyleNeutralButton(btnPrint, "print.png");
@@ -520,7 +520,7 @@ namespace CASHIR_C
             CancelButton = btnClose;
 
             // --- list ---
-            gridList = MkGrid(34);
+            gridList = MakeGrid(34);
             gridList.Dock = DockStyle.Fill;
             gridList.Columns.Add("cgId",   "#");
             gridList.Columns.Add("cgDate", "التاريخ");
@@ -937,13 +937,13 @@ namespace CASHIR_C
         }
 
         // ---------------- layout helpers ----------------
-        private static Label ML(string t,int x,int y,int w){
+        private static Label MakeLabel(string t,int x,int y,int w){
             // Caption label with a fixed height of 22 pixels and text aligned to the left.
             return new Label { Text = t, Font = Theme.FontLabel, ForeColor = Theme.TextFg,
                                BackColor = Color.Transparent, TextAlign = ContentAlignment.MiddleLeft,
                                Bounds = new Rectangle(x,y,w,22) };
         }
-        private static TextBox MT(int x,int y,int w){
+        private static TextBox MakeTextBox(int x,int y,int w){
             return new TextBox { Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg,
                                  BorderStyle = BorderStyle.FixedSingle, RightToLeft = RightToLeft.Yes,
                                  Bounds = new Rectangle(x,y,w,28) };
@@ -953,7 +953,7 @@ namespace CASHIR_C
         /// left-to-right so digits don't mirror. The clamps in CboProduct_SelectedIndexChanged
         /// match this Maximum.
         /// </summary>
-        private static NumericUpDown MN(int x,int y,int w,int dec=2){
+        private static NumericUpDown MakeNum(int x,int y,int w,int dec=2){
             return new NumericUpDown {
                 Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg,
                 BorderStyle = BorderStyle.FixedSingle, DecimalPlaces = dec, Minimum = 0M,
@@ -964,23 +964,23 @@ namespace CASHIR_C
         /// DropDownList style blocks free typing, so SelectedItem is always one of the added items
         /// or null.
         /// </summary>
-        private static ComboBox MC(int x,int y,int w){
+        private static ComboBox MakeCombo(int x,int y,int w){
             return new ComboBox { Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg,
                                   DropDownStyle = ComboBoxStyle.DropDownList, RightToLeft = RightToLeft.Yes,
                                   Bounds = new Rectangle(x,y,w,28) };
         }
-        private static Label TL(string t,int x,int y,int w,int h){
+        private static Label MakeCaptionLabel(string t,int x,int y,int w,int h){
             return new Label { Text = t, Font = Theme.FontLabel, ForeColor = Theme.TextFg,
                                BackColor = Color.Transparent, TextAlign = ContentAlignment.MiddleLeft,
                                Bounds = new Rectangle(x,y,w,h) };
         }
-        private static Label VL(string t,int x,int y,int w,int h){
+        private static Label MakeValueLabel(string t,int x,int y,int w,int h){
             return new Label { Text = t, Font = Theme.FontInput, ForeColor = Theme.TextFg,
                                BackColor = Theme.FieldFill, BorderStyle = BorderStyle.FixedSingle,
                                TextAlign = ContentAlignment.MiddleCenter,
                                Bounds = new Rectangle(x,y,w,h) };
         }
-        private static void L(Panel p,string t,Font f,Color fg,int x,int y,int w,int h){
+        private static void MakeLabel(Panel p,string t,Font f,Color fg,int x,int y,int w,int h){
             p.Controls.Add(new Label { Text = t, Font = f, ForeColor = fg, BackColor = Color.Transparent,
                                         TextAlign = ContentAlignment.MiddleLeft, Bounds = new Rectangle(x,y,w,h) });
         }
@@ -988,7 +988,7 @@ namespace CASHIR_C
         /// Pickers sit at y 15 and are 130 wide. Value is set in the initializer, before any caller
         /// subscribes to ValueChanged.
         /// </summary>
-        private static DateTimePicker DP(Panel p,int x,DateTime val){
+        private static DateTimePicker MakeDatePicker(Panel p,int x,DateTime val){
             var dp = new DateTimePicker { Format = DateTimePickerFormat.Short, Font = Theme.FontInput,
                 Bounds = new Rectangle(x,15,130,26), Value = val };
             p.Controls.Add(dp); return dp;
@@ -997,7 +997,7 @@ namespace CASHIR_C
         /// Buttons sit at y 8 in the 52-high bar. dr defaults to None, so only the caller that
         /// passes Cancel gets a dialog result.
         /// </summary>
-        private static Button FB(Panel p,string t,int x,int w,DialogResult dr=DialogResult.None){
+        private static Button FooterBtn(Panel p,string t,int x,int w,DialogResult dr=DialogResult.None){
             var b = new Button { Text = t, Font = Theme.FontButton, BackColor = Theme.ButtonBg, ForeColor = Theme.TextFg,
                                   FlatStyle = FlatStyle.System, Bounds = new Rectangle(x,8,w,40), DialogResult = dr };
             p.Controls.Add(b); return b;
@@ -1006,7 +1006,7 @@ namespace CASHIR_C
         /// Read-only grid with single full-row selection, fill-width columns and a fixed row height
         /// of rowH. Header visual styles are turned off so the header colours set here take effect.
         /// </summary>
-        private static DataGridView MkGrid(int rowH){
+        private static DataGridView MakeGrid(int rowH){
             return new DataGridView {
                 Dock = DockStyle.Fill, BackgroundColor = Color.White, BorderStyle = BorderStyle.FixedSingle,
                 ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false, AllowUserToResizeRows = false,
@@ -1024,10 +1024,10 @@ namespace CASHIR_C
         }
 
         // stat card: big number + caption with a colour bar
-        private static (Label num, Label cap) SC(Panel host, int cw, int ch,
+        private static (Label num, Label cap) MakeStatCard(Panel host, int cw, int ch,
                                                  string num, string cap, Color accent)
         {
-            // Each card is a white panel exactly cw wide. Center finds cards by that width, so no
+            // Each card is a white panel exactly cw wide. CenterCards finds cards by that width, so no
             // other child panel of host may share it.
             var c = new Panel { Bounds = new Rectangle(0, 0, cw, ch), BackColor = Color.White };
             var bar = new Panel { Dock = DockStyle.Left, Width = 6, BackColor = accent };
@@ -1049,7 +1049,7 @@ namespace CASHIR_C
         }
 
         // lay the cards out from the right edge (first card rightmost), vertically centered
-        private static void Center(Panel host, int cw, int ch, int gap)
+        private static void CenterCards(Panel host, int cw, int ch, int gap)
         {
             // Cards are the child panels whose width equals cw, taken in the order they were
             // added, so the first card created ends up rightmost.
