@@ -133,10 +133,10 @@ namespace CASHIR_C
             int ctrlX2 = leftX;
 
             // الصف الأوّل: التاريخ ... القسم
-            grpEdit.Controls.Add(Lbl("التاريخ", lblX1, row1Y, labW));
+            grpEdit.Controls.Add(MakeLabel("التاريخ", lblX1, row1Y, labW));
             dtDate = new DateTimePicker { Format = DateTimePickerFormat.Short, Font = Theme.FontInput, Bounds = new Rectangle(ctrlX1, row1Y, ctrlW, 28) };
             grpEdit.Controls.Add(dtDate);
-            grpEdit.Controls.Add(Lbl("القسم", lblX2, row1Y, labW));
+            grpEdit.Controls.Add(MakeLabel("القسم", lblX2, row1Y, labW));
             cboCategory = new ComboBox { Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg, FlatStyle = FlatStyle.Flat, DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(ctrlX2, row1Y, ctrlW, 28) };
             // Setting SelectedIndex to 0 requires Expense.Categories to hold at least one item;
             // ClearForm and FillFormFrom also fall back to index 0.
@@ -144,12 +144,12 @@ namespace CASHIR_C
             grpEdit.Controls.Add(cboCategory);
 
             // الصف الثاني: المبلغ ... طريقة الدفع
-            grpEdit.Controls.Add(Lbl("المبلغ", lblX1, row2Y, labW));
+            grpEdit.Controls.Add(MakeLabel("المبلغ", lblX1, row2Y, labW));
             // The control accepts 0 to 9,999,999 with two decimals. Zero passes here but is
             // rejected in BtnSave_Click, and FillFormFrom clamps stored amounts to this maximum.
             numAmount = new NumericUpDown { Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg, BorderStyle = BorderStyle.FixedSingle, DecimalPlaces = 2, Minimum = 0, Maximum = 9999999, Bounds = new Rectangle(ctrlX1, row2Y, ctrlW, 28) };
             grpEdit.Controls.Add(numAmount);
-            grpEdit.Controls.Add(Lbl("طريقة الدفع", lblX2, row2Y, labW));
+            grpEdit.Controls.Add(MakeLabel("طريقة الدفع", lblX2, row2Y, labW));
             cboPayMethod = new ComboBox { Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg, FlatStyle = FlatStyle.Flat, DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(ctrlX2, row2Y, ctrlW, 28) };
             // Index 0 is the default here and in ClearForm, and it is the same text BtnSave_Click
             // uses when nothing is selected.
@@ -157,11 +157,11 @@ namespace CASHIR_C
             grpEdit.Controls.Add(cboPayMethod);
 
             int row3Y = row2Y + 38;
-            grpEdit.Controls.Add(Lbl("البيان", lblX1, row3Y, labW));
+            grpEdit.Controls.Add(MakeLabel("البيان", lblX1, row3Y, labW));
             // The description box spans both columns: 542 + 380 - 12 = 910 pixels wide, starting
             // at x = 12.
             int ctrlW3 = ctrlX1 + ctrlW - ctrlX2;
-            txtDesc = TB(ctrlX2, row3Y, ctrlW3);
+            txtDesc = MakeTextBox(ctrlX2, row3Y, ctrlW3);
             grpEdit.Controls.Add(txtDesc);
 
             // شريط الأزرار
@@ -171,9 +171,9 @@ namespace CASHIR_C
             // Close 62.
             int bw = 180, gap2 = 10, total = bw * 5 + gap2 * 4;
             int x0 = Math.Max(10, (clientW - total) / 2);
-            btnNew = MkBtn("إضافة", x0 + (bw + gap2) * 4, 10, bw); btnEdit = MkBtn("تعديل", x0 + (bw + gap2) * 3, 10, bw);
-            btnSave = MkBtn("حفظ", x0 + (bw + gap2) * 2, 10, bw); btnDelete = MkBtn("حذف", x0 + (bw + gap2), 10, bw);
-            btnClose = MkBtn("إغلاق", x0, 10, bw);
+            btnNew = MakeButton("إضافة", x0 + (bw + gap2) * 4, 10, bw); btnEdit = MakeButton("تعديل", x0 + (bw + gap2) * 3, 10, bw);
+            btnSave = MakeButton("حفظ", x0 + (bw + gap2) * 2, 10, bw); btnDelete = MakeButton("حذف", x0 + (bw + gap2), 10, bw);
+            btnClose = MakeButton("إغلاق", x0, 10, bw);
             btnNew.Click += BtnNew_Click; btnEdit.Click += BtnEdit_Click; btnSave.Click += BtnSave_Click;
             btnDelete.Click += BtnDelete_Click; btnClose.Click += (s, e) => Close();
             Theme.StyleNewButton(btnNew, "new.png");
@@ -425,7 +425,7 @@ namespace CASHIR_C
     /// <summary>
     /// Fixed-height (22) label at absolute bounds for the edit group.
     /// </summary>
-    private static Label Lbl(string t, int x, int y, int w) => new Label
+    private static Label MakeLabel(string t, int x, int y, int w) => new Label
     {
         Text = t, Font = Theme.FontLabel, ForeColor = Theme.TextFg, BackColor = Color.Transparent,
         TextAlign = ContentAlignment.MiddleLeft, Bounds = new Rectangle(x, y, w, 22)
@@ -433,7 +433,7 @@ namespace CASHIR_C
     /// <summary>
     /// Single-line text box, 28 high, with right-aligned text.
     /// </summary>
-    private static TextBox TB(int x, int y, int w) => new TextBox
+    private static TextBox MakeTextBox(int x, int y, int w) => new TextBox
     {
         Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg,
         BorderStyle = BorderStyle.FixedSingle, TextAlign = HorizontalAlignment.Right,
@@ -442,7 +442,7 @@ namespace CASHIR_C
     /// <summary>
     /// Button 40 high; y is the offset inside the button bar.
     /// </summary>
-    private static Button MkBtn(string t, int x, int y, int w) => new Button
+    private static Button MakeButton(string t, int x, int y, int w) => new Button
     {
         Text = t, Font = Theme.FontButton, BackColor = Theme.ButtonBg, ForeColor = Theme.TextFg,
         FlatStyle = FlatStyle.System, Bounds = new Rectangle(x, y, w, 40)

@@ -67,7 +67,7 @@ namespace CASHIR_C
             // for the 1200-pixel design width; the bars start at that width so that the anchors
             // keep each group at its edge when the window grows.
             var pnlTop = new Panel { Dock = DockStyle.Top, Size = new Size(1200, 56), BackColor = Theme.SidebarBg };
-            pnlTop.Controls.Add(Lbl("رقم الفاتورة:", 1070, 13, 115, AnchorStyles.Top | AnchorStyles.Right));
+            pnlTop.Controls.Add(MakeLabel("رقم الفاتورة:", 1070, 13, 115, AnchorStyles.Top | AnchorStyles.Right));
             // Read-only: the number comes from NewSale or from a resumed held sale.
             _txtInvNo = new TextBox
             {
@@ -76,7 +76,7 @@ namespace CASHIR_C
                 Bounds = new Rectangle(950, 13, 110, 30), Anchor = AnchorStyles.Top | AnchorStyles.Right
             };
             pnlTop.Controls.Add(_txtInvNo);
-            pnlTop.Controls.Add(Lbl("العميل:", 870, 13, 70, AnchorStyles.Top | AnchorStyles.Right));
+            pnlTop.Controls.Add(MakeLabel("العميل:", 870, 13, 70, AnchorStyles.Top | AnchorStyles.Right));
             // LoadCustomers binds the list; part of a name can be typed to find a customer.
             _cmbCustomer = new ComboBox
             {
@@ -105,7 +105,7 @@ namespace CASHIR_C
             pnlTop.Controls.AddRange(new Control[] { btnNew, btnHold, _btnResume, btnReturn, btnClose });
 
             var pnlAdd = new Panel { Dock = DockStyle.Top, Size = new Size(1200, 54), BackColor = Color.FromArgb(240, 244, 255) };
-            pnlAdd.Controls.Add(Lbl("باركود:", 1090, 12, 95, AnchorStyles.Top | AnchorStyles.Right));
+            pnlAdd.Controls.Add(MakeLabel("باركود:", 1090, 12, 95, AnchorStyles.Top | AnchorStyles.Right));
             _txtBarcode = new TextBox
             {
                 Font = Theme.FontInput, BackColor = Color.FromArgb(255, 255, 200), ForeColor = Theme.TextFg,
@@ -114,7 +114,7 @@ namespace CASHIR_C
             };
             _txtBarcode.KeyDown += TxtBarcode_KeyDown;
             pnlAdd.Controls.Add(_txtBarcode);
-            pnlAdd.Controls.Add(Lbl("الصنف:", 740, 12, 80, AnchorStyles.Top | AnchorStyles.Right));
+            pnlAdd.Controls.Add(MakeLabel("الصنف:", 740, 12, 80, AnchorStyles.Top | AnchorStyles.Right));
             // Only names are listed, so BtnAdd_Click looks the product up again by its name.
             _cboSearch = new ComboBox
             {
@@ -158,9 +158,9 @@ namespace CASHIR_C
 
             // Totals on the right, the pay button on the left.
             var pnlBottom = new Panel { Dock = DockStyle.Bottom, Size = new Size(1200, 96), BackColor = Theme.SidebarBg };
-            pnlBottom.Controls.Add(Lbl("المجموع:", 1030, 12, 155, AnchorStyles.Top | AnchorStyles.Right));
+            pnlBottom.Controls.Add(MakeLabel("المجموع:", 1030, 12, 155, AnchorStyles.Top | AnchorStyles.Right));
             _lblSubtotal = Val(900, 12);
-            _lblTaxCaption = Lbl("الضريبة:", 1030, 50, 155, AnchorStyles.Top | AnchorStyles.Right);
+            _lblTaxCaption = MakeLabel("الضريبة:", 1030, 50, 155, AnchorStyles.Top | AnchorStyles.Right);
             _lblTax = Val(900, 50);
             pnlBottom.Controls.AddRange(new Control[] { _lblSubtotal, _lblTaxCaption, _lblTax });
             pnlBottom.Controls.Add(new Label
@@ -192,7 +192,7 @@ namespace CASHIR_C
             Controls.Add(pnlHeader);
         }
 
-        private static Label Lbl(string text, int x, int y, int w, AnchorStyles anchor) => new Label
+        private static Label MakeLabel(string text, int x, int y, int w, AnchorStyles anchor) => new Label
         {
             Text = text, Font = Theme.FontLabel, ForeColor = Theme.TextFg, BackColor = Color.Transparent,
             TextAlign = ContentAlignment.MiddleLeft, Bounds = new Rectangle(x, y, w, 30), Anchor = anchor

@@ -153,8 +153,8 @@ namespace CASHIR_C
             txtPhone         = AddTextRow(grpBusiness, "الهاتف",         ref y, labX, labW, fieldX, fieldW, step);
             txtTaxNumber     = AddTextRow(grpBusiness, "الرقم الضريبي",  ref y, labX, labW, fieldX, fieldW, step);
             // The logo row: the path box, with the browse button to its left.
-            grpBusiness.Controls.Add(Lbl("الشعار", labX, y + 3, labW));
-            txtLogo = TB(fieldX + 126, y, fieldW - 126);
+            grpBusiness.Controls.Add(MakeLabel("الشعار", labX, y + 3, labW));
+            txtLogo = MakeTextBox(fieldX + 126, y, fieldW - 126);
             btnBrowseLogo = new Button { Text = "📂 استعراض", Bounds = new Rectangle(fieldX, y - 1, 120, 30) };
             Theme.StyleNeutralButton(btnBrowseLogo, "open.png");
             btnBrowseLogo.Font = Theme.FontLabel;
@@ -164,10 +164,10 @@ namespace CASHIR_C
             // ---------- Tax, payment and invoice group (left) ----------
             grpSales = new GroupBox { Text = "الضريبة والدفع والفواتير", Font = Theme.FontLabel, ForeColor = Theme.TextFg, BackColor = Theme.WindowBg, Bounds = new Rectangle(pad, pad, grpW, grpH) };
             y = 32;
-            chkTaxEnabled = Chk("مفعّلة", fieldX + fieldW - 120, y + 2, 120);
-            grpSales.Controls.Add(Lbl("الضريبة", labX, y + 3, labW)); grpSales.Controls.Add(chkTaxEnabled);
+            chkTaxEnabled = MakeCheckBox("مفعّلة", fieldX + fieldW - 120, y + 2, 120);
+            grpSales.Controls.Add(MakeLabel("الضريبة", labX, y + 3, labW)); grpSales.Controls.Add(chkTaxEnabled);
             y += step;
-            grpSales.Controls.Add(Lbl("نسبة الضريبة %", labX, y + 3, labW));
+            grpSales.Controls.Add(MakeLabel("نسبة الضريبة %", labX, y + 3, labW));
             numTaxRate = new NumericUpDown { Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg, BorderStyle = BorderStyle.FixedSingle, DecimalPlaces = 2, Minimum = 0, Maximum = 100, Bounds = new Rectangle(fieldX + fieldW - 120, y, 120, 28) };
             grpSales.Controls.Add(numTaxRate);
             // The rate only matters while tax is on.
@@ -175,12 +175,12 @@ namespace CASHIR_C
             y += step;
 
             // The four methods run right to left: cash, card, transfer, credit.
-            grpSales.Controls.Add(Lbl("طرق الدفع", labX, y + 3, labW));
+            grpSales.Controls.Add(MakeLabel("طرق الدفع", labX, y + 3, labW));
             int cw = fieldW / 4;
-            chkPayCash     = Chk("نقدي",  fieldX + cw * 3, y + 2, cw);
-            chkPayCard     = Chk("شبكة",  fieldX + cw * 2, y + 2, cw);
-            chkPayTransfer = Chk("تحويل", fieldX + cw,     y + 2, cw);
-            chkPayCredit   = Chk("آجل",   fieldX,          y + 2, cw);
+            chkPayCash     = MakeCheckBox("نقدي",  fieldX + cw * 3, y + 2, cw);
+            chkPayCard     = MakeCheckBox("شبكة",  fieldX + cw * 2, y + 2, cw);
+            chkPayTransfer = MakeCheckBox("تحويل", fieldX + cw,     y + 2, cw);
+            chkPayCredit   = MakeCheckBox("آجل",   fieldX,          y + 2, cw);
             foreach (var c in new[] { chkPayCash, chkPayCard, chkPayTransfer, chkPayCredit })
             {
                 c.CheckedChanged += PayMethod_CheckedChanged;
@@ -188,30 +188,30 @@ namespace CASHIR_C
             }
             y += step;
 
-            grpSales.Controls.Add(Lbl("الدفع الافتراضي", labX, y + 3, labW));
+            grpSales.Controls.Add(MakeLabel("الدفع الافتراضي", labX, y + 3, labW));
             cboDefaultPay = new ComboBox { Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg, FlatStyle = FlatStyle.Flat, DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(fieldX, y, fieldW, 28) };
             grpSales.Controls.Add(cboDefaultPay);
             y += step;
 
             txtFooter = AddTextRow(grpSales, "رسالة أسفل الفاتورة", ref y, labX, labW, fieldX, fieldW, step);
 
-            grpSales.Controls.Add(Lbl("شروط الفاتورة", labX, y + 3, labW));
-            txtTerms = TB(fieldX, y, fieldW);
+            grpSales.Controls.Add(MakeLabel("شروط الفاتورة", labX, y + 3, labW));
+            txtTerms = MakeTextBox(fieldX, y, fieldW);
             txtTerms.Multiline = true; txtTerms.ScrollBars = ScrollBars.Vertical; txtTerms.AcceptsReturn = true;
             txtTerms.Height = 84;
             grpSales.Controls.Add(txtTerms);
             y += 84 + 12;
 
-            chkPrintTwice     = Chk("طباعة نسختين من كل فاتورة", fieldX, y, fieldW + 10 + labW);
+            chkPrintTwice     = MakeCheckBox("طباعة نسختين من كل فاتورة", fieldX, y, fieldW + 10 + labW);
             y += 34;
-            chkRestaurantMode = Chk("وضع المطعم (شاشة بيع المطاعم)", fieldX, y, fieldW + 10 + labW);
+            chkRestaurantMode = MakeCheckBox("وضع المطعم (شاشة بيع المطاعم)", fieldX, y, fieldW + 10 + labW);
             grpSales.Controls.Add(chkPrintTwice); grpSales.Controls.Add(chkRestaurantMode);
 
             // ---------- Buttons ----------
             var pnlBtn = new Panel { Dock = DockStyle.Bottom, Height = 60, BackColor = Theme.SidebarBg };
             int bw = 180, mid = ClientSize.Width / 2;
-            btnSave  = MkBtn("💾 حفظ",   mid + 5,       10, bw);
-            btnClose = MkBtn("✖ إغلاق", mid - 5 - bw,  10, bw);
+            btnSave  = MakeButton("💾 حفظ",   mid + 5,       10, bw);
+            btnClose = MakeButton("✖ إغلاق", mid - 5 - bw,  10, bw);
             Theme.StyleSaveButton(btnSave, "save.png");
             Theme.StyleNeutralButton(btnClose, "close.png");
             btnSave.Click  += BtnSave_Click;
@@ -223,30 +223,30 @@ namespace CASHIR_C
 
         private static TextBox AddTextRow(GroupBox g, string caption, ref int y, int labX, int labW, int fieldX, int fieldW, int step)
         {
-            g.Controls.Add(Lbl(caption, labX, y + 3, labW));
-            var t = TB(fieldX, y, fieldW);
+            g.Controls.Add(MakeLabel(caption, labX, y + 3, labW));
+            var t = MakeTextBox(fieldX, y, fieldW);
             g.Controls.Add(t);
             y += step;
             return t;
         }
 
-        private static Label Lbl(string t, int x, int y, int w) => new Label
+        private static Label MakeLabel(string t, int x, int y, int w) => new Label
         {
             Text = t, Font = Theme.FontLabel, ForeColor = Theme.TextFg, BackColor = Color.Transparent,
             TextAlign = ContentAlignment.MiddleLeft, Bounds = new Rectangle(x, y, w, 22)
         };
-        private static TextBox TB(int x, int y, int w) => new TextBox
+        private static TextBox MakeTextBox(int x, int y, int w) => new TextBox
         {
             Font = Theme.FontInput, BackColor = Theme.FieldFill, ForeColor = Theme.TextFg,
             BorderStyle = BorderStyle.FixedSingle, TextAlign = HorizontalAlignment.Right,
             Bounds = new Rectangle(x, y, w, 28)
         };
-        private static CheckBox Chk(string t, int x, int y, int w) => new CheckBox
+        private static CheckBox MakeCheckBox(string t, int x, int y, int w) => new CheckBox
         {
             Text = t, Font = Theme.FontLabel, ForeColor = Theme.TextFg, BackColor = Color.Transparent,
             Bounds = new Rectangle(x, y, w, 24)
         };
-        private static Button MkBtn(string t, int x, int y, int w) => new Button
+        private static Button MakeButton(string t, int x, int y, int w) => new Button
         {
             Text = t, Font = Theme.FontButton, BackColor = Theme.ButtonBg, ForeColor = Theme.TextFg,
             FlatStyle = FlatStyle.System, Bounds = new Rectangle(x, y, w, 40)

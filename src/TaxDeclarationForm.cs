@@ -128,12 +128,12 @@ namespace CASHIR_C
             // From label sits at 846 and its picker at 706–841, the To label at 656 and its picker
             // at 516–651, and the button at the far left.
             int dp = datePanel.Width;
-            datePanel.Controls.Add(MakeL("من:", dp-50, 8, 44, 28, Theme.FontLabel, Theme.MutedText, ContentAlignment.MiddleLeft));
+            datePanel.Controls.Add(MakeLabel("من:", dp-50, 8, 44, 28, Theme.FontLabel, Theme.MutedText, ContentAlignment.MiddleLeft));
             _dtFrom = new DateTimePicker
                 { Format = DateTimePickerFormat.Short, Bounds = new Rectangle(dp-190,8,135,28),
                   Value = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1) };
             datePanel.Controls.Add(_dtFrom);
-            datePanel.Controls.Add(MakeL("إلى:", dp-240, 8, 44, 28, Theme.FontLabel, Theme.MutedText, ContentAlignment.MiddleLeft));
+            datePanel.Controls.Add(MakeLabel("إلى:", dp-240, 8, 44, 28, Theme.FontLabel, Theme.MutedText, ContentAlignment.MiddleLeft));
             _dtTo = new DateTimePicker
                 { Format = DateTimePickerFormat.Short, Bounds = new Rectangle(dp-380,8,135,28),
                   Value = DateTime.Today };
@@ -158,12 +158,12 @@ namespace CASHIR_C
             // With ip = 896, the business name sits at 596–806 and the tax number at 586–781 (896
             // − 310), while the period label spans both rows on the left half (12 to 12 + 424).
             int ip = infoPanel.Width;
-            infoPanel.Controls.Add(MakeL("المنشأة:", ip-85,  6, 80,  22, new Font("Tahoma",9), Theme.MutedText, ContentAlignment.MiddleLeft));
-            infoPanel.Controls.Add(MakeL(_biz.Name,  ip-300, 6, 210, 22, new Font("Tahoma",11,FontStyle.Bold), Theme.TextFg, ContentAlignment.MiddleLeft));
-            infoPanel.Controls.Add(MakeL("الرقم الضريبي:", ip-110, 32, 105, 22, new Font("Tahoma",9), Theme.MutedText, ContentAlignment.MiddleLeft));
+            infoPanel.Controls.Add(MakeLabel("المنشأة:", ip-85,  6, 80,  22, new Font("Tahoma",9), Theme.MutedText, ContentAlignment.MiddleLeft));
+            infoPanel.Controls.Add(MakeLabel(_biz.Name,  ip-300, 6, 210, 22, new Font("Tahoma",11,FontStyle.Bold), Theme.TextFg, ContentAlignment.MiddleLeft));
+            infoPanel.Controls.Add(MakeLabel("الرقم الضريبي:", ip-110, 32, 105, 22, new Font("Tahoma",9), Theme.MutedText, ContentAlignment.MiddleLeft));
             // A null or empty tax number is shown as a dash.
-            infoPanel.Controls.Add(MakeL(string.IsNullOrEmpty(_biz.TaxNumber)?"—":_biz.TaxNumber, ip-C_DESC_X, 32, 195, 22, new Font("Tahoma",11,FontStyle.Bold), Color.FromArgb(29,78,216), ContentAlignment.MiddleLeft));
-            _lblPeriodVal = MakeL("", LM, 6, ip/2-24, 46, new Font("Tahoma",9.5f,FontStyle.Bold), Color.FromArgb(15,118,56), ContentAlignment.MiddleLeft);
+            infoPanel.Controls.Add(MakeLabel(string.IsNullOrEmpty(_biz.TaxNumber)?"—":_biz.TaxNumber, ip-C_DESC_X, 32, 195, 22, new Font("Tahoma",11,FontStyle.Bold), Color.FromArgb(29,78,216), ContentAlignment.MiddleLeft));
+            _lblPeriodVal = MakeLabel("", LM, 6, ip/2-24, 46, new Font("Tahoma",9.5f,FontStyle.Bold), Color.FromArgb(15,118,56), ContentAlignment.MiddleLeft);
             infoPanel.Controls.Add(_lblPeriodVal);
             Controls.Add(infoPanel);
             y += 66;
@@ -174,9 +174,9 @@ namespace CASHIR_C
                 // same screen positions as the data rows; for example, the base column goes to 156
                 // − 12 = 144.
                 var hdrPanel = new Panel { Bounds = new Rectangle(LM, y, FW-LM*2, 28), BackColor = Color.FromArgb(30,58,138) };
-                hdrPanel.Controls.Add(MakeL("مبلغ الضريبة (ريال)", 0,               0, C_TAX_W, 28, new Font("Tahoma",9,FontStyle.Bold), Color.White, ContentAlignment.MiddleCenter));
-                hdrPanel.Controls.Add(MakeL("وعاء الضريبة (ريال)", C_BASE_X - LM,   0, C_BASE_W,28, new Font("Tahoma",9,FontStyle.Bold), Color.White, ContentAlignment.MiddleCenter));
-                hdrPanel.Controls.Add(MakeL("البيان",               C_DESC_X - LM,   0, C_DESC_W,28, new Font("Tahoma",9,FontStyle.Bold), Color.White, ContentAlignment.MiddleLeft));
+                hdrPanel.Controls.Add(MakeLabel("مبلغ الضريبة (ريال)", 0,               0, C_TAX_W, 28, new Font("Tahoma",9,FontStyle.Bold), Color.White, ContentAlignment.MiddleCenter));
+                hdrPanel.Controls.Add(MakeLabel("وعاء الضريبة (ريال)", C_BASE_X - LM,   0, C_BASE_W,28, new Font("Tahoma",9,FontStyle.Bold), Color.White, ContentAlignment.MiddleCenter));
+                hdrPanel.Controls.Add(MakeLabel("البيان",               C_DESC_X - LM,   0, C_DESC_W,28, new Font("Tahoma",9,FontStyle.Bold), Color.White, ContentAlignment.MiddleLeft));
                 Controls.Add(hdrPanel); y += 30;
             }
 
@@ -203,10 +203,10 @@ namespace CASHIR_C
             y = HRule(y);
             _pnlNetVat = new Panel
                 { Bounds = new Rectangle(LM,y,FW-LM*2,46), BackColor = Color.FromArgb(235,244,255), BorderStyle = BorderStyle.FixedSingle };
-            _pnlNetVat.Controls.Add(MakeL("صافي ضريبة القيمة المضافة المستحقة للهيئة", C_DESC_X - LM, 0, C_DESC_W,46,new Font("Tahoma",11,FontStyle.Bold), Color.FromArgb(120,53,15), ContentAlignment.MiddleLeft));
+            _pnlNetVat.Controls.Add(MakeLabel("صافي ضريبة القيمة المضافة المستحقة للهيئة", C_DESC_X - LM, 0, C_DESC_W,46,new Font("Tahoma",11,FontStyle.Bold), Color.FromArgb(120,53,15), ContentAlignment.MiddleLeft));
             // Inside the panel the value label covers 0 to 294 (310 − 12 − 4), which is the same
             // span as the tax and base columns above it.
-            _vNetVat = MakeL("—", 0, 0, C_DESC_X - LM - 4, 46, new Font("Tahoma",13,FontStyle.Bold), Theme.TextFg, ContentAlignment.MiddleCenter);
+            _vNetVat = MakeLabel("—", 0, 0, C_DESC_X - LM - 4, 46, new Font("Tahoma",13,FontStyle.Bold), Theme.TextFg, ContentAlignment.MiddleCenter);
             _pnlNetVat.Controls.Add(_vNetVat);
             Controls.Add(_pnlNetVat);
             y += 52;
@@ -445,10 +445,10 @@ namespace CASHIR_C
             // Every label in the row shares this font and color, so a total row is bold
             // throughout.
             var f = bold ? new Font("Tahoma",10,FontStyle.Bold) : Theme.FontInput;
-            Controls.Add(MakeL(desc, C_DESC_X, y, C_DESC_W, 34, f, color, ContentAlignment.MiddleLeft));
+            Controls.Add(MakeLabel(desc, C_DESC_X, y, C_DESC_W, 34, f, color, ContentAlignment.MiddleLeft));
             // Both value labels show a dash until Calculate replaces their text.
-            var baseLbl = MakeL("—", C_BASE_X, y, C_BASE_W, 34, f, color, ContentAlignment.MiddleCenter);
-            var taxLbl  = MakeL("—", C_TAX_X,  y, C_TAX_W,  34, f, color, ContentAlignment.MiddleCenter);
+            var baseLbl = MakeLabel("—", C_BASE_X, y, C_BASE_W, 34, f, color, ContentAlignment.MiddleCenter);
+            var taxLbl  = MakeLabel("—", C_TAX_X,  y, C_TAX_W,  34, f, color, ContentAlignment.MiddleCenter);
             Controls.Add(baseLbl); Controls.Add(taxLbl);
             // The caller stores these labels in fields; Calculate can only update the labels whose
             // references were kept.
@@ -458,8 +458,8 @@ namespace CASHIR_C
         // ── single-column row (exempt sales, no VAT) ──────────────
         private Label SingleRow(int y, string desc, Color color)
         {
-            Controls.Add(MakeL(desc, C_DESC_X, y, C_DESC_W, 34, Theme.FontInput, color, ContentAlignment.MiddleLeft));
-            var lbl = MakeL("—", C_TAX_X, y, C_BASE_W+C_TAX_W+4, 34, Theme.FontInput, color, ContentAlignment.MiddleCenter);
+            Controls.Add(MakeLabel(desc, C_DESC_X, y, C_DESC_W, 34, Theme.FontInput, color, ContentAlignment.MiddleLeft));
+            var lbl = MakeLabel("—", C_TAX_X, y, C_BASE_W+C_TAX_W+4, 34, Theme.FontInput, color, ContentAlignment.MiddleCenter);
             Controls.Add(lbl);
             return lbl;
         }
@@ -467,15 +467,15 @@ namespace CASHIR_C
         // ── net summary row ───────────────────────────────────────
         private Label SummaryRow(int y, string desc, Color color)
         {
-            Controls.Add(MakeL(desc, C_DESC_X, y, C_DESC_W, 34, Theme.FontInput, color, ContentAlignment.MiddleLeft));
+            Controls.Add(MakeLabel(desc, C_DESC_X, y, C_DESC_W, 34, Theme.FontInput, color, ContentAlignment.MiddleLeft));
             // This label starts at the tax column and is 140 + 150 + 4 = 294 wide, so it covers
             // both numeric columns and ends at 306.
-            var lbl = MakeL("—", C_TAX_X, y, C_TAX_W+C_BASE_W+4, 34, new Font("Tahoma",10.5f,FontStyle.Bold), color, ContentAlignment.MiddleCenter);
+            var lbl = MakeLabel("—", C_TAX_X, y, C_TAX_W+C_BASE_W+4, 34, new Font("Tahoma",10.5f,FontStyle.Bold), color, ContentAlignment.MiddleCenter);
             Controls.Add(lbl);
             return lbl;
         }
 
-        private static Label MakeL(string text, int x,int y,int w,int h, Font font, Color fore,
+        private static Label MakeLabel(string text, int x,int y,int w,int h, Font font, Color fore,
             ContentAlignment align=ContentAlignment.MiddleLeft)
         {
             // A transparent background lets the parent panel's color show behind the text.
