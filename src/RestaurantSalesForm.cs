@@ -228,11 +228,11 @@ namespace CASHIR_C
                 AutoCompleteMode = AutoCompleteMode.SuggestAppend, AutoCompleteSource = AutoCompleteSource.ListItems,
                 Width = 210, RightToLeft = RightToLeft.Yes
             };
-            btnNew    = StyleBtn("＋  طلب جديد",  Color.FromArgb(16,185,129), 148);
-            btnHold   = StyleBtn("⏸  تعليق",      Color.FromArgb(146,64,14),  110);
-            btnReturn = StyleBtn("↩  إرجاع",      Color.FromArgb(75,85,99),   100);
-            btnResume = StyleBtn("📋  المعلقة",    Color.FromArgb(30,64,175),  110);
-            btnExit   = StyleBtn("✕  خروج",       Color.FromArgb(127,29,29),  100);
+            btnNew    = MakeButton("＋  طلب جديد",  Color.FromArgb(16,185,129), 148);
+            btnHold   = MakeButton("⏸  تعليق",      Color.FromArgb(146,64,14),  110);
+            btnReturn = MakeButton("↩  إرجاع",      Color.FromArgb(75,85,99),   100);
+            btnResume = MakeButton("📋  المعلقة",    Color.FromArgb(30,64,175),  110);
+            btnExit   = MakeButton("✕  خروج",       Color.FromArgb(127,29,29),  100);
             // Each top button calls one order action; hold and payment both finish through
             // NewOrder, which clears the cart and renumbers the order.
             btnNew.Click    += (s,e) => NewOrder();
@@ -385,12 +385,12 @@ namespace CASHIR_C
             lblTax       = MakeTotVal(13f, Color.FromArgb(160, 190, 240));
             lblTotal     = MakeTotVal(22f, Color.FromArgb(80, 215, 145));
 
-            btnPay   = StyleBtn("💳  دفع", Color.FromArgb(37,99,235), 150);
+            btnPay   = MakeButton("💳  دفع", Color.FromArgb(37,99,235), 150);
             btnPay.Font = new Font("Tahoma", 12f, FontStyle.Bold);
             // Taller than the clear button; LayoutBottom stacks the clear button 6 pixels below
             // whatever height this ends up with.
             btnPay.Height = 52;
-            btnClear = StyleBtn("🗑  تفريغ", Color.FromArgb(90, 20, 20), 150);
+            btnClear = MakeButton("🗑  تفريغ", Color.FromArgb(90, 20, 20), 150);
             btnClear.Font = new Font("Tahoma", 10f);
             btnClear.Height = 34;
             btnPay.Click   += BtnPay_Click;
@@ -1455,7 +1455,7 @@ namespace CASHIR_C
         // ══════════════════════════════════════════════════════
         //  UI HELPERS
         // ══════════════════════════════════════════════════════
-        private static Button StyleBtn(string text, Color bg, int w) => new Button
+        private static Button MakeButton(string text, Color bg, int w) => new Button
         {
             Text = text, Font = new Font("Tahoma", 10f),
             BackColor = bg, ForeColor = Color.White,
