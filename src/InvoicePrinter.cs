@@ -81,7 +81,7 @@ namespace CASHIR_C
         private static readonly StringFormat FmtRtlCenter = new StringFormat(StringFormatFlags.DirectionRightToLeft) { Alignment = StringAlignment.Center };
 
         /// <summary>
-        /// Draws the whole receipt in ten blocks, from logo down to QR and invoice number. y is the
+        /// Draws the whole receipt in eleven blocks, from logo down to QR and invoice number. y is the
         /// single running cursor, and each block adds its own height to it. Reordering the blocks
         /// only works if the y increments move with them. Items that do not fit run on to further
         /// pages under the same header, and the blocks after them follow the last item. Returns
