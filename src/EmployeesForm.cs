@@ -85,8 +85,9 @@ namespace CASHIR_C
                 MessageBox.Show(this, "اختر موظفاً من القائمة أولاً.", "تعديل", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.RightAlign | MessageBoxOptions.RtlReading);
                 return;
             }
-            // The fields already hold the selected row from Grid_SelectionChanged, so Edit only
-            // unlocks them.
+            // Edit fills the form from the highlighted row again, since a save or a delete clears
+            // it after the reload highlights a row, and then unlocks the form.
+            FillFormFrom((Employee)grid.CurrentRow.DataBoundItem);
             SetEditMode(true);
             txtName.Focus();
         }

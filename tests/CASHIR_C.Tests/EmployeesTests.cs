@@ -40,6 +40,27 @@ namespace CASHIR_C.Tests
         }
 
         [Fact]
+        public void EditRightAfterSave_UpdatesTheHighlightedEmployee()
+        {
+            using var f = new EmployeesForm();
+            f.Show();
+            Call(f, "BtnNew_Click", null, EventArgs.Empty);
+            Field<TextBox>(f, "txtName").Text = "Adam Nour";
+            Field<ComboBox>(f, "cboGroup").SelectedItem = "الإدارة";
+            Call(f, "BtnSave_Click", null, EventArgs.Empty);
+
+            // The reload highlights Adam, who sorts before Administrator; Edit takes that row up.
+            var id = Assert.Single(Database.ListEmployees(), x => x.Id > 0).Id;
+            Assert.Equal(id, ((Employee)Field<DataGridView>(f, "grid").CurrentRow.DataBoundItem).Id);
+            Call(f, "BtnEdit_Click", null, EventArgs.Empty);
+            Field<TextBox>(f, "txtName").Text = "Adam Nour Saleh";
+            Call(f, "BtnSave_Click", null, EventArgs.Empty);
+
+            var em = Assert.Single(Database.ListEmployees(), x => x.Id > 0);
+            Assert.Equal((id, "Adam Nour Saleh", "الإدارة"), (em.Id, em.Name, em.GroupName));
+        }
+
+        [Fact]
         public void PermissionsFormSaves_ReachSessionCanAtNextLogin()
         {
             var emp = new Employee { Name = "سالم", Password = "1234", GroupName = "الكاشير" };
